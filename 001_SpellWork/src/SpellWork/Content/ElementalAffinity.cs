@@ -1,0 +1,8 @@
+namespace ValsaRel
+{
+    public struct ElementalAffinity
+    {
+        public Element element;
+        public int affinity;
+    }
+}

@@ -1,0 +1,8 @@
+namespace ValsaRel
+{
+    public struct EnemyData
+    {
+        public int characterClassId;
+        public int level;
+    }
+}

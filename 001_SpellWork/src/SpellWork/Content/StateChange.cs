@@ -1,0 +1,8 @@
+namespace ValsaRel
+{
+    public struct StateChange
+    {
+        public int id; // state id
+        public int fill;
+    }
+}
