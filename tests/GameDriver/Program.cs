@@ -1,0 +1,95 @@
+// Test driver: starts the game's own Jalvelio in this process, plays a script of presses on a
+// virtual Xbox pad (SDL's virtual joystick) and prints each scene change, so that a test can run a
+// job in a child process (one MonoGame Game per process) and assert on what it printed and saved.
+//   GameDriver CONTENT_DIR SCRIPT [--full-version]
+// Script steps, one a line: wait N | press BUTTON [N] | hold BUTTON N | scene NAME [N] | exit
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using PrineFen;
+
+static class Sdl
+{
+    const string Lib = "libSDL2-2.0.so.0";
+    [DllImport(Lib)] public static extern int SDL_JoystickAttachVirtual(int type, int naxes, int nbuttons, int nhats);
+    [DllImport(Lib)] public static extern IntPtr SDL_JoystickOpen(int index);
+    [DllImport(Lib)] public static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
+    [DllImport(Lib)] public static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
+}
+
+class PadScript : GameComponent
+{
+    static readonly string[] Buttons = { "A", "B", "X", "Y", "Back", "", "Start", "LS", "RS", "LB", "RB", "Up", "Down", "Left", "Right" };
+    static readonly string[] Axes = { "LRight", "LDown", "RRight", "RDown", "LT", "RT", "LLeft", "LUp", "RLeft", "RUp" };
+
+    readonly Queue<string[]> steps;
+    readonly Queue<(string button, bool down, int frames)> pulses = new Queue<(string, bool, int)>();
+    IntPtr pad;
+    int frame, waitUntil, deadline;
+    string lastScene = "";
+
+    public PadScript(Game game, IEnumerable<string> script) : base(game)
+    {
+        steps = new Queue<string[]>(script.Select(l => l.Split('#')[0].Split((char[])null, StringSplitOptions.RemoveEmptyEntries)).Where(w => w.Length > 0));
+        pad = Sdl.SDL_JoystickOpen(Sdl.SDL_JoystickAttachVirtual(1, 6, 15, 0));
+        UpdateOrder = int.MinValue;
+    }
+
+    void Set(string button, bool down)
+    {
+        int b = Array.IndexOf(Buttons, button);
+        if (b >= 0) { Sdl.SDL_JoystickSetVirtualButton(pad, b, (byte)(down ? 1 : 0)); return; }
+        int a = Array.IndexOf(Axes, button);
+        if (a >= 0) { Sdl.SDL_JoystickSetVirtualAxis(pad, a % 6, down ? (a < 6 ? short.MaxValue : short.MinValue) : (short)0); return; }
+        throw new ArgumentException("unknown button " + button);
+    }
+
+    public override void Update(GameTime gameTime)
+    {
+        frame++;
+        var scenes = (List<SceneBase>)typeof(Jalvelio).GetField("scenes", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Game);
+        string top = scenes != null && scenes.Count > 0 ? scenes[scenes.Count - 1].GetType().Name : "";
+        if (top != lastScene) { Console.WriteLine("scene: " + top); lastScene = top; }
+        if (frame < waitUntil) return;
+        if (pulses.Count > 0) { var p = pulses.Dequeue(); Set(p.button, p.down); waitUntil = frame + p.frames; return; }
+        if (steps.Count == 0) { Game.Exit(); return; }
+        string[] s = steps.Peek();
+        int n = s.Length > 2 ? int.Parse(s[2]) : 1;
+        switch (s[0])
+        {
+            case "wait": steps.Dequeue(); waitUntil = frame + int.Parse(s[1]); break;
+            case "press":
+                steps.Dequeue();
+                for (int i = 0; i < n; i++) { pulses.Enqueue((s[1], true, 6)); pulses.Enqueue((s[1], false, 8)); }
+                break;
+            case "hold": steps.Dequeue(); pulses.Enqueue((s[1], true, n)); pulses.Enqueue((s[1], false, 8)); break;
+            case "scene":
+                if (deadline == 0) deadline = frame + (s.Length > 2 ? n : 3000);
+                if (top == s[1]) { steps.Dequeue(); deadline = 0; }
+                else if (frame > deadline) { Console.WriteLine("not reached: " + s[1]); Environment.ExitCode = 3; Game.Exit(); }
+                break;
+            case "exit": steps.Dequeue(); Game.Exit(); break;
+            default: throw new ArgumentException("unknown step " + s[0]);
+        }
+    }
+}
+
+static class Program
+{
+    static int Main(string[] args)
+    {
+        if (args.Contains("--full-version")) Guide.SimulateTrialMode = false;
+        using (Jalvelio game = new Jalvelio())
+        {
+            game.Content.RootDirectory = args[0];
+            game.Components.Add(new PadScript(game, File.ReadAllLines(args[1])));
+            game.Run();
+        }
+        return Environment.ExitCode;
+    }
+}
