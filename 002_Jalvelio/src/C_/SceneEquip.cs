@@ -184,8 +184,8 @@ namespace PrineFen
         void StartSlotSelection()
         {
             ClearHelp();
-            CommandHelpListAdd(new CommandHelp(Command.A, "Change Equipment"));
-            CommandHelpListAdd(new CommandHelp(Command.LBRB, "Change Character"));
+            CommandHelpListAdd(new CommandHelp(a, "Change Equipment"));
+            CommandHelpListAdd(new CommandHelp(lbrb, "Change Character"));
             phase = Phase.SlotSelection;
             characterEquipmentWindow.Active = true;
             equipmentInfoWindow.Show();
@@ -227,7 +227,7 @@ namespace PrineFen
         void StartEquipmentSelection()
         {
             ClearHelp();
-            CommandHelpListAdd(new CommandHelp(Command.A, "Equip"));
+            CommandHelpListAdd(new CommandHelp(a, "Equip"));
             phase = Phase.EquipmentSelection;
             inventoryWindow.Active = true;
             characterEquipmentWindow.Active = false;

@@ -14,8 +14,6 @@ using ValsaRel;
 
 namespace PrineFen
 {
-    public enum TextEffect { Bordered, Shadowed, None }
-
     /// <summary>
     /// Base class for all elements of the user interface.
     /// </summary>
@@ -566,7 +564,7 @@ namespace PrineFen
             spriteBatch.DrawString( font, text, new Vector2( destRect.X, destRect.Y ), color, 0.0f, Vector2.Zero, new Vector2( Math.Min( scale, destRect.Width / sz.X ), scale ), SpriteEffects.None, z + 0.0000001f );
         }
 
-        protected void DrawText(SpriteBatch spriteBatch, SpriteFont font, string text, Rectangle destRect, Color color, Color borderColor, float z)
+        protected void DrawText(SpriteBatch spriteBatch, SpriteFont font, string text, Rectangle destRect, Color color, Color borderColor, float z = 0.1f)
         {
             DrawText(spriteBatch, font, text, destRect, color, borderColor, z, TextAlign.Left);
         }

@@ -284,6 +284,8 @@ namespace PrineFen
 
     class GameValues
     {
+        public enum Stat { MaxHP, MaxMP, Strenght, Intelligence, Accuracy, Dexterity, Vitality, Resist, Speed, WalkRange, Jump }
+
         public const int ATTACK_DELAY = 10;
         public const int DEFEND_DELAY = 8;
         public const int SKIP_DELAY = 8;
@@ -388,7 +390,7 @@ namespace PrineFen
             commandWindow.Active = true;
 
             ClearHelp();
-            CommandHelpListAdd(new CommandHelp(Command.A, "Select"));
+            CommandHelpListAdd(new CommandHelp(a, "Select"));
         }
 
         void UpdatePhaseCommand()
@@ -438,7 +440,7 @@ namespace PrineFen
             phase = Phase.Confirm;
             commandWindow.Active = false;
 
-            Overlay(ref DefaultOverlayZ);
+            Overlay(DefaultOverlayZ);
 
             confirmWindow.Show();
             confirmWindow.Active = true;
@@ -470,49 +472,49 @@ namespace PrineFen
         void LocalMatch()
         {
             SceneBattleSetupHost sceneBattleSetup = new SceneBattleSetupHost(Game, this);
-            ((Jalvelio)Game).OpenScene(this, ref sceneBattleSetup);
+            ((Jalvelio)Game).OpenScene(this, sceneBattleSetup);
         }
 
         void PartyManagement()
         {
             ScenePartySelection scenePartySelection = new ScenePartySelection(Game);
-                ((Jalvelio)Game).OpenScene(this, ref scenePartySelection);
+                ((Jalvelio)Game).OpenScene(this, scenePartySelection);
         }
 
         void MapEditor()
         {
             SceneMapEditor sceneMapEditor = new SceneMapEditor(Game);
-                ((Jalvelio)Game).OpenScene(this, ref sceneMapEditor);
+                ((Jalvelio)Game).OpenScene(this, sceneMapEditor);
         }
 
         void Help()
         {
             SceneHelp sceneHelp = new SceneHelp(Game);
-            ((Jalvelio)Game).OpenScene(this, ref sceneHelp);
+            ((Jalvelio)Game).OpenScene(this, sceneHelp);
         }
 
         void Settings()
         {
             SceneSettings sceneSettings = new SceneSettings(Game);
-            ((Jalvelio)Game).OpenScene(this, ref sceneSettings);
+            ((Jalvelio)Game).OpenScene(this, sceneSettings);
         }
 
         void Credits()
         {
             SceneCredits sceneCredits = new SceneCredits(Game);
-            ((Jalvelio)Game).OpenScene(this, ref sceneCredits);
+            ((Jalvelio)Game).OpenScene(this, sceneCredits);
         }
 
         void NewCampaign()
         {
             SceneCampaignSetup sceneCampaignSetup = new SceneCampaignSetup(Game);
-            ((Jalvelio)Game).OpenScene(this, ref sceneCampaignSetup);
+            ((Jalvelio)Game).OpenScene(this, sceneCampaignSetup);
         }
 
         void LoadCampaign()
         {
             SceneCampaignSavedataSelection sceneCampaignSavedataSelection = new SceneCampaignSavedataSelection(Game, SceneCampaignSavedataSelection.Mode.Load, null);
-            ((Jalvelio)Game).OpenScene(this, ref sceneCampaignSavedataSelection);
+            ((Jalvelio)Game).OpenScene(this, sceneCampaignSavedataSelection);
         }        
     }
 
@@ -576,7 +578,7 @@ namespace PrineFen
             phase = Phase.Selection;
 
             ResetHelp();
-            CommandHelpListAdd(new CommandHelp(Command.X, "Delete"));
+            CommandHelpListAdd(new CommandHelp(x, "Delete"));
 
             // Move cursor to current campaign
             if (mode == Mode.Save || mode == Mode.SaveAndExit)
@@ -616,7 +618,7 @@ namespace PrineFen
                             campaign = new Campaign(Game, campaignSelectionWindow.CampaignSavedata);
                             campaign.LoadContent(Game, Game.Content);
                             SceneCampaign sceneCampaign = new SceneCampaign(Game, campaign);
-                            ((Jalvelio)Game).SwitchScene(this, ref sceneCampaign);
+                            ((Jalvelio)Game).SwitchScene(this, sceneCampaign);
                         }
                         break;
                 }
@@ -627,7 +629,7 @@ namespace PrineFen
         {
             phase = Phase.DeleteConfirm;
 
-            Overlay(ref DefaultOverlayZ);
+            Overlay(DefaultOverlayZ);
 
             deleteCampaignConfirmWindow.Text = new List<string> { "Delete " + ((Jalvelio)Game).db.CampaignData().name + "?" };
             deleteCampaignConfirmWindow.Show();
@@ -729,9 +731,9 @@ namespace PrineFen
     /// </summary>
     public enum FormationSortMethod { Rank, Level, Class };
 
-    public enum StageState { Inactive, Active, Completed };
+    public enum StageState { Inactive, Active, Completed, Locked = Inactive };
 
-    public enum LocationState { Inactive, Active, Completed };
+    public enum LocationState { Inactive, Active, Completed, Disappear = Inactive, Preview = Completed };
 
     public enum PopupAnimationType { HPDamage, MPDamage, StateAdd, StateRemove, Miss, Dodged, Exp, Indicator, LevelUp, LevelUpEffect, Support, Counterattack, WeaponDamage, ArmorDamage, ShieldDamage, HelmetDamage, Equip, Cast }
 
@@ -767,14 +769,16 @@ namespace PrineFen
 
     public enum Command { Up, Left, Down, Right, DUp, DLeft, DDown, DRight, LTUp, LTLeft, LTDown, LTRight, A, B, X, Y, LT, RT, LB, RB, Up2, Left2, Down2, Right2, Start }
 
+    public enum Direction8 { Up, Down, Left, Right, UpLeft, UpRight, DownLeft, DownRight, Null, Random }
+
     public enum FadeDirection { In, Out }
 
     public enum BattleOptionsEnum { Mode, Characters, MatchDuration, RaiseTimeout, Placement }
     public enum GameOptionsEnum { EffectsVolume, MusicVolume, Names, SeeThrough }
 
-    public enum MapObjectType { Tile, Object, RangeIndicator, AreaIndicator, AreaIndicatorFront, SupportIndicator, Destructible, AnimationPivot, TilePreview, ObjectPreview, Cover }
+    public enum MapObjectType { Tile, Object, RangeIndicator, AreaIndicator, AreaIndicatorFront, SupportIndicator, Destructible, AnimationPivot, TilePreview, ObjectPreview, Cover, Terrain = Tile }
 
-    public enum BattleType { QuickMatch, Campaign }
+    public enum BattleType { QuickMatch, Campaign, RandomEncounter = QuickMatch }
 
     internal enum EquipAvailability { None, CanEquip, CannotEquip }
 }

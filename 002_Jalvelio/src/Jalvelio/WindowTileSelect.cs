@@ -39,7 +39,7 @@ namespace PrineFen
         }
         
         public WindowTileSelect(Game game, int x, int y, TilesetData tilesetData) :
-			base(game, x: x, y: y, width: 228, height: 456, columnWidth: size, rowHeight: size, ColumnCount: 3, LeftMargin: 0, TopMargin: 0)
+			base(game, x: x, y: y, width: 228, height: 456, columnWidth: size, rowHeight: size, columns: 3, rows: 0, headerHeight: 0)
         {
             this.tilesetData = tilesetData;
 

@@ -999,7 +999,7 @@ namespace PrineFen
             this.nextActionTime += (baseDelay + normalDelay);
         }
 
-        public Damage SkillEffect(Character user, SkillData skill, int targetsCount, Point userPosition, bool damageEstimation)
+        public Damage SkillEffect(Character user, SkillData skill, int targetsCount, Point userPosition, bool damageEstimation = false)
         {
             Damage damage = new Damage();
             int hitRate = skill.attackF > 0 ? (int)(skill.hitRate * user.HitRate / 100f) : skill.hitRate; //multiply hit rate by user's if it's a physical skill

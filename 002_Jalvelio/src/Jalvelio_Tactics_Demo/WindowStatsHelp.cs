@@ -9,6 +9,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using ValsaRel;
+using static PrineFen.GameValues;
 
 namespace PrineFen {
     class WindowStatsInfo : WindowSelectable {

@@ -3,7 +3,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
-using PrineFen.States;
 using Microsoft.Xna.Framework.Content;
 using ValsaRel;
 
@@ -17,7 +16,7 @@ namespace PrineFen
         private Vector2 size;
         private int value;
         private Character character;
-        private PrineFen.States.State state;
+        private State state;
         private Texture2D damageIcon;
         private int timeOffset;
         private int duration;
@@ -55,7 +54,7 @@ namespace PrineFen
         /// <param name="character">The character that these animations are regarding (for icons like counterattack, etc)</param>
         /// <param name="state">The actual state for buff/debuff effects</param>
         /// <param name="timeOffset">The delay in milliseconds after calling "start" in which the popup will actually show</param>
-        public PopupAnimation(Game game, PopupAnimationType type, int value, string text, Character character, State state, int timeOffset)
+        public PopupAnimation(Game game, PopupAnimationType type, int value, string text = "", Character character = null, State state = null, int timeOffset = 0)
             : base(game)
         {
             this.type = type;

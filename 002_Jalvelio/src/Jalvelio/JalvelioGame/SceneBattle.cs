@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
@@ -3491,7 +3492,7 @@ namespace PrineFen
 													foreach (Character target in actionTargets)
 													{
 														Damage damageAct = target.AttackEffect(
-															sequence.actionPerformer, sequence.actionPerformer.MapPosition);
+															sequence.actionPerformer, sequence.actionPerformer.MapPosition, false);
 														sequence.lastAttackHit |= !(damageAct.miss || damageAct.dodged);
 														if (damageAct.miss || damageAct.dodged)
 														{
@@ -3934,7 +3935,7 @@ namespace PrineFen
 				Weapon weapon = new Weapon(((Jalvelio)Game).db.WeaponData(weaponId), Game);
 				weapon.health = weaponHealth;
 				if (Party.IsLocal(activeBattler.party.partyControl)) activeBattler.party.inventory.RemoveLike(weapon);
-				EquipmentItem replaced = activeBattler.Equip(weapon);
+				EquipmentItem replaced = activeBattler.Equip(weapon, -1);
 				if (Party.IsLocal(activeBattler.party.partyControl) && replaced != null) activeBattler.party.inventory.Add(replaced);
 			}
 		}

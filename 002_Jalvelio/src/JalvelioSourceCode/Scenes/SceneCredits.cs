@@ -44,7 +44,7 @@ namespace PrineFen
             Windows.Add(creditsWindow);
 
             ClearHelp();
-            CommandHelpListAdd(new CommandHelp(Command.B, "Back"));
+            CommandHelpListAdd(new CommandHelp(b, "Back"));
         }
 
         public override void Update(GameTime gameTime)

@@ -113,6 +113,7 @@ namespace PrineFen
             gameOptions = new GameOptions(true);
             db.customMaps = new List<Map>();
             allParties = new List<Party>();
+            maps = new List<GameMap>();
         }
 
 
@@ -272,7 +273,7 @@ namespace PrineFen
 				activeScene.Show();
 			}
 
-			if ( activeScene.state == SceneState.NoAction ) {
+			if ( activeScene.state == SceneState.Hidden ) {
                 // If an opening scene is queued,
 				if ( openingScene != null ) {
 					activeScene.Visible = false;

@@ -9,8 +9,18 @@ namespace ValsaRel
 	        Town,
 	        City,
 	        Castle,
-            Mountain
+            Mountain,
+            Dungeon
        }
+
+    public enum SkillCategory
+    {
+        None,
+        Simple,
+        Active,
+        Attack,
+        All
+    }
 
     public enum EventType
     {
@@ -34,6 +44,23 @@ namespace ValsaRel
         ScriptedCharacterMove,
         ExperienceGive,
         SpawnInvokeMonster,
+        Surrender,
+        Animation,
+        BattleText,
+        Attack,
+        Drain,
+        Popup,
+        DrainPopup,
+        Pose,
+        Projectile,
+        CameraFocus,
+        Movement,
+        Shake,
+        DestructibleCreation,
+        Equip,
+        StageMessage,
+        StageMessageRemove,
+        ExecuteDamage,
     }
 
     public enum EventTarget
@@ -43,7 +70,10 @@ namespace ValsaRel
         RandomTarget,
         Pivot,
         None,
-        Character
+        Character,
+        Targets,
+        Performer,
+        Area
     }
 
     public enum EventPose
@@ -53,26 +83,35 @@ namespace ValsaRel
         Skill,
         Idle,
         Walk,
-        Jump
+        Jump,
+        Turn,
+        Hold,
+        Crouch,
+        Weapon,
+        Fall,
+        Rise
     }
 
     public enum EventCameraMode
     {
         Target,
+        Yes,
     }
 
 
     public enum EventSoundCondition
     {
         None,
-        Hit
+        Hit,
+        AttackHits
     }
 
     public enum EventCharacterIdentification
     {
         None,
         Ally,
-        Enemy
+        Enemy,
+        Player
     }
 
     public enum EventCondition
@@ -80,7 +119,9 @@ namespace ValsaRel
         None,
         IsAlive,
         NoActionOnMap,
-        Trigger
+        Trigger,
+        SequencesFinished,
+        WindowsAcknowledged
     }
 
     public enum Direction
@@ -88,7 +129,8 @@ namespace ValsaRel
         Left,
         Down,
         Right,
-        Up
+        Up,
+        North = Up
     }
 
     public enum AttackDirection
@@ -133,10 +175,18 @@ namespace ValsaRel
         Accessory,
         NoProtection,
         AllProtections,
+        WEAPON = Weapon,
+        Protection = Accessory,
     }
 
     public enum WeaponCategory
     {
+        Melee,
+        Short,
+        Medium,
+        Long,
+        UltraLong,
+        Indirect,
         Sword,
         Ax,
         Spear,
@@ -149,13 +199,25 @@ namespace ValsaRel
         Staff,
         Thrown,
         Shield,
-        Claw
+        Claw,
+        Straight,
+        Fig,
+        Katana,
+        Gun,
+        Throw,
+        Miscellaneous,
+        All,
+        Any = All,
+        None = All
     }
 
     public enum AreaType
     {
         Range,
         Rotational,
+        Line = Range,
+        Map = Rotational,
+        Tiles = Rotational,
     }
 
     public enum ExperienceType
@@ -176,5 +238,7 @@ namespace ValsaRel
         User,
         Everyone,
         Empty,
+        AllyDeath = AllyHP0,
+        Self = User,
     }
 }

@@ -112,7 +112,7 @@ namespace PrineFen
 				int index	= 0;
 				foreach ( ElementData elementData in (Game as Jalvelio).db.elements ) {
 					elemAlignmentFrame	= new Rectangle( detailsFrameRect.X + 12 + (index % 3) * 24,	detailsFrameRect.Y + 12 + (index / 3) * 24, 24, 24 );
-					Color color	= Array.IndexOf( (equipmentItemData as WeaponData).elements, elementData.element ) > -1 ? Color.White : Window.disabledColor128;
+					Color color	= Array.IndexOf( (equipmentItemData as WeaponData).elements, elementData.element ) > -1 ? Color.White : disabledColor128;
 					spriteBatch.Draw( elementData.icon, elemAlignmentFrame, elementData.icon.Bounds, color, 0.0f, Vector2.Zero, SpriteEffects.None, 0.1f );
 					index++;
 				}
@@ -122,7 +122,7 @@ namespace PrineFen
 				index	= 0;
 				foreach ( StateData state in (Game as Jalvelio).db.states ) {
 					statusChangeFrame	= new Rectangle( elementFrameRect.X + 12 + (index % 4) * 48,	elementFrameRect.Y + 12 + (index / 4) * 24, 24, 24 );
-					Color	color	= (equipmentItemData as WeaponData).StateChangeFill( state.id ) > 0 ? Color.White : Window.disabledColor128;
+					Color	color	= (equipmentItemData as WeaponData).StateChangeFill( state.id ) > 0 ? Color.White : disabledColor128;
 					spriteBatch.Draw( state.icon, statusChangeFrame, state.icon.Bounds, color, 0.0f, Vector2.Zero, SpriteEffects.None, 0.1f );
 					statusChangeFrame	= new Rectangle( elementFrameRect.X + 36 + (index % 4) * 48,	elementFrameRect.Y + 12 + (index / 4) * 24, 20, 24 );
 					if ( (equipmentItemData as WeaponData).StateChangeFill( state.id ) > 0 )
@@ -133,19 +133,19 @@ namespace PrineFen
 				Rectangle attackLabel		= new Rectangle(   0,	46, 120,  14);
 				DrawText( spriteBatch, systemFont, "Attack", attackLabel, systemColor, Window.textBorderColor, 0.1f );
 				Rectangle atkLabel			= new Rectangle(  12,	62,  48,  18);
-				DrawText( spriteBatch, systemFont, "ATK", atkLabel, systemColor, Window.systemBorderColor, 0.1f );	
+				DrawText( spriteBatch, systemFont, "ATK", atkLabel, systemColor, systemBorderColor, 0.1f );	
 				Rectangle atkValue			= new Rectangle(  60,	60,  96,  24);
 				sb.Length = 0;
 				sb.AppendNumber( (equipmentItemData as WeaponData).attack	);
 				DrawText( spriteBatch, numbersFont, sb.ToString(), atkValue, Window.textColor, Window.textBorderColor, 0.1f, TextAlign.Right );
 				Rectangle rangeLabel		= new Rectangle(  12,	86,  48,  18);
-				DrawText( spriteBatch, systemFont, "Range", rangeLabel, systemColor, Window.systemBorderColor, 0.1f );	
+				DrawText( spriteBatch, systemFont, "Range", rangeLabel, systemColor, systemBorderColor, 0.1f );	
 				Rectangle rangeValue		= new Rectangle(  60,	84,  96,  24);
 				sb.Length = 0;
 				sb.AppendNumber( (equipmentItemData as WeaponData).maxRange	);
 				DrawText( spriteBatch, numbersFont, sb.ToString(), rangeValue, Window.textColor, Window.textBorderColor, 0.1f, TextAlign.Right );
 				Rectangle heightLabel		= new Rectangle(  12,	110,  48,  18);
-				DrawText( spriteBatch, systemFont, "Height", heightLabel, systemColor, Window.systemBorderColor, 0.1f );	
+				DrawText( spriteBatch, systemFont, "Height", heightLabel, systemColor, systemBorderColor, 0.1f );	
 				Rectangle heightValue		= new Rectangle(  60, 	108,  96,  24);
 				sb.Length = 0;
 				sb.Append( '+' );
@@ -162,21 +162,21 @@ namespace PrineFen
 				Rectangle mdefValue			= new Rectangle(  72,	84,  36,  24);
 				Rectangle evaLabel			= new Rectangle(  12, 	110,  60,  18);
 				Rectangle evaValue			= new Rectangle(  72,	108,  36,  24);
-				Color pdefColor	= (equipmentItemData as ProtectionData).pdef == 0 ? Window.disabledColor128 : Window.systemColor;
-				DrawText( spriteBatch, systemFont, "P-DEF", pdefLabel, pdefColor, Window.systemBorderColor, 0.1f );	
-				Color pdefValueColor	= (equipmentItemData as ProtectionData).pdef == 0 ? Window.disabledColor128 : Window.textColor;
+				Color pdefColor	= (equipmentItemData as ProtectionData).pdef == 0 ? disabledColor128 : systemColor;
+				DrawText( spriteBatch, systemFont, "P-DEF", pdefLabel, pdefColor, systemBorderColor, 0.1f );	
+				Color pdefValueColor	= (equipmentItemData as ProtectionData).pdef == 0 ? disabledColor128 : Window.textColor;
 				sb.Length = 0;
 				sb.AppendNumber( ( equipmentItemData as ProtectionData ).pdef );
 				DrawText( spriteBatch, numbersFont, sb.ToString(), pdefValue, pdefValueColor, Window.textBorderColor, 0.1f, TextAlign.Right );
-				Color mdefColor	= (equipmentItemData as ProtectionData).mdef == 0 ? Window.disabledColor128 : Window.systemColor;
-				DrawText( spriteBatch, systemFont, "M-DEF", mdefLabel, mdefColor, Window.systemBorderColor, 0.1f );	
-				Color mdefValueColor	= (equipmentItemData as ProtectionData).mdef == 0 ? Window.disabledColor128 : Window.textColor;
+				Color mdefColor	= (equipmentItemData as ProtectionData).mdef == 0 ? disabledColor128 : systemColor;
+				DrawText( spriteBatch, systemFont, "M-DEF", mdefLabel, mdefColor, systemBorderColor, 0.1f );	
+				Color mdefValueColor	= (equipmentItemData as ProtectionData).mdef == 0 ? disabledColor128 : Window.textColor;
 				sb.Length = 0;
 				sb.AppendNumber( ( equipmentItemData as ProtectionData ).mdef );
 				DrawText( spriteBatch, numbersFont, sb.ToString(), mdefValue, mdefValueColor, Window.textBorderColor, 0.1f, TextAlign.Right );
-				Color evaColor	= (equipmentItemData as ProtectionData).eva == 0 ? Window.disabledColor128 : Window.systemColor;
-				DrawText( spriteBatch, systemFont, "EVA", evaLabel, evaColor, Window.systemBorderColor, 0.1f );	
-				Color evaValueColor	= (equipmentItemData as ProtectionData).eva == 0 ? Window.disabledColor128 : Window.textColor;
+				Color evaColor	= (equipmentItemData as ProtectionData).eva == 0 ? disabledColor128 : systemColor;
+				DrawText( spriteBatch, systemFont, "EVA", evaLabel, evaColor, systemBorderColor, 0.1f );	
+				Color evaValueColor	= (equipmentItemData as ProtectionData).eva == 0 ? disabledColor128 : Window.textColor;
 				sb.Length = 0;
 				sb.AppendNumber( ( equipmentItemData as ProtectionData ).eva );
 				DrawText( spriteBatch, numbersFont, sb.ToString(), evaValue, evaValueColor, Window.textBorderColor, 0.1f, TextAlign.Right );
@@ -185,7 +185,7 @@ namespace PrineFen
 				int index	= 0;
 				foreach ( ElementData elementData in (Game as Jalvelio).db.elements ) {
 					elemAlignmentFrame	= new Rectangle( protectionDefenseFrameRect.X + 12 + (index % 3) * 48,	protectionDefenseFrameRect.Y + 12 + (index / 3) * 24, 24, 24 );
-					Color color	= (equipmentItemData as ProtectionData).ElementalDamageFactor( elementData.element ) != 100 ? Color.White : Window.disabledColor128;
+					Color color	= (equipmentItemData as ProtectionData).ElementalDamageFactor( elementData.element ) != 100 ? Color.White : disabledColor128;
 					spriteBatch.Draw( elementData.icon, elemAlignmentFrame, elementData.icon.Bounds, color, 0.0f, Vector2.Zero, SpriteEffects.None, 0.1f );
 					elemAlignmentFrame	= new Rectangle( protectionDefenseFrameRect.X + 12 + (index % 3) * 48 + 24,	protectionDefenseFrameRect.Y + 12 + (index / 3) * 24, 20, 24 );
 					if ( (equipmentItemData as ProtectionData).ElementalDamageFactor( elementData.element ) != 100 ) {
@@ -211,7 +211,7 @@ namespace PrineFen
 					int y	= bonusContentsY + ( index / 4) * 24;
 					Rectangle resistFrameRect	= new Rectangle( x, y, 24, 24 );
 					Rectangle resistValueRect	= new Rectangle( x + 24, y, 20, 24 );
-					Color	color	= (equipmentItemData as ProtectionData).StateResistance( state.id ) != 0 ? Color.White : Window.disabledColor128;
+					Color	color	= (equipmentItemData as ProtectionData).StateResistance( state.id ) != 0 ? Color.White : disabledColor128;
 					spriteBatch.Draw( state.icon, resistFrameRect, state.icon.Bounds, color, 0.0f, Vector2.Zero, SpriteEffects.None, 0.1f );
 					if ( (equipmentItemData as ProtectionData).StateResistance( state.id ) != 0 )
 						spriteBatch.Draw( stateDefIcons[(equipmentItemData as ProtectionData).StateResistance( state.id )], resistValueRect, stateDefIcons[0].Bounds, Color.White, 0.0f, Vector2.Zero, SpriteEffects.None, 0.1f );
@@ -246,9 +246,9 @@ namespace PrineFen
 				for ( int i = 0; i < 11; i++ ) {
 					 parameterBonusesLabel		= new Rectangle( overallFrameRect.X + 12 + 96 * (i / 4), overallFrameRect.Y + 12 + 24 * (i % 4) + 2, 40,	18 );
 					 Rectangle parameterBonusesValue	= new Rectangle( parameterBonusesLabel.X + 40, overallFrameRect.Y + 12 + 24 * (i % 4) , 48,	24 );
-					 Color labelColor	= bonuses[i] == 0 ? Window.disabledColor128 : Window.systemColor;
-					 DrawText( spriteBatch, systemFont, GameValues.STAT_SHORT_NAMES[i], parameterBonusesLabel, labelColor, Window.systemBorderColor, 0.1f );
-					 Color color	= bonuses[i] == 0 ? Window.disabledColor128 : Window.textColor;
+					 Color labelColor	= bonuses[i] == 0 ? disabledColor128 : systemColor;
+					 DrawText( spriteBatch, systemFont, GameValues.STAT_SHORT_NAMES[i], parameterBonusesLabel, labelColor, systemBorderColor, 0.1f );
+					 Color color	= bonuses[i] == 0 ? disabledColor128 : Window.textColor;
 					sb.Length = 0;
 					sb.AppendNumber( bonuses[i] );
 					DrawText( spriteBatch, numbersFont, sb.ToString(), parameterBonusesValue, color, Window.textBorderColor, 0.1f, TextAlign.Right );

@@ -75,12 +75,12 @@ namespace PrineFen
             Color damageCurrentHPColor;
             Color damageCurrentMPColor;
             if (this.character.IsDead)
-                damageCurrentHPColor = Window.disabledColor128;
+                damageCurrentHPColor = disabledColor128;
             else
                 damageCurrentHPColor = Color.Orange;
             DrawText(spriteBatch, this.numbersFont, this.character.HP.ToString(), damageCurrentHPRect, damageCurrentHPColor, Window.textBorderColor, 0.1f);
             if (this.character.IsDead)
-                damageCurrentMPColor = Window.disabledColor128;
+                damageCurrentMPColor = disabledColor128;
             else
                 damageCurrentMPColor = Color.LightBlue;
             DrawText(spriteBatch, this.numbersFont, this.character.MP.ToString(), damageCurrentMPRect, damageCurrentMPColor, Window.textBorderColor, 0.1f);
@@ -92,7 +92,7 @@ namespace PrineFen
             }
             else
             {
-                Color damageNoHPColor = Window.disabledColor192;
+                Color damageNoHPColor = disabledColor192;
                 DrawText(spriteBatch, this.numbersFont, "0000", damageHPRect, damageNoHPColor, Window.textBorderColor, 0.1f, TextAlign.Right);
             }
             Color damageMPColor;
@@ -103,7 +103,7 @@ namespace PrineFen
             }
             else
             {
-                Color damageNoMPColor = Window.disabledColor192;
+                Color damageNoMPColor = disabledColor192;
                 DrawText(spriteBatch, this.numbersFont, "000", damageMPRect, damageNoMPColor, Window.textBorderColor, 0.1f, TextAlign.Right);
             }
 

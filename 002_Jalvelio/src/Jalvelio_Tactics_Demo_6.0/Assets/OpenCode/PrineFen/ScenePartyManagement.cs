@@ -78,7 +78,7 @@ namespace PrineFen
 
             characterStatusWindow = new WindowCharacterStatus (Game, 632, 144, false);
             characterStatusWindow.Initialize ();
-            characterStatusWindow.RefreshData(characterSelectWindow.Character);
+            characterStatusWindow.RefreshData(characterSelectWindow.Character, null, -1, null);
             Windows.Add (characterStatusWindow);
 
 
@@ -134,7 +134,7 @@ namespace PrineFen
 
         void RefreshCharacterStatus()
         {
-            characterStatusWindow.RefreshData (characterSelectWindow.Character);
+            characterStatusWindow.RefreshData (characterSelectWindow.Character, null, -1, null);
             equipmentWindow.Character = characterSelectWindow.Character;
             skillsWindow.Character = characterSelectWindow.Character;
         }
@@ -201,8 +201,8 @@ namespace PrineFen
             phase = Phase.CharacterSelection;
             characterSelectWindow.Active = true;
             ResetHelp ();
-            CommandHelpListAdd (new CommandHelp (Command.LT, Command.RT, "Switch Details"));
-            CommandHelpListAdd (new CommandHelp (Command.Y, "Change Name"));
+            CommandHelpListAdd (new CommandHelp (ltrt, "Switch Details"));
+            CommandHelpListAdd (new CommandHelp (y, "Change Name"));
         }
 
         void UpdatePhaseCharacterSelection()
@@ -277,9 +277,9 @@ namespace PrineFen
             keyboardWindow.Text = characterSelectWindow.Character.name;
             keyboardWindow.plainText = true;
             ClearHelp();
-            CommandHelpListAdd(new CommandHelp(Command.A, "Write/OK"));
-            CommandHelpListAdd(new CommandHelp(Command.B, "Cancel"));
-            CommandHelpListAdd(new CommandHelp(Command.Lb, Command.Rb, "Move Cursor"));
+            CommandHelpListAdd(new CommandHelp(a, "Write/OK"));
+            CommandHelpListAdd(new CommandHelp(b, "Cancel"));
+            CommandHelpListAdd(new CommandHelp(lbrb, "Move Cursor"));
             Overlay(DefaultOverlayZ);
         }
         void UpdatePhaseInputCharacterName(GameTime gameTime)
