@@ -70,7 +70,7 @@ class PadScript : GameComponent
             case "hold": steps.Dequeue(); pulses.Enqueue((s[1], true, n)); pulses.Enqueue((s[1], false, 8)); break;
             case "scene":
                 if (deadline == 0) deadline = frame + (s.Length > 2 ? n : 3000);
-                if (top == s[1]) { steps.Dequeue(); deadline = 0; }
+                if (top == s[1] && scenes[scenes.Count - 1].state == SceneState.Active) { steps.Dequeue(); deadline = 0; }
                 else if (frame > deadline) { Console.WriteLine("not reached: " + s[1]); Environment.ExitCode = 3; Game.Exit(); }
                 break;
             case "exit": steps.Dequeue(); Game.Exit(); break;
