@@ -22,7 +22,9 @@ static class Sdl
     [DllImport(Lib)] public static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
 }
 
-class PadScript : GameComponent
+// Steps advance once a Draw: one Draw a tick, and SDL reads the pad once a tick, so a press is
+// seen by the game even when a slow tick runs several Updates.
+class PadScript : DrawableGameComponent
 {
     static readonly string[] Buttons = { "A", "B", "X", "Y", "Back", "", "Start", "LS", "RS", "LB", "RB", "Up", "Down", "Left", "Right" };
     static readonly string[] Axes = { "LRight", "LDown", "RRight", "RDown", "LT", "RT", "LLeft", "LUp", "RLeft", "RUp" };
@@ -37,7 +39,7 @@ class PadScript : GameComponent
     {
         steps = new Queue<string[]>(script.Select(l => l.Split('#')[0].Split((char[])null, StringSplitOptions.RemoveEmptyEntries)).Where(w => w.Length > 0));
         pad = Sdl.SDL_JoystickOpen(Sdl.SDL_JoystickAttachVirtual(1, 6, 15, 0));
-        UpdateOrder = int.MinValue;
+        DrawOrder = int.MaxValue;
     }
 
     void Set(string button, bool down)
@@ -49,7 +51,7 @@ class PadScript : GameComponent
         throw new ArgumentException("unknown button " + button);
     }
 
-    public override void Update(GameTime gameTime)
+    public override void Draw(GameTime gameTime)
     {
         frame++;
         var scenes = (List<SceneBase>)typeof(Jalvelio).GetField("scenes", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Game);
@@ -87,6 +89,7 @@ static class Program
         using (Jalvelio game = new Jalvelio())
         {
             game.Content.RootDirectory = args[0];
+            game.IsFixedTimeStep = false;
             game.Components.Add(new PadScript(game, File.ReadAllLines(args[1])));
             game.Run();
         }

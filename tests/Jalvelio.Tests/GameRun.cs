@@ -27,7 +27,7 @@ namespace JalvelioTests
             {
                 var err = p.StandardError.ReadToEndAsync();
                 string output = p.StandardOutput.ReadToEnd();
-                if (!p.WaitForExit(15 * 60 * 1000)) { p.Kill(true); throw new TimeoutException(output); }
+                if (!p.WaitForExit(10 * 60 * 1000)) { p.Kill(true); throw new TimeoutException(output); }
                 return output + err.Result + "exit: " + p.ExitCode + "\n";
             }
         }
