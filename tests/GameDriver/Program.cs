@@ -67,7 +67,8 @@ class PadScript : DrawableGameComponent
             case "wait": steps.Dequeue(); waitUntil = frame + int.Parse(s[1]); break;
             case "press":
                 steps.Dequeue();
-                for (int i = 0; i < n; i++) { pulses.Enqueue((s[1], true, 6)); pulses.Enqueue((s[1], false, 8)); }
+                // Down for one tick only: held longer in slow ticks, Input's 150 ms auto-repeat moves again.
+                for (int i = 0; i < n; i++) { pulses.Enqueue((s[1], true, 1)); pulses.Enqueue((s[1], false, 8)); }
                 break;
             case "hold": steps.Dequeue(); pulses.Enqueue((s[1], true, n)); pulses.Enqueue((s[1], false, 8)); break;
             case "scene":

@@ -112,16 +112,16 @@ namespace PrineFen
             if (Math.Abs(a.X - b.X) >= Math.Abs(a.Y - b.Y))
             {
                 if (a.X >= b.X)
-                    return Direction.Up;
+                    return Direction.Left;
                 else
-                    return Direction.Down;
+                    return Direction.Right;
             }
             else
             {
                 if (a.Y >= b.Y)
-                    return Direction.Left;
+                    return Direction.Up;
                 else
-                    return Direction.Right;
+                    return Direction.Down;
             }
         }
 
@@ -205,13 +205,13 @@ namespace PrineFen
             switch (direction)
             {
                 case Direction.Up:
-                    return Direction8.Left;
-                case Direction.Right:
-                    return Direction8.Down;
-                case Direction.Down:
-                    return Direction8.Right;
-                case Direction.Left:
                     return Direction8.Up;
+                case Direction.Right:
+                    return Direction8.Right;
+                case Direction.Down:
+                    return Direction8.Down;
+                case Direction.Left:
+                    return Direction8.Left;
                 default:
                     return Direction8.Null;
             }

@@ -525,7 +525,7 @@ namespace PrineFen
 
 							// Check this spot is valid
 							Point tileLocation = new Point(x, y);
-							if (map.IsPositionWalkable(tileLocation))
+							if (map.IsPositionWalkable(tileLocation) && !positions.Contains(tileLocation))
 							{
 								character.MapPositionVector = new Vector2(x, y);
 								tileSelected = true;
@@ -1255,6 +1255,8 @@ namespace PrineFen
 						}
 					}
 				}
+				else
+					path.Add(activeBattler.MapPosition);
 			}
 
 			Direction orientation = GetGuardDirection(path[path.Count - 1]);

@@ -60,7 +60,7 @@ namespace ValsaRel
         Equip,
         StageMessage,
         StageMessageRemove,
-        ExecuteDamage,
+        ExecuteDamage = Popup,
     }
 
     public enum EventTarget
