@@ -2,7 +2,7 @@
 // virtual Xbox pad (SDL's virtual joystick) and prints each scene change, so that a test can run a
 // job in a child process (one MonoGame Game per process) and assert on what it printed and saved.
 //   GameDriver CONTENT_DIR SCRIPT [--full-version]
-// Script steps, one a line: wait N | press BUTTON [N] | hold BUTTON N | scene NAME [N] | exit
+// Script steps, one a line: wait N | press BUTTON [N] | hold BUTTON N | scene NAME [N [BUTTON]] | exit
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,7 +33,7 @@ class PadScript : DrawableGameComponent
     readonly Queue<(string button, bool down, int frames)> pulses = new Queue<(string, bool, int)>();
     IntPtr pad;
     int frame, waitUntil, deadline;
-    string lastScene = "";
+    string lastScene = "", lastStanding = "";
 
     public PadScript(Game game, IEnumerable<string> script) : base(game)
     {
@@ -57,6 +57,12 @@ class PadScript : DrawableGameComponent
         var scenes = (List<SceneBase>)typeof(Jalvelio).GetField("scenes", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Game);
         string top = scenes != null && scenes.Count > 0 ? scenes[scenes.Count - 1].GetType().Name : "";
         if (top != lastScene) { Console.WriteLine("scene: " + top); lastScene = top; }
+        // During a battle's turns: the living members of each alliance, printed when they change.
+        if (scenes != null && scenes.Count > 0 && scenes[scenes.Count - 1] is SceneBattle battle && battle.activeBattler != null)
+        {
+            string standing = "standing:" + string.Concat(battle.alliances.Select(a => " " + a.id + "=" + a.parties.Sum(p => p.characters.Count(c => c.IsAlive))));
+            if (standing != lastStanding) { Console.WriteLine(standing); lastStanding = standing; }
+        }
         if (frame < waitUntil) return;
         if (pulses.Count > 0) { var p = pulses.Dequeue(); Set(p.button, p.down); waitUntil = frame + p.frames; return; }
         if (steps.Count == 0) { Game.Exit(); return; }
@@ -75,6 +81,7 @@ class PadScript : DrawableGameComponent
                 if (deadline == 0) deadline = frame + (s.Length > 2 ? n : 3000);
                 if (top == s[1] && scenes[scenes.Count - 1].state == SceneState.Active) { steps.Dequeue(); deadline = 0; }
                 else if (frame > deadline) { Console.WriteLine("not reached: " + s[1]); Environment.ExitCode = 3; Game.Exit(); }
+                else if (s.Length > 3 && top != s[1]) { pulses.Enqueue((s[3], true, 1)); pulses.Enqueue((s[3], false, 30)); }   // scene NAME N BUTTON: press BUTTON meanwhile
                 break;
             case "exit": steps.Dequeue(); Game.Exit(); break;
             default: throw new ArgumentException("unknown step " + s[0]);

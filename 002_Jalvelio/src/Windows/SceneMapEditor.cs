@@ -474,6 +474,10 @@ namespace PrineFen
             {
                 currentMapId = Math.Max(currentMapId, map.id + 1);
             }
+            mapData = new Map() { id = currentMapId, name = mapData.name, tilesetId = mapData.tilesetId, width = mapData.width, height = mapData.height, maptiles = mapData.maptiles };
+            ((Jalvelio)Game).db.customMaps.Add(mapData);
+            mapSelectWindow.Maps = ((Jalvelio)Game).db.customMaps;
+            mapSelectWindow.Index = ((Jalvelio)Game).db.customMaps.Count - 1;
             currentTileset = ((Jalvelio)Game).db.TilesetData(mapData.tilesetId);
             gameMap = new GameMap(Game, mapData, currentTileset, spriteBatch);
             gameMap.Initialize();

@@ -1,0 +1,226 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using IsoMapEditor.Classes;
+using Microsoft.Xna.Framework;
+using PrineFen;
+using ValsaRel;
+using Xunit;
+
+namespace JalvelioTests
+{
+    // Quick Battle from the main menu: two parties, both left to the AI, one character each,
+    // on the first built-in map; the battle plays by itself, A on its results goes back to the setup.
+    public class QuickBattleJobTests
+    {
+        const string TwoAiTeams = @"
+scene SceneTitle
+wait 150
+press Start
+scene SceneMainMenu
+wait 60
+press Down 2
+press A
+scene SceneBattleSetupHost
+wait 60
+press B            # the setup's help opens at the first visit
+wait 20
+press Down 2       # Options: Characters 4 -> 1 (before the parties are added: it picks their members)
+press A
+wait 10
+press Down
+press Left 3
+press A
+wait 10
+press Up           # Map: the first built-in map
+press A
+wait 10
+press Down
+press A
+wait 10
+press Up           # Teams
+press A
+wait 10
+press A            # slot 1 (alliance 0): pick a party
+wait 10
+press A
+wait 10
+press Up           # controller: AI
+wait 10
+press Right        # slot 2 (alliance 1)
+wait 10
+press A
+wait 10
+press A
+wait 10
+press Up
+wait 10
+press B
+wait 10
+press Down 3       # Start
+press A
+scene SceneBattle
+scene SceneBattleSetupHost 40000 A
+wait 100
+exit
+";
+
+        [Fact]
+        public void TwoAiTeamsFightToTheEndAndTheResultsLeadBackToTheSetup()
+        {
+            var run = new GameRun();
+            string output = run.Play(TwoAiTeams);
+            Assert.DoesNotContain("not reached", output);
+            Assert.Matches(new Regex(@"scene: SceneBattleSetupHost\s+(.*\n)*scene: SceneBattle\s+(.*\n)*scene: SceneBattleSetupHost"), output);
+
+            // the last count of living members during the turns: only the winner's alliance has any
+            var standing = Regex.Matches(output, @"standing: 0=(\d+) 1=(\d+)").Cast<Match>().ToList();
+            Assert.NotEmpty(standing);
+            Assert.Equal("standing: 0=1 1=1", standing[0].Value);
+            var last = standing.Last();
+            Assert.Equal(1, (last.Groups[1].Value == "0" ? 1 : 0) + (last.Groups[2].Value == "0" ? 1 : 0));
+
+            // the battle's experience is kept and saved
+            string parties = run.Read("parties.xml");
+            Assert.Matches(new Regex(@"<exp>[1-9]\d*</exp>", RegexOptions.IgnoreCase), parties);
+        }
+    }
+
+    // The rules the battle rests on, on characters of the game's own database.
+    [Collection("Game")]
+    public class QuickBattleRulesTests
+    {
+        readonly GameFixture fixture;
+        public QuickBattleRulesTests(GameFixture fixture) { this.fixture = fixture; }
+
+        Database Db { get { return fixture.Game.db; } }
+
+        Character Recruit(int classId, int seed)
+        {
+            return Db.GenerateRecruit(new HTRandom(seed), 800 + seed, classId, 1, 0);
+        }
+
+        // attacker (alliance 0) at (0,0), target (alliance 1) at (1,0), on an open 3x1 map of a battle scene
+        void Battle(Character attacker, Character target)
+        {
+            var alliances = new List<Alliance>();
+            foreach (var c in new[] { attacker, target })
+            {
+                var party = new Party(new HTRandom(1), fixture.Game);
+                party.AddCharacter(c);
+                var alliance = new Alliance { id = alliances.Count };
+                alliance.AddParty(party);
+                alliances.Add(alliance);
+            }
+            int seed = 0;
+            var options = new BattleOptions(fixture.Game, Db.project.maps[1].id);
+            var scene = new SceneBattle(fixture.Game, null, alliances, options, false, ref seed);
+            var tileset = new TilesetData { id = 0, name = "test", tiles = new List<TileData>
+                { new TileData { id = 0, filename = "ground.png", frames = 1, orientations = 1, passable = true, width = 1, height = 1 } } };
+            var mapData = new IsoMapEditor.Classes.Map { id = 1, tilesetId = 0, width = 3, height = 1,
+                maptiles = Enumerable.Range(0, 3).Select(x => new MapTile(x, 0) { TeamId = -1 }).ToArray() };
+            var map = new GameMap(fixture.Game, mapData, tileset, null) { scene = scene };
+            attacker.BattleInit(scene.rng, options);
+            target.BattleInit(scene.rng, options);
+            attacker.MapPositionVector = new Vector2(0, 0);
+            target.MapPositionVector = new Vector2(1, 0);
+            attacker.Turn(Direction.Right);
+            target.Turn(Direction.Left);    // face to face
+            map.AddCharacter(attacker);
+            map.AddCharacter(target);
+        }
+
+        [Fact]
+        public void AttackDamageIsWeaponPlusStatsTimesElementMinusDefenceAndLessWhenGuarding()
+        {
+            var monk = Recruit(7, 1);    // Cestus: a Fig weapon, power = strength + the weapon's attack
+            var fighter = Recruit(0, 2);
+            Battle(monk, fighter);
+
+            Assert.Equal(WeaponCategory.Fig, monk.Weapon.Category);
+            Assert.Equal(monk.Strength + monk.Weapon.Attack, monk.Power);
+            Assert.Empty(monk.Weapon.Elements);
+            int expected = Math.Max(0, monk.Power - fighter.PDef - fighter.Vitality);
+            Assert.True(expected > 0);
+
+            Damage damage = fighter.AttackEffect(monk, monk.MapPosition, true);
+            Assert.Equal(expected, damage.HpDamage);
+            Assert.False(damage.miss || damage.dodged);
+            Assert.True(damage.counterattack);    // face to face, in range
+
+            fighter.SetActionGuard(new List<Point>(), Direction.Left);
+            damage = fighter.AttackEffect(monk, monk.MapPosition, true);
+            Assert.Equal((int)(expected * 0.75), damage.HpDamage);
+            Assert.False(damage.counterattack);
+        }
+
+        [Fact]
+        public void AnAttackCanMissOrBeEvadedAndThenDoesNoDamage()
+        {
+            var monk = Recruit(7, 3);
+            var ninja = Recruit(6, 4);
+            Battle(monk, ninja);
+            // a cursed attacker hits less often (Curse: hit rate x 0.75)
+            SkillData curse = Db.SkillData(18);
+            for (int i = 0; i < 20 && !monk.battleStatus.IsStateActive(curse.plusStateSet[0].id); i++)
+            {
+                Damage d = monk.SkillEffect(ninja, curse, 1, ninja.MapPosition, true);
+                monk.DetermineDamage(d);
+                monk.ApplyDamage(d);
+            }
+            Assert.True(monk.battleStatus.IsStateActive(curse.plusStateSet[0].id));
+
+            var results = Enumerable.Range(0, 300).Select(i => ninja.AttackEffect(monk, monk.MapPosition, false)).ToList();
+            Assert.InRange(results[0].chance, 1, 99);
+            var failed = results.Where(d => d.miss || d.dodged).ToList();
+            Assert.NotEmpty(failed);
+            Assert.All(failed, d => Assert.Equal(0, d.HpDamage));
+            Assert.Contains(results, d => !d.miss && !d.dodged && d.HpDamage > 0);
+        }
+
+        [Fact]
+        public void AStateAddedByASkillIsCuredByAnother()
+        {
+            var monk = Recruit(7, 5);
+            var cleric = Recruit(4, 6);
+            Battle(monk, cleric);
+            SkillData rage = Db.SkillData(17), cure = Db.SkillData(12);
+            int berserk = rage.plusStateSet[0].id;
+
+            Damage damage = monk.SkillEffect(monk, rage, 1, monk.MapPosition, true);
+            monk.DetermineDamage(damage);
+            monk.ApplyDamage(damage);
+            Assert.True(monk.battleStatus.IsStateActive(berserk));
+
+            damage = monk.SkillEffect(cleric, cure, 1, cleric.MapPosition, true);
+            Assert.Contains(damage.curedStates, s => s.id == berserk);
+            monk.DetermineDamage(damage);
+            monk.ApplyDamage(damage);
+            Assert.False(monk.battleStatus.IsStateActive(berserk));
+        }
+
+        [Fact]
+        public void TheSetupRefusesToStartWithASingleAlliance()
+        {
+            Type hostType = typeof(Jalvelio).Assembly.GetType("PrineFen.SceneBattleSetupHost");
+            var host = (SceneBase)Activator.CreateInstance(hostType, fixture.Game, null);
+            host.Initialize();
+            MethodInfo canStart = hostType.GetMethod("CanBattleStart", BindingFlags.Instance | BindingFlags.NonPublic);
+            var slots = (PartyBattleInfo[])hostType.GetField("partySlots").GetValue(host);
+            for (int i = 0; i < 2; i++)
+            {
+                var party = new Party(new HTRandom(i), fixture.Game);
+                party.AddCharacter(Recruit(0, 10 + i));
+                party.characters[0].selectedForBattle = true;
+                slots[i].party = party;
+            }
+
+            slots[1].allianceId = slots[0].allianceId;
+            Assert.False((bool)canStart.Invoke(host, null));
+            slots[1].allianceId = (slots[0].allianceId + 1) % 4;
+            Assert.True((bool)canStart.Invoke(host, null));
+        }
+    }
+}
