@@ -156,5 +156,22 @@ hold B 1
             var weapon = new Weapon(fixture.Game.db.WeaponData(weaponId), fixture.Game);
             Assert.Equal(allowed, character.CanEquip(weapon));
         }
+
+        // The skills shop's check and purchase (SceneSkillsShop, no campaign: no Group UP), and the
+        // learned skill kept in the party's save data.
+        [Theory]
+        [InlineData(12, 10, true)]   // Cure, 10 UP
+        [InlineData(6, 10, false)]   // Raise, 40 UP: short
+        public void ASkillIsLearnedPayingUpAndSavedOrRefusedWhenShort(int skillId, int up, bool learned)
+        {
+            var data = new CharacterSavedata { name = "T", classId = 0, level = 1, up = up, skills = new List<int>(), equipmentItemSavedataList = new List<EquipmentItemSavedata>() };
+            var character = new Character(fixture.Game, data);
+            SkillData skill = fixture.Game.db.SkillData(skillId);
+            Assert.Equal(learned, character.CanBuySkill(skill, 0));
+            if (!learned) return;
+            Assert.Equal(0, character.LearnSkill(skill));
+            Assert.Equal(up - skill.upCost, character.up);
+            Assert.Equal(new List<int> { skillId }, new CharacterSavedata(character).skills);
+        }
     }
 }

@@ -53,7 +53,7 @@ namespace PrineFen
             rank = character.rank;
             level = character.level;
             //skills
-            skills = new List<int>(character.SkillIds(SkillCategory.None));
+            skills = new List<int>(character.SkillIds(SkillCategory.All));
             //equipment
             equipmentItemSavedataList = new List<EquipmentItemSavedata>();
             if (character.Weapon.id > 0)
