@@ -2,7 +2,8 @@
 // virtual Xbox pad (SDL's virtual joystick) and prints each scene change, so that a test can run a
 // job in a child process (one MonoGame Game per process) and assert on what it printed and saved.
 //   GameDriver CONTENT_DIR SCRIPT [--full-version]
-// Script steps, one a line: wait N | press BUTTON [N] | hold BUTTON N | scene NAME [N [BUTTON]] | exit
+// Script steps, one a line: wait N | press BUTTON [N] | hold BUTTON N | scene NAME [N [BUTTON]] | turn [N [BUTTON]] | exit
+// (turn: waits until a battler on a pad is choosing its command)
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -67,7 +68,7 @@ class PadScript : DrawableGameComponent
         if (pulses.Count > 0) { var p = pulses.Dequeue(); Set(p.button, p.down); waitUntil = frame + p.frames; return; }
         if (steps.Count == 0) { Game.Exit(); return; }
         string[] s = steps.Peek();
-        int n = s.Length > 2 ? int.Parse(s[2]) : 1;
+        int n = s.Length > 2 && int.TryParse(s[2], out int v) ? v : 1;
         switch (s[0])
         {
             case "wait": steps.Dequeue(); waitUntil = frame + int.Parse(s[1]); break;
@@ -82,6 +83,13 @@ class PadScript : DrawableGameComponent
                 if (top == s[1] && scenes[scenes.Count - 1].state == SceneState.Active) { steps.Dequeue(); deadline = 0; }
                 else if (frame > deadline) { Console.WriteLine("not reached: " + s[1]); Environment.ExitCode = 3; Game.Exit(); }
                 else if (s.Length > 3 && top != s[1]) { pulses.Enqueue((s[3], true, 1)); pulses.Enqueue((s[3], false, 30)); }   // scene NAME N BUTTON: press BUTTON meanwhile
+                break;
+            case "turn":
+                if (deadline == 0) deadline = frame + (s.Length > 1 ? int.Parse(s[1]) : 3000);
+                if (scenes[scenes.Count - 1] is SceneBattle b && b.activeBattler != null && b.activeBattler.party.partyControl != PartyControl.AI
+                    && typeof(SceneBattle).GetField("subPhase", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(b).ToString() == "CommandSelection") { steps.Dequeue(); deadline = 0; }
+                else if (frame > deadline) { Console.WriteLine("not reached: turn"); Environment.ExitCode = 3; Game.Exit(); }
+                else if (s.Length > 2) { pulses.Enqueue((s[2], true, 1)); pulses.Enqueue((s[2], false, 30)); }
                 break;
             case "exit": steps.Dequeue(); Game.Exit(); break;
             default: throw new ArgumentException("unknown step " + s[0]);

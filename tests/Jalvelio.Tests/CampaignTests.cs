@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Text.RegularExpressions;
 using PrineFen;
 using ValsaRel;
 using Xunit;
@@ -37,6 +39,103 @@ namespace JalvelioTests
         {
             var campaign = NewCampaign(difficulty);
             Assert.Equal(probability, campaign.AmbushProbability(campaign.GetLocationById(2)));
+        }
+    }
+
+    public class CampaignTests
+    {
+        // New Campaign: easy, hire the first recruit, Y; B closes the first visit's help; Map, the
+        // pointer held up to the Old Mine, A starts its battle; on the party's turn (stage messages
+        // acknowledged meanwhile) LB, Left: Quit, A, Left: Yes, A surrenders; A leaves the results;
+        // Save (Down from Map) into the first slot.
+        const string SurrenderAndSave = @"
+scene SceneTitle
+wait 150
+press Start
+scene SceneMainMenu
+wait 60
+press A
+scene SceneCampaignSetup
+wait 30
+press A
+wait 10
+press A
+wait 10
+press Y
+scene SceneCampaign
+wait 60
+press B
+wait 20
+press Down 2
+press A
+wait 10
+hold Up 300
+press A
+scene SceneBattle
+turn 30000 A
+press LB
+wait 10
+press Left
+press A
+wait 10
+press Left
+press A
+scene SceneCampaign 30000 A
+wait 60
+press Down
+press A
+scene SceneCampaignSavedataSelection
+wait 30
+press A
+scene SceneCampaign
+wait 30
+exit
+";
+        // Load Campaign, the first slot; then Save puts the cursor on its slot and saves it again.
+        const string LoadAndSaveAgain = @"
+scene SceneTitle
+wait 150
+press Start
+scene SceneMainMenu
+wait 60
+press Down
+press A
+scene SceneCampaignSavedataSelection
+wait 30
+press A
+scene SceneCampaign
+wait 60
+press Down 3
+press A
+scene SceneCampaignSavedataSelection
+wait 30
+press A
+scene SceneCampaign
+wait 30
+exit
+";
+
+        static string Field(string xml, string name) { return Regex.Match(xml, "<" + name + ">(.*?)</" + name + ">").Groups[1].Value; }
+
+        [Fact]
+        public void ACampaignBattleIsResolvedSavedIntoASlotAndLoadedBackTheSame()
+        {
+            var run = new GameRun();
+            string output = run.Play(SurrenderAndSave, fullVersion: true);
+            Assert.DoesNotContain("not reached", output);
+            Assert.Matches("scene: SceneBattle\\n[\\s\\S]*scene: SceneCampaign\\n[\\s\\S]*scene: SceneCampaignSavedataSelection", output);
+            string saved = run.Read("campaigns.xml");
+            Assert.Equal("2", Field(saved, "day"));    // the surrendered battle took a day
+            Assert.Equal("1", Field(saved, "homeLocationId"));
+            var states = Regex.Matches(saved, "<(state|StageState)>(\\w+)</");
+
+            output = run.Play(LoadAndSaveAgain, fullVersion: true);
+            Assert.DoesNotContain("not reached", output);
+            string again = run.Read("campaigns.xml");
+            foreach (string name in new[] { "campaignId", "day", "homeLocationId", "points", "difficulty" })
+                Assert.Equal(Field(saved, name), Field(again, name));
+            Assert.Equal(states.Select(m => m.Value), Regex.Matches(again, "<(state|StageState)>(\\w+)</").Select(m => m.Value));
+            Assert.Equal(1, Regex.Matches(again, "<CampaignSavedata>").Count);
         }
     }
 }

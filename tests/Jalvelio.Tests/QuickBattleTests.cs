@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
+using System.Xml.Serialization;
 using IsoMapEditor.Classes;
 using Microsoft.Xna.Framework;
 using PrineFen;
@@ -143,6 +145,78 @@ namespace JalvelioTests
             Assert.False((bool)canStart.Invoke(host, null));
             slots[1].allianceId = (slots[0].allianceId + 1) % 4;
             Assert.True((bool)canStart.Invoke(host, null));
+        }
+
+        // Quick Battle (Down 2); B closes the first visit's help; Teams: slot 1 takes the first team,
+        // Up makes it AI, Right to slot 2 takes the next; Map: the first built-in; Start; A meanwhile
+        // leaves the results.
+        const string TwoAITeams = @"
+scene SceneTitle
+wait 150
+press Start
+scene SceneMainMenu
+wait 60
+press Down 2
+press A
+scene SceneBattleSetupHost
+wait 60
+press B
+wait 20
+press A
+wait 10
+press A
+wait 10
+press A
+wait 10
+press Up
+press Right
+press A
+wait 10
+press A
+wait 10
+press Up
+press B
+wait 10
+press Down
+press A
+wait 10
+press Down
+press A
+wait 10
+press Down 2
+press A
+scene SceneBattle
+scene SceneBattleSetupHost 60000 A
+wait 30
+exit
+";
+
+        [Fact]
+        public void TwoAITeamsFightByThemselvesToTheEndAndTheResultsLeadBackToTheSetup()
+        {
+            // two teams of one member each, a fighter and a monk, saved as the game saves its teams
+            var run = new GameRun();
+            var teams = new List<PartySavedata>();
+            foreach (int classId in new[] { 0, 7 })
+            {
+                var party = new Party(new HTRandom(classId), fixture.Game) { id = teams.Count + 1, name = "Team " + classId };
+                party.AddCharacter(Recruit(classId, 20 + classId));
+                teams.Add(new PartySavedata(party));
+            }
+            Directory.CreateDirectory(run.DataDir);
+            using (var file = File.Create(Path.Combine(run.DataDir, "parties.xml")))
+                new XmlSerializer(typeof(List<PartySavedata>)).Serialize(file, teams);
+
+            string output = run.Play(TwoAITeams);
+            Assert.DoesNotContain("not reached", output);
+            Assert.Matches("scene: SceneBattle\\n[\\s\\S]*scene: SceneBattleSetupHost", output);
+            // the last standing: one alliance with its member, the other with none
+            var last = Regex.Matches(output, "standing: 0=(\\d+) 1=(\\d+)").Last();
+            Assert.Equal(1, new[] { last.Groups[1].Value, last.Groups[2].Value }.Count(n => n != "0"));
+            // experience is kept and saved, and HP is restored after a quick battle
+            string saved = run.Read("parties.xml");
+            Assert.All(Regex.Matches(saved, "<exp>(\\d+)</exp>"), m => Assert.True(int.Parse(m.Groups[1].Value) > 0));
+            Assert.Equal(teams.Select(t => t.characterDataList[0].hp.ToString()), Regex.Matches(saved, "<hp>(\\d+)</hp>").Select(m => m.Groups[1].Value));
         }
     }
 }
