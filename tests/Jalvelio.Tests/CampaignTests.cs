@@ -1,5 +1,7 @@
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
+using Microsoft.Xna.Framework.GamerServices;
 using PrineFen;
 using ValsaRel;
 using Xunit;
@@ -39,6 +41,37 @@ namespace JalvelioTests
         {
             var campaign = NewCampaign(difficulty);
             Assert.Equal(probability, campaign.AmbushProbability(campaign.GetLocationById(2)));
+        }
+
+        [Fact]
+        public void ClearingTheLastStageOfTheLastDungeonWinsTheCampaign()
+        {
+            Guide.SimulateTrialMode = false;    // the campaign is the full version's
+            try
+            {
+                var campaign = NewCampaign(0);
+                campaign.party.AddCharacter(fixture.Game.db.GenerateRecruit(new HTRandom(3), 900, 0, 1, 0));
+                foreach (Location location in campaign.locations)
+                {
+                    location.state = LocationState.Completed;
+                    location.stages.ForEach(stage => stage.state = StageState.Completed);
+                }
+                campaign.homeLocationId = 2;    // the Old Mine, its last stage still to clear
+                Location mine = campaign.GetLocationById(2);
+                mine.stages[mine.stages.Count - 1].state = StageState.Active;
+
+                var scene = new SceneCampaign(fixture.Game, campaign);
+                scene.Initialize();
+                var flags = BindingFlags.Instance | BindingFlags.NonPublic;
+                typeof(SceneCampaign).GetMethod("StartPhaseDungeon", flags).Invoke(scene, null);
+                object stages = typeof(SceneCampaign).GetField("stageSelectionWindow", flags).GetValue(scene);
+                stages.GetType().GetProperty("Index").SetValue(stages, mine.stages.Count - 2);    // the window lists the stages after the first
+                scene.BattleEnd(true);
+
+                Assert.Equal(StageState.Completed, mine.stages[mine.stages.Count - 1].state);
+                Assert.Equal("Victory", typeof(SceneCampaign).GetField("phase", flags).GetValue(scene).ToString());
+            }
+            finally { Guide.SimulateTrialMode = true; }
         }
     }
 
@@ -135,7 +168,7 @@ exit
             foreach (string name in new[] { "campaignId", "day", "homeLocationId", "points", "difficulty" })
                 Assert.Equal(Field(saved, name), Field(again, name));
             Assert.Equal(states.Select(m => m.Value), Regex.Matches(again, "<(state|StageState)>(\\w+)</").Select(m => m.Value));
-            Assert.Equal(1, Regex.Matches(again, "<CampaignSavedata>").Count);
+            Assert.Single(Regex.Matches(again, "<CampaignSavedata>"));
         }
     }
 }

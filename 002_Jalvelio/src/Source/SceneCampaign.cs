@@ -1038,12 +1038,6 @@ namespace PrineFen
                 StartPhaseGameOver();
                 return;
             }
-            // Victory
-            if (campaign.CompletedDungeons() == campaign.Dungeons())
-            {
-                StartPhaseVictory();
-                return;
-            }
             // Success: A Day has passed, and a little healing.
             if (success)
             {
@@ -1099,6 +1093,11 @@ namespace PrineFen
                         stageSelectionWindow.Refresh();
                     }
                 }
+            }
+            // Victory
+            if (campaign.CompletedDungeons() == campaign.Dungeons())
+            {
+                StartPhaseVictory();
             }
         }
 
