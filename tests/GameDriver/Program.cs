@@ -105,7 +105,10 @@ static class Program
         using (Jalvelio game = new Jalvelio())
         {
             game.Content.RootDirectory = args[0];
-            game.IsFixedTimeStep = false;
+            // The game's own fixed step, up to four Updates a tick: a slow tick never makes a step longer
+            // (the camera's and the windows' easing diverge with steps of 400 ms), nor holds a press
+            // for Input's 150 ms auto-repeat.
+            game.MaxElapsedTime = TimeSpan.FromTicks(game.TargetElapsedTime.Ticks * 4);
             game.Components.Add(new PadScript(game, File.ReadAllLines(args[1])));
             game.Run();
         }

@@ -26,9 +26,9 @@ namespace JalvelioTests
             using (Process p = Process.Start(info))
             {
                 var err = p.StandardError.ReadToEndAsync();
-                string output = p.StandardOutput.ReadToEnd();
-                if (!p.WaitForExit(10 * 60 * 1000)) { p.Kill(true); throw new TimeoutException(output); }
-                return output + err.Result + "exit: " + p.ExitCode + "\n";
+                var output = p.StandardOutput.ReadToEndAsync();
+                if (!p.WaitForExit(10 * 60 * 1000)) { p.Kill(true); throw new TimeoutException(output.Result); }
+                return output.Result + err.Result + "exit: " + p.ExitCode + "\n";
             }
         }
 
