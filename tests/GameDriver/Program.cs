@@ -3,7 +3,7 @@
 // job in a child process (one MonoGame Game per process) and assert on what it printed and saved.
 //   GameDriver CONTENT_DIR SCRIPT [--full-version]
 // Script steps, one a line: wait N | press BUTTON [N] | hold BUTTON N | scene NAME [N [BUTTON]] | turn [N [BUTTON]] | exit
-// (turn: waits until a battler on a pad is choosing its command)
+// (turn: waits until a battler on a pad has its command phase)
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -52,6 +52,8 @@ class PadScript : DrawableGameComponent
         throw new ArgumentException("unknown button " + button);
     }
 
+    static string Field(SceneBattle battle, string name) { return typeof(SceneBattle).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(battle).ToString(); }
+
     public override void Draw(GameTime gameTime)
     {
         frame++;
@@ -87,7 +89,7 @@ class PadScript : DrawableGameComponent
             case "turn":
                 if (deadline == 0) deadline = frame + (s.Length > 1 ? int.Parse(s[1]) : 3000);
                 if (scenes[scenes.Count - 1] is SceneBattle b && b.activeBattler != null && b.activeBattler.party.partyControl != PartyControl.AI
-                    && typeof(SceneBattle).GetField("subPhase", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(b).ToString() == "CommandSelection") { steps.Dequeue(); deadline = 0; }
+                    && Field(b, "phase") == "Phase3_Command" && Field(b, "subPhase") != "AIWorking") { steps.Dequeue(); deadline = 0; }
                 else if (frame > deadline) { Console.WriteLine("not reached: turn"); Environment.ExitCode = 3; Game.Exit(); }
                 else if (s.Length > 2) { pulses.Enqueue((s[2], true, 1)); pulses.Enqueue((s[2], false, 30)); }
                 break;

@@ -79,7 +79,8 @@ namespace JalvelioTests
     {
         // New Campaign: easy, hire the first recruit, Y; B closes the first visit's help; Map, the
         // pointer held up to the Old Mine, A starts its battle; on the party's turn (stage messages
-        // acknowledged meanwhile) LB, Left: Quit, A, Left: Yes, A surrenders; A leaves the results;
+        // acknowledged meanwhile; B undoes a Move an A may have opened) LB, Left: Quit, A, Left: Yes,
+        // A surrenders; A leaves the results;
         // Save (Down from Map) into the first slot.
         const string SurrenderAndSave = @"
 scene SceneTitle
@@ -106,6 +107,8 @@ hold Up 300
 press A
 scene SceneBattle
 turn 30000 A
+press B
+wait 10
 press LB
 wait 10
 press Left
