@@ -52,6 +52,9 @@ class PadScript : DrawableGameComponent
         throw new ArgumentException("unknown button " + button);
     }
 
+    // A press while a step waits, then 30 ticks for the game to answer it.
+    void PressMeanwhile(string button) { pulses.Enqueue((button, true, 1)); pulses.Enqueue((button, false, 30)); }
+
     static string Field(SceneBattle battle, string name) { return typeof(SceneBattle).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(battle).ToString(); }
 
     public override void Draw(GameTime gameTime)
@@ -84,14 +87,14 @@ class PadScript : DrawableGameComponent
                 if (deadline == 0) deadline = frame + (s.Length > 2 ? n : 3000);
                 if (top == s[1] && scenes[scenes.Count - 1].state == SceneState.Active) { steps.Dequeue(); deadline = 0; }
                 else if (frame > deadline) { Console.WriteLine("not reached: " + s[1]); Environment.ExitCode = 3; Game.Exit(); }
-                else if (s.Length > 3 && top != s[1]) { pulses.Enqueue((s[3], true, 1)); pulses.Enqueue((s[3], false, 30)); }   // scene NAME N BUTTON: press BUTTON meanwhile
+                else if (s.Length > 3 && top != s[1]) PressMeanwhile(s[3]);   // scene NAME N BUTTON: press BUTTON meanwhile
                 break;
             case "turn":
                 if (deadline == 0) deadline = frame + (s.Length > 1 ? int.Parse(s[1]) : 3000);
                 if (scenes[scenes.Count - 1] is SceneBattle b && b.activeBattler != null && b.activeBattler.party.partyControl != PartyControl.AI
                     && Field(b, "phase") == "Phase3_Command" && Field(b, "subPhase") != "AIWorking") { steps.Dequeue(); deadline = 0; }
                 else if (frame > deadline) { Console.WriteLine("not reached: turn"); Environment.ExitCode = 3; Game.Exit(); }
-                else if (s.Length > 2) { pulses.Enqueue((s[2], true, 1)); pulses.Enqueue((s[2], false, 30)); }
+                else if (s.Length > 2) PressMeanwhile(s[2]);
                 break;
             case "exit": steps.Dequeue(); Game.Exit(); break;
             default: throw new ArgumentException("unknown step " + s[0]);
