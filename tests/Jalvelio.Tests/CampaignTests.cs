@@ -43,35 +43,55 @@ namespace JalvelioTests
             Assert.Equal(probability, campaign.AmbushProbability(campaign.GetLocationById(2)));
         }
 
-        [Fact]
-        public void ClearingTheLastStageOfTheLastDungeonWinsTheCampaign()
+        // Every location and stage completed, the party at the Old Mine (id 2).
+        Campaign CompletedCampaign()
+        {
+            var campaign = NewCampaign(0);
+            campaign.party.AddCharacter(fixture.Game.db.GenerateRecruit(new HTRandom(3), 900, 0, 1, 0));
+            foreach (Location location in campaign.locations)
+            {
+                location.state = LocationState.Completed;
+                location.stages.ForEach(stage => stage.state = StageState.Completed);
+            }
+            campaign.homeLocationId = 2;
+            return campaign;
+        }
+
+        // The Old Mine's stage chosen in SceneCampaign's dungeon phase and its battle won; the scene's phase after it.
+        string WinMineStage(Campaign campaign, int stage)
         {
             Guide.SimulateTrialMode = false;    // the campaign is the full version's
             try
             {
-                var campaign = NewCampaign(0);
-                campaign.party.AddCharacter(fixture.Game.db.GenerateRecruit(new HTRandom(3), 900, 0, 1, 0));
-                foreach (Location location in campaign.locations)
-                {
-                    location.state = LocationState.Completed;
-                    location.stages.ForEach(stage => stage.state = StageState.Completed);
-                }
-                campaign.homeLocationId = 2;    // the Old Mine, its last stage still to clear
-                Location mine = campaign.GetLocationById(2);
-                mine.stages[mine.stages.Count - 1].state = StageState.Active;
-
                 var scene = new SceneCampaign(fixture.Game, campaign);
                 scene.Initialize();
                 var flags = BindingFlags.Instance | BindingFlags.NonPublic;
                 typeof(SceneCampaign).GetMethod("StartPhaseDungeon", flags).Invoke(scene, null);
                 object stages = typeof(SceneCampaign).GetField("stageSelectionWindow", flags).GetValue(scene);
-                stages.GetType().GetProperty("Index").SetValue(stages, mine.stages.Count - 2);    // the window lists the stages after the first
+                stages.GetType().GetProperty("Index").SetValue(stages, stage - 1);    // the window lists the stages after the first
                 scene.BattleEnd(true);
-
-                Assert.Equal(StageState.Completed, mine.stages[mine.stages.Count - 1].state);
-                Assert.Equal("Victory", typeof(SceneCampaign).GetField("phase", flags).GetValue(scene).ToString());
+                return typeof(SceneCampaign).GetField("phase", flags).GetValue(scene).ToString();
             }
             finally { Guide.SimulateTrialMode = true; }
+        }
+
+        [Fact]
+        public void ClearingTheLastStageOfTheLastDungeonWinsTheCampaign()
+        {
+            var campaign = CompletedCampaign();
+            Location mine = campaign.GetLocationById(2);
+            mine.stages[mine.stages.Count - 1].state = StageState.Active;    // its last stage still to clear
+
+            Assert.Equal("Victory", WinMineStage(campaign, mine.stages.Count - 1));
+            Assert.Equal(StageState.Completed, mine.stages[mine.stages.Count - 1].state);
+        }
+
+        [Fact]
+        public void ReplayingAStageOfACompletedDungeonLeavesItsStagesCompleted()
+        {
+            var campaign = CompletedCampaign();
+            WinMineStage(campaign, 1);
+            Assert.All(campaign.GetLocationById(2).stages, stage => Assert.Equal(StageState.Completed, stage.state));
         }
     }
 

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Xml.Serialization;
 using PrineFen;
 using ValsaRel;
 using Xunit;
@@ -172,6 +173,23 @@ hold B 1
             Assert.Equal(0, character.LearnSkill(skill));
             Assert.Equal(up - skill.upCost, character.up);
             Assert.Equal(new List<int> { skillId }, new CharacterSavedata(character).skills);
+        }
+
+        // Training (SceneDevelopment) raises VIT with ApplyDevelopment; parties.xml is written and read
+        // back as Jalvelio's SaveParties and LoadParties do.
+        [Fact]
+        public void AVitalityRaisedByTrainingIsKeptInTheSavedParty()
+        {
+            var party = new Party(new HTRandom(1), fixture.Game);
+            var character = new Character(fixture.Game, new CharacterSavedata { name = "T", classId = 0, level = 1, up = 30, skills = new List<int>(), equipmentItemSavedataList = new List<EquipmentItemSavedata>() });
+            party.AddCharacter(character);
+            character.ApplyDevelopment(new[] { 0, 0, 0, 0, 0, 0, 1, 0, 0 }, 20);
+            var serializer = new XmlSerializer(typeof(List<PartySavedata>));
+            var xml = new StringWriter();
+            serializer.Serialize(xml, new List<PartySavedata> { new PartySavedata(party) });
+            var loaded = new Party(((List<PartySavedata>)serializer.Deserialize(new StringReader(xml.ToString())))[0], fixture.Game);
+            loaded.LoadCharacters(fixture.Game);
+            Assert.Equal(character.Vitality, loaded.characters[0].Vitality);
         }
     }
 }

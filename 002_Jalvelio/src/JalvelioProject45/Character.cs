@@ -790,6 +790,7 @@ namespace PrineFen
             this.accuracyPlus = data.accuracyPlus;
             this.dexterityPlus = data.dexterityPlus;
             this.speedPlus = data.speedPlus;
+            this.vitalityPlus = data.vitalityPlus;
             this.maxHpRankBonus = data.maxHpRankBonus;
             this.maxMpRankBonus = data.maxMpRankBonus;
             this.strengthRankBonus = data.strengthRankBonus;

@@ -295,7 +295,10 @@ namespace PrineFen
                 locationCommandWindow.EnableItem(0);
                 locationCommandWindow.EnableItem(1);
                 locationCommandWindow.EnableItem(2);
-                locationCommandWindow.EnableItem(3);
+                if (currentLocation.recruits.Count > 0)
+                    locationCommandWindow.EnableItem(3);
+                else
+                    locationCommandWindow.DisableItem(3);
                 locationCommandWindow.EnableItem(4);
             }
             else
@@ -1087,7 +1090,7 @@ namespace PrineFen
                 if (success)
                 {
                     currentLocation.stages[stageSelectionWindow.Index + 1].state = StageState.Completed;
-                    if (currentLocation.stages.Count > stageSelectionWindow.Index + 2)
+                    if (currentLocation.stages.Count > stageSelectionWindow.Index + 2 && currentLocation.stages[stageSelectionWindow.Index + 2].state != StageState.Completed)
                     {
                         currentLocation.stages[stageSelectionWindow.Index + 2].state = StageState.Active;
                         stageSelectionWindow.Refresh();

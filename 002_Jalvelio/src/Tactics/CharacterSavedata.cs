@@ -24,6 +24,7 @@ namespace PrineFen
         public float accuracyPlus;
         public float dexterityPlus;
         public float speedPlus;
+        public float vitalityPlus;
         public float maxHpRankBonus;
         public float maxMpRankBonus;
         public float strengthRankBonus;
@@ -70,6 +71,7 @@ namespace PrineFen
             accuracyPlus = character.accuracyPlus;
             dexterityPlus = character.dexterityPlus;
             speedPlus = character.speedPlus;
+            vitalityPlus = character.vitalityPlus;
 
             //rank bonus
             maxHpRankBonus = character.maxHpRankBonus;

@@ -256,6 +256,7 @@ namespace PrineFen
                 if (releaseCharacterConfirmWindow.Index == 0) {
                     party.characters.Remove (characterSelectWindow.Character);
                     characterSelectWindow.Refresh ();
+                    partyInfoWindow.Refresh ();
                     releaseCharacterConfirmWindow.Visible = false;
                     releaseCharacterConfirmWindow.Active = false;
                     HideOverlay ();
