@@ -97,11 +97,22 @@ namespace JalvelioTests
 
     public class CampaignTests
     {
+        // A on Save: into the first slot, back on the world map.
+        const string SaveIntoTheFirstSlot = @"
+press A
+scene SceneCampaignSavedataSelection
+wait 30
+press A
+scene SceneCampaign
+wait 30
+exit
+";
+
         // New Campaign: easy, hire the first recruit, Y; B closes the first visit's help; Map, the
         // pointer held up to the Old Mine, A starts its battle; on the party's turn (stage messages
         // acknowledged meanwhile; B undoes a Move an A may have opened) LB, Left: Quit, A, Left: Yes,
         // A surrenders; A leaves the results;
-        // Save (Down from Map) into the first slot.
+        // Save (Down from Map).
         const string SurrenderAndSave = @"
 scene SceneTitle
 wait 150
@@ -139,14 +150,7 @@ press A
 scene SceneCampaign 30000 A
 wait 60
 press Down
-press A
-scene SceneCampaignSavedataSelection
-wait 30
-press A
-scene SceneCampaign
-wait 30
-exit
-";
+" + SaveIntoTheFirstSlot;
         // Load Campaign, the first slot; then Save puts the cursor on its slot and saves it again.
         const string LoadAndSaveAgain = @"
 scene SceneTitle
@@ -162,14 +166,7 @@ press A
 scene SceneCampaign
 wait 60
 press Down 3
-press A
-scene SceneCampaignSavedataSelection
-wait 30
-press A
-scene SceneCampaign
-wait 30
-exit
-";
+" + SaveIntoTheFirstSlot;
 
         static string Field(string xml, string name) { return Regex.Match(xml, "<" + name + ">(.*?)</" + name + ">").Groups[1].Value; }
 
