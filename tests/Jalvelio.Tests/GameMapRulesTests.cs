@@ -126,5 +126,18 @@ namespace JalvelioTests
             Assert.DoesNotContain(new Point(0, 2), reachable);    // one step beyond the jump
             Assert.Contains(new Point(1, 2), reachable);
         }
+
+        // The battle's camera jumps to its target at Instant speed, then keeps it when it goes Fast.
+        [Fact]
+        public void TheCameraStaysOnItsTargetWhenItsSpeedChangesAfterAnInstantMove()
+        {
+            var frame = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16));
+            var camera = new Camera(new Point(640, 360), new Point(0, 0)) { speed = CameraSpeed.Instant };
+            camera.TargetLocation = new Point(400, 200);
+            camera.Update(frame);
+            camera.speed = CameraSpeed.Fast;
+            camera.Update(frame);
+            Assert.Equal(new Point(400, 200), camera.PointedLocation);
+        }
     }
 }

@@ -27,7 +27,7 @@ namespace JalvelioTests
         }
 
         // attacker (alliance 0) at (0,0), target (alliance 1) at (1,0), on an open 3x1 map of a battle scene
-        void Battle(Character attacker, Character target)
+        SceneBattle Battle(Character attacker, Character target)
         {
             var alliances = new List<Alliance>();
             foreach (var c in new[] { attacker, target })
@@ -54,6 +54,8 @@ namespace JalvelioTests
             target.Turn(Direction.Left);    // face to face
             map.AddCharacter(attacker);
             map.AddCharacter(target);
+            typeof(SceneBattle).GetField("map", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(scene, map);
+            return scene;
         }
 
         [Fact]
@@ -123,6 +125,33 @@ namespace JalvelioTests
             monk.DetermineDamage(damage);
             monk.ApplyDamage(damage);
             Assert.False(monk.battleStatus.IsStateActive(berserk));
+        }
+
+        // A drain skill's sequence: its DrainPopup events give the drained HP and MP to the performer
+        // and to the targets once, however many popups (an HP and an MP one here) show it.
+        [Fact]
+        public void ADrainWithHpAndMpPartsIsGivenOnceToThePerformerAndToTheTargets()
+        {
+            var mage = Recruit(3, 7);
+            var fighter = Recruit(0, 8);
+            SceneBattle scene = Battle(mage, fighter);
+            void Set(string field, object value) => typeof(SceneBattle).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(scene, value);
+            EventData DrainPopup(EventTarget target) => new EventData { target = target, condition = EventCondition.None, type = EventType.DrainPopup };
+            var sequence = new Sequence(mage, new SequenceData { events = new List<EventData> { DrainPopup(EventTarget.Performer), DrainPopup(EventTarget.Targets) } });
+            sequence.Start(0);
+            Set("actionSequences", new List<Sequence> { sequence });
+            Set("actionTargets", new List<Character> { fighter });
+            Set("drainDamages", new List<Damage> { new Damage { HpDamage = -10, MpDamage = -4 } });
+            Set("waitCount", 1000f);    // the sequence's step only, not the turn's end
+
+            typeof(SceneBattle).GetMethod("UpdateActionSequences", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(scene, new object[] { new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16)) });
+
+            Assert.All(new[] { mage, fighter }, c =>
+            {
+                Assert.Equal(-10, c.battleStatus.currentHpDamage);
+                Assert.Equal(-4, c.battleStatus.currentMpDamage);
+            });
         }
 
         [Fact]

@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Xml.Serialization;
 using PrineFen;
@@ -190,6 +192,53 @@ hold B 1
             var loaded = new Party(((List<PartySavedata>)serializer.Deserialize(new StringReader(xml.ToString())))[0], fixture.Game);
             loaded.LoadCharacters(fixture.Game);
             Assert.Equal(character.Vitality, loaded.characters[0].Vitality);
+        }
+
+        // A protection's auto state (here one given for the test to the Fighter's default Leather Cap)
+        // is active on a new recruit and on the same character loaded from its save data.
+        [Fact]
+        public void AnAutoStateOfAWornProtectionIsActiveOnANewRecruitAndOnALoadedCharacter()
+        {
+            Database db = fixture.Game.db;
+            ProtectionData cap = db.ProtectionData(6);
+            int stateId = db.states[0].id;
+            cap.autoStateChanges.Add(new StateChange { id = stateId, fill = 4 });
+            try
+            {
+                Character recruit = db.GenerateRecruit(new HTRandom(1), 900, 0, 1, 0);
+                Assert.Same(cap, db.ProtectionData(recruit.Helmet.id));
+                Assert.True(recruit.battleStatus.IsStateActive(stateId));
+                var loaded = new Character(fixture.Game, new CharacterSavedata(recruit));
+                Assert.True(loaded.battleStatus.IsStateActive(stateId));
+            }
+            finally { cap.autoStateChanges.RemoveAt(cap.autoStateChanges.Count - 1); }
+        }
+
+        // SceneEquip's STATUS window previews an accessory in the chosen slot, empty or worn, and
+        // leaves the character's equipment as it was.
+        [Fact]
+        public void TheStatusPreviewOfAnAccessoryCountsItAndLeavesTheEquipmentAsItWas()
+        {
+            var character = new Character(fixture.Game, new CharacterSavedata { name = "T", classId = 0, level = 1, skills = new List<int>(), equipmentItemSavedataList = new List<EquipmentItemSavedata>() });
+            EquipmentSlot slot = character.equipmentSlots.First(s => s.equipType == EquipmentType.Accessory);
+            Type statusType = typeof(Jalvelio).Assembly.GetType("PrineFen.WindowCharacterStatus");
+            object window = Activator.CreateInstance(statusType, fixture.Game, 0, 0, true);
+            ProtectionData ring = fixture.Game.db.ProtectionData(10);    // Silver Ring: RES +3
+            int PreviewedResist(ProtectionData candidate)
+            {
+                statusType.GetMethod("RefreshData").Invoke(window, new object[] { character, candidate, 0, slot });
+                object stats = statusType.GetField("stats", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window);
+                return (int)stats.GetType().GetField("Resist").GetValue(stats);
+            }
+
+            int resist = character.Resist;
+            Assert.Equal(resist + ring.resistPlus, PreviewedResist(ring));
+            Assert.Null(slot.equippedObject);
+
+            var talisman = new Protection(fixture.Game.db.ProtectionData(11), fixture.Game);
+            character.Equip(talisman, 0);
+            Assert.Equal(resist + ring.resistPlus, PreviewedResist(ring));
+            Assert.Same(talisman, slot.equippedObject);
         }
     }
 }

@@ -100,6 +100,7 @@ namespace PrineFen
                 case CameraSpeed.Instant:
                     pointedLocation.X = targetLocation.X;
                     pointedLocation.Y = targetLocation.Y;
+                    floatPointedLocation = Iso.ToVector(targetLocation);
                     break;
                 case CameraSpeed.Slow:
                     floatPointedLocation.X += (elapsedMilliseconds / 300) * Utils.LimitMagnitude(targetLocation.X - floatPointedLocation.X, 0, 100);

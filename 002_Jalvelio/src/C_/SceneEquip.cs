@@ -143,7 +143,7 @@ namespace PrineFen
                     break;
                 case Phase.EquipmentSelection:
                     int index = characterEquipmentWindow.EquipmentType == EquipmentType.Protection ? characterEquipmentWindow.Index - 5 : -1;
-                    if (party.WhichCharacterEquips(inventoryWindow.EquipmentObject) != CurrentCharacter)
+                    if (inventoryWindow.EquipmentObject != null && party.WhichCharacterEquips(inventoryWindow.EquipmentObject) != CurrentCharacter)
                     {
                         if (inventoryWindow.EquipmentObject.EquipmentType() == EquipmentType.Weapon)
                             characterStatusWindow.RefreshData(CurrentCharacter, ((Jalvelio)Game).db.WeaponData(inventoryWindow.EquipmentObject.id), index, characterEquipmentWindow.EquipmentSlot);
@@ -267,6 +267,7 @@ namespace PrineFen
                         {
                             EquipFromInventory();
                             characterEquipmentWindow.RefreshEquipmentSlots();
+                            inventoryWindow.Refresh();
                             StartSlotSelection();
                         }
                         // If the item is equipped = Confirmation
@@ -328,9 +329,9 @@ namespace PrineFen
                             HideOverlay();
                             break;
                     }
+                    inventoryWindow.Refresh();
+                    StartSlotSelection();
                 }
-                inventoryWindow.Refresh();
-                StartSlotSelection();
             }
         }
 

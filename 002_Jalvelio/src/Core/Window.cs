@@ -732,11 +732,11 @@ namespace PrineFen
 
         #endregion
 
-        public virtual void Dispose()
+        protected override void Dispose(bool disposing)
         {
-            base.Dispose();
-            if( contents != null ) { contents.Dispose(); }
-            if( spriteBatch != null ) { spriteBatch.Dispose(); }
+            base.Dispose(disposing);
+            if( disposing && contents != null ) { contents.Dispose(); }
+            if( disposing && spriteBatch != null ) { spriteBatch.Dispose(); }
         }
     }
 }

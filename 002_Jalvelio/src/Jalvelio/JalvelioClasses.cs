@@ -58,11 +58,11 @@ namespace PrineFen
                 EquipmentItemSavedata d = data.equipmentItemSavedataList[i];
                 if (d.equipmentType == EquipmentType.Weapon)
                 {
-                    inventory.Add(new Weapon(((Jalvelio)Game).db.WeaponData(d.id), Game));
+                    inventory.Add(new Weapon(((Jalvelio)Game).db.WeaponData(d.id), Game) { health = d.health });
                 }
                 else
                 {
-                    inventory.Add(new Protection(((Jalvelio)Game).db.ProtectionData(d.id), Game));
+                    inventory.Add(new Protection(((Jalvelio)Game).db.ProtectionData(d.id), Game) { health = d.health });
                 }
             }
         }

@@ -754,8 +754,8 @@ namespace PrineFen
             this.GetExtraEquipment(rng);
             this.LearnExtraSkills(rng);
 
-            this.AddAllAutoStates();
             this.battleStatus = new BattleStatus();
+            this.AddAllAutoStates();
             this.battleStatus.hp = this.MaxHP;
             this.battleStatus.mp = this.MaxMP;
             this.selectedForBattle = true;
@@ -812,9 +812,9 @@ namespace PrineFen
                     if (itemSavedata.equipmentType == slotdata.equipmentType)
                     {
                         if (slotdata.equipmentType == EquipmentType.Weapon)
-                            slot.equippedObject = new Weapon(((Jalvelio)this.Game).db.WeaponData(itemSavedata.id), this.Game);
+                            slot.equippedObject = new Weapon(((Jalvelio)this.Game).db.WeaponData(itemSavedata.id), this.Game) { health = itemSavedata.health };
                         else
-                            slot.equippedObject = new Protection(((Jalvelio)this.Game).db.ProtectionData(itemSavedata.id), this.Game);
+                            slot.equippedObject = new Protection(((Jalvelio)this.Game).db.ProtectionData(itemSavedata.id), this.Game) { health = itemSavedata.health };
                         itemSavedataList.RemoveAt(i);
                         break;
                     }
@@ -822,8 +822,8 @@ namespace PrineFen
                 this.equipmentSlots.Add(slot);
             }
 
-            this.AddAllAutoStates();
             this.battleStatus = new BattleStatus();
+            this.AddAllAutoStates();
             this.battleStatus.hp = data.hp;
             this.battleStatus.mp = data.mp;
             this.selectedForBattle = true;
@@ -1721,7 +1721,7 @@ namespace PrineFen
             {
                 if (!this.battleStatus.IsStateActive(userState.id)
                     && ((Jalvelio)Game).db.StateData(userState.id).infective
-                    && 2 >= this.StateResistance(userState.id))
+                    && 2 > this.StateResistance(userState.id))
                 {
                     StateChange change = new StateChange();
                     change.id = userState.id;

@@ -125,6 +125,7 @@ namespace PrineFen
       }
       else
       {
+        contents.Dispose();
         contents = new RenderTarget2D(Jalvelio.graphicsDeviceManager.GraphicsDevice,
                 columns * columnWidth, rows * rowHeight);
       }
@@ -135,7 +136,7 @@ namespace PrineFen
       else
       {
         headerContents = new RenderTarget2D(Jalvelio.graphicsDeviceManager.GraphicsDevice,
-                width, headerHeight);
+                innerWidth, headerHeight);
         refreshHeaderFlag = true;
       }
     }
@@ -677,10 +678,10 @@ namespace PrineFen
       hideCursor = true;
     }
     // Method IDisposable.Dispose
-    public override void Dispose()
+    protected override void Dispose(bool disposing)
     {
-      base.Dispose();
-      if (headerContents != null) headerContents.Dispose();
+      base.Dispose(disposing);
+      if (disposing && headerContents != null) headerContents.Dispose();
     }
   }
 }

@@ -35,9 +35,9 @@ namespace PrineFen {
 	    allStatsNames.Add(GameValues.STAT_SHORT_NAMES[(int)Stat.Strenght]);
 	    allStatsNames.Add(GameValues.STAT_SHORT_NAMES[(int)Stat.Intelligence]);
 	    allStatsNames.Add(GameValues.STAT_SHORT_NAMES[(int)Stat.Accuracy]);
-	    allStatsNames.Add(GameValues.STAT_SHORT_NAMES[(int)Stat.Resist]);
 	    allStatsNames.Add(GameValues.STAT_SHORT_NAMES[(int)Stat.Dexterity]);
-	    allStatsNames.Add(GameValues.STAT_SHORT_NAMES[(int)Stat.Speed]);
+	    allStatsNames.Add(GameValues.STAT_SHORT_NAMES[(int)Stat.Vitality]);
+	    allStatsNames.Add(GameValues.STAT_SHORT_NAMES[(int)Stat.Resist]);
 	    allStatsNames.Add("ATK");
             allStatsNames.Add("PDEF");
             allStatsNames.Add("MDEF");

@@ -189,7 +189,7 @@ namespace PrineFen
         public override void Update(GameTime gameTime)
         {
             base.Update(gameTime);
-            float t = gameTime.ElapsedGameTime.Milliseconds;    //ms. passed since last Update (it changes depending on FPS!)
+            float t = (float)gameTime.ElapsedGameTime.TotalMilliseconds;    //ms. passed since last Update (it changes depending on FPS!)
 
             time += t;                                          //stopwatch ticked
 
@@ -496,11 +496,11 @@ namespace PrineFen
             spriteBatch.Draw(texture, rect, srcRect, opacity, angle, origin, SpriteEffects.None, z);
         }
 
-        public void Dispose()
+        protected override void Dispose(bool disposing)
         {
-            base.Dispose();
+            base.Dispose(disposing);
             
-            if (blinkContents != null)
+            if (disposing && blinkContents != null)
                 blinkContents.Dispose();
         }
     }

@@ -46,10 +46,7 @@ namespace PrineFen
                 return 1;
             else
             {
-                if (a.id <= b.id)
-                    return 1;
-                else
-                    return -1;
+                return b.id.CompareTo(a.id);
             }
             
         }

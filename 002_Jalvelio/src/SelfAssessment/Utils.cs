@@ -24,7 +24,6 @@ namespace PrineFen
         {
             Vector2 textSize = font.MeasureString(text);
             float heightZoom = Math.Min(1, destRect.Height / textSize.Y);
-            destRect.Y += (int)(0.5 * (destRect.Height - textSize.Y * heightZoom));
             if (textAlign == TextAlign.Center) destRect.X += (int)(0.5 * (destRect.Width - textSize.X * heightZoom));
             if (textAlign == TextAlign.Right) destRect.X += (int)(destRect.Width - textSize.X * heightZoom);
 

@@ -195,7 +195,7 @@ namespace PrineFen
 		private void UpdatePhaseCommand()
 		{
 			if(Input.Trigger(Command.B))
-				commandWindow.Index = 5;
+				commandWindow.Index = 4;
 			else if(Input.Trigger(Command.A))
 			{
 				if(commandWindow.CurrentItemEnabled)

@@ -191,6 +191,7 @@ namespace PrineFen
             if (Input.Trigger(Command.B))
             {
                 mapSelectWindow.Active = false;
+                mapSelectWindow.Maps = ((Jalvelio)Game).db.customMaps;
                 StartPhaseCommand();
             }
         }

@@ -467,10 +467,10 @@ namespace PrineFen
 		/// <summary>
 		/// Release resources
 		/// </summary>
-		public override void Dispose()
+		protected override void Dispose(bool disposing)
 		{
-			base.Dispose();
-			if (rangeMap != null)
+			base.Dispose(disposing);
+			if (disposing && rangeMap != null)
 			{
 				rangeMap.Dispose();
 			}

@@ -3621,8 +3621,8 @@ namespace PrineFen
 												popupAnim.Delay(additionalDelay2);
 												additionalDelay2 += 500;
 												sequence.actionPerformer.AddPopupAnimation(popupAnim);
-												sequence.actionPerformer.ApplyDrainDamage(dam);
 											}
+											sequence.actionPerformer.ApplyDrainDamage(dam);
 										}
 										break;
 									case EventTarget.Targets:
@@ -3637,8 +3637,8 @@ namespace PrineFen
 													totalDamage, c))
 												{
 													c.AddPopupAnimation(popupAnim);
-													c.ApplyDrainDamage(totalDamage);
 												}
+												c.ApplyDrainDamage(totalDamage);
 											}
 										}
 										break;
@@ -3752,7 +3752,7 @@ namespace PrineFen
 									case EventTarget.Targets:
 										foreach (Character c in actionTargets)
 										{
-											int directionRaw = ((int)smEvent.data.movement.rotation + this.activeBattler.orientation)%4;
+											int directionRaw = ((int)smEvent.data.movement.rotation + sequence.actionPerformer.orientation)%4;
 											if (smEvent.data.movement.turn)
 											{
 												c.Turn((Direction)directionRaw);
@@ -4338,6 +4338,7 @@ namespace PrineFen
 		{
 			base.Dispose();
 			map.Dispose();
+			soundEffectInstance.Dispose();
 		}
 	}
 }

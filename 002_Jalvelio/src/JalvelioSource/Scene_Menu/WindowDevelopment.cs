@@ -110,6 +110,7 @@ namespace PrineFen {
       okDrawRect.Y = 372;
       okDrawRect.Width = 48;
       okDrawRect.Height = 24;
+      spriteBatch.Draw(okButton, okDrawRect, sourceRectangle, Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.15f);
       DrawText(spriteBatch, systemFont, "OK", okDrawRect, systemColor, Color.Black, 0.2f, TextAlign.Center);
     }
 

@@ -91,6 +91,7 @@ namespace PrineFen
 							{
 								character.Unequip(replaced);
 							}
+							character.Equip(equipmentItem, this.accessorySlotIndex);
 						}
 						else
 							replaced = character.Equip(equipmentItem, this.accessorySlotIndex);

@@ -449,9 +449,14 @@ namespace PrineFen
                     }
                 }
                 else {
-                    List<string> s = new List<string>();
-                    s.Add("No storage device available. Default settings loaded.");
-                    ShowMessage(s);
+                    if (device != null && device.IsConnected) {
+                        DoLoadGame(device);
+                    }
+                    else {
+                        List<string> s = new List<string>();
+                        s.Add("No storage device available. Default settings loaded.");
+                        ShowMessage(s);
+                    }
 
                     // Release this baby
                     GameLoadRequested = false;
@@ -509,13 +514,13 @@ namespace PrineFen
             }
 
 
-            Stream stream = container.CreateFile(containerName);
+            using (Stream stream = container.CreateFile(containerName)) {
+                // Write a new savegame
+                XmlSerializer serializer = new XmlSerializer(typeof(List<CampaignSavedata>));
+                serializer.Serialize(stream, campaignsSavedataList);
 
-            // Write a new savegame
-            XmlSerializer serializer = new XmlSerializer(typeof(List<CampaignSavedata>));
-            serializer.Serialize(stream, campaignsSavedataList);
-
-            stream.Close();
+                stream.Close();
+            }
         }
 
         void SaveParties(StorageContainer container) {
@@ -530,26 +535,27 @@ namespace PrineFen
             }
 
 
-            Stream stream = container.CreateFile(containerName);
+            using (Stream stream = container.CreateFile(containerName)) {
 
 
 
-            // Wait a fuckin minute, we have to EXTRACT DATA FIRSTTTTTTTTTTTT
+                // Wait a fuckin minute, we have to EXTRACT DATA FIRSTTTTTTTTTTTT
 
-            List<PartySavedata> saveList = new List<PartySavedata>();
+                List<PartySavedata> saveList = new List<PartySavedata>();
 
-            foreach (Party p in allParties ){
-                PartySavedata psd = new PartySavedata(p);
+                foreach (Party p in allParties ){
+                    PartySavedata psd = new PartySavedata(p);
 
-                saveList.Add(psd);
+                    saveList.Add(psd);
+                }
+
+
+                // Write a new savegame
+                XmlSerializer serializer = new XmlSerializer(typeof(List<PartySavedata>));
+                serializer.Serialize(stream, saveList);
+
+                stream.Close();
             }
-
-
-            // Write a new savegame
-            XmlSerializer serializer = new XmlSerializer(typeof(List<PartySavedata>));
-            serializer.Serialize(stream, saveList);
-
-            stream.Close();
         }
 
         void SaveMaps(StorageContainer container) {
@@ -561,10 +567,11 @@ namespace PrineFen
             if (container.FileExists(containerName)) {
                 container.DeleteFile(containerName);
             }
-            Stream stream = container.CreateFile(containerName);
-            XmlSerializer serializer = new XmlSerializer(typeof(List<Map>));
-            serializer.Serialize(stream, db.customMaps);
-            stream.Close();
+            using (Stream stream = container.CreateFile(containerName)) {
+                XmlSerializer serializer = new XmlSerializer(typeof(List<Map>));
+                serializer.Serialize(stream, db.customMaps);
+                stream.Close();
+            }
         }
 
         void SaveGameOptions(StorageContainer container) {
@@ -576,10 +583,11 @@ namespace PrineFen
             if (container.FileExists(containerName)) {
                 container.DeleteFile(containerName);
             }
-            Stream stream = container.CreateFile(containerName);
-            XmlSerializer serializer = new XmlSerializer(typeof(GameOptions));
-            serializer.Serialize(stream, gameOptions);
-            stream.Close();
+            using (Stream stream = container.CreateFile(containerName)) {
+                XmlSerializer serializer = new XmlSerializer(typeof(GameOptions));
+                serializer.Serialize(stream, gameOptions);
+                stream.Close();
+            }
         }
 
 

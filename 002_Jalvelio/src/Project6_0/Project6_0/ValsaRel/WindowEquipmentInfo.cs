@@ -254,9 +254,9 @@ namespace PrineFen
 					DrawText( spriteBatch, numbersFont, sb.ToString(), parameterBonusesValue, color, Window.textBorderColor, 0.1f, TextAlign.Right );
 				}
 		}
-		public override void Dispose() {
-			base.Dispose();
-			if ( rangeMap != null ) 
+		protected override void Dispose(bool disposing) {
+			base.Dispose(disposing);
+			if ( disposing && rangeMap != null ) 
 				rangeMap.Dispose();
 		}
 	}

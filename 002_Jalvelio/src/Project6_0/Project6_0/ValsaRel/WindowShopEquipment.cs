@@ -90,7 +90,7 @@ namespace PrineFen
 			
 			bool canBuy = equipmentItemData.price <= party.gold;
 			if ( currentCharacter != null )
-				currentCharacter.CanEquip( equipmentItemData );
+				canBuy &= currentCharacter.CanEquip( equipmentItemData );
 			Color statusColor	= canBuy ? Color.White : disabledColor;
 			spriteBatch.Draw( equipmentItemData.icon, iconRect, equipmentItemData.icon.Bounds, statusColor, 0.0f, Vector2.Zero, SpriteEffects.None, 0.1f );
 			Color textColor	= canBuy ? Window.textColor : disabledColor;

@@ -206,10 +206,10 @@ namespace PrineFen
         }
         #endregion
 
-        public void Dispose ()
+        protected override void Dispose (bool disposing)
         {
-            base.Dispose();
-            sprite.Dispose();
+            base.Dispose(disposing);
+            if (disposing) sprite.Dispose();
         }
     }
 }

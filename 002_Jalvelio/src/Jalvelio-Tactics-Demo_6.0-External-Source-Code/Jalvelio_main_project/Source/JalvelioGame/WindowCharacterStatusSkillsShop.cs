@@ -125,7 +125,7 @@ namespace PrineFen
             Rectangle rect9Name = new Rectangle(132, 158, 60, 18);
             Rectangle rect9Value = new Rectangle(192, 156, 36, 24);
             DrawText(spriteBatch, systemFont, GameValues.STAT_SHORT_NAMES[8], rect9Name, this.systemColor, this.systemBorderColor, 0.1f);
-            DrawText(spriteBatch, numbersFont, macroData[8][0].ToString(), rect9Value, Window.textColor, Window.textBorderColor, 0.1f, TextAlign.Right);
+            DrawText(spriteBatch, numbersFont, macroData[8][0].ToString(), rect9Value, macroData[8][1] > 0 ? Color.LightGreen : Window.textColor, Window.textBorderColor, 0.1f, TextAlign.Right);
 
             Rectangle rectBattleHeader = new Rectangle(0, 190, 120, 14);
             DrawText(spriteBatch, systemFont, "Battle Stats", rectBattleHeader, this.systemColor, Window.textBorderColor, 0.1f);
@@ -135,7 +135,7 @@ namespace PrineFen
             for (int i = 2; i < 5; i++)
             {
                 DrawText(spriteBatch, systemFont, GameValues.STAT_SHORT_NAMES[i], rect1, this.systemColor, this.systemBorderColor, 0.1f);
-                DrawText(spriteBatch, numbersFont, macroData[i][0].ToString(), rect2, Window.textColor, Window.textBorderColor, 0.1f, TextAlign.Right);
+                DrawText(spriteBatch, numbersFont, macroData[i][0].ToString(), rect2, macroData[i][1] > 0 ? Color.LightGreen : Window.textColor, Window.textBorderColor, 0.1f, TextAlign.Right);
                 rect1.Y += 24;
                 rect2.Y += 24;
             }
@@ -144,7 +144,7 @@ namespace PrineFen
             for (int i = 5; i < 8; i++)
             {
                 DrawText(spriteBatch, systemFont, GameValues.STAT_SHORT_NAMES[i], rect1, this.systemColor, this.systemBorderColor, 0.1f);
-                DrawText(spriteBatch, numbersFont, macroData[i][0].ToString(), rect2, Window.textColor, Window.textBorderColor, 0.1f, TextAlign.Right);
+                DrawText(spriteBatch, numbersFont, macroData[i][0].ToString(), rect2, macroData[i][1] > 0 ? Color.LightGreen : Window.textColor, Window.textBorderColor, 0.1f, TextAlign.Right);
                 rect1.Y += 24;
                 rect2.Y += 24;
             }

@@ -158,7 +158,6 @@ namespace PrineFen
                 xOrigin += 50;
             }
 
-            xOrigin = 120;
             yOrigin = 50;
             foreach (StateChange state in this.damage.inflictedStates)
             {
