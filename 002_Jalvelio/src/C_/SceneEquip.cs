@@ -267,7 +267,6 @@ namespace PrineFen
                         {
                             EquipFromInventory();
                             characterEquipmentWindow.RefreshEquipmentSlots();
-                            inventoryWindow.Refresh();
                             StartSlotSelection();
                         }
                         // If the item is equipped = Confirmation
