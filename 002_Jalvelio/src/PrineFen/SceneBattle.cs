@@ -561,11 +561,11 @@ namespace PrineFen
 
 			battleStart = new Animation(Game, Game.Content.Load<AnimationData>("XML/Animations/BattleStart"));
 			battleStart.Initialize();
-			battleStart.Z = 230000;
+			battleStart.Z = BattleMessagesZ;
 
 			battleOverAnimation = new Animation(Game, Game.Content.Load<AnimationData>("XML/Animations/BattleOver"));
 			battleOverAnimation.Initialize();
-			battleOverAnimation.Z = 230000;
+			battleOverAnimation.Z = BattleMessagesZ;
 
 			environmentEffect = Game.Content.Load<SoundEffect>("Resources/Sounds/" + environmentSoundName);
 
@@ -1769,7 +1769,7 @@ namespace PrineFen
 
 			map.cameraMode = CameraMode.ActiveBattler;
 
-			waitCount = 500;
+			waitCount = turnBeginDelay;
 		}
 
 		private void UpdatePhase2_TurnBegin(GameTime gameTime)
@@ -1789,7 +1789,7 @@ namespace PrineFen
 
 						map.cameraMode = CameraMode.ActiveBattler;
 
-						waitCount = 500;
+						waitCount = turnBeginDelay;
 					}
 					break;
 				case SubPhase.Wait:
@@ -3330,7 +3330,7 @@ namespace PrineFen
 						Sequence sequence = new Sequence(character, ((Jalvelio)Game).db.SequenceData(character.Weapon.sequenceId));
 						actionSequences.Add(sequence);
 					}
-					int additionalStartTime = (supporters.Count > 0) ? 500 : 0;
+					int additionalStartTime = (supporters.Count > 0) ? supportDelay : 0;
 					foreach (Sequence sequence in actionSequences)
 					{
 						sequence.Start(actionSequenceStartDelay + additionalStartTime);
@@ -3391,7 +3391,7 @@ namespace PrineFen
 				Sequence sequence = new Sequence(character, ((Jalvelio)Game).db.SequenceData(character.Weapon.sequenceId));
 				actionSequences.Add(sequence);
 			}
-			int additionalStartTime = (supporters.Count > 0) ? 500 : 0;
+			int additionalStartTime = (supporters.Count > 0) ? supportDelay : 0;
 			foreach (Sequence sequence in actionSequences)
 			{
 				sequence.Start(actionSequenceStartDelay + counterattackDelay + additionalStartTime);
