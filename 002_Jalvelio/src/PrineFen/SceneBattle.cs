@@ -541,7 +541,7 @@ namespace PrineFen
 
 		protected override void LoadContent()
 		{
-			Texture2D[] mmIcons = new Texture2D[] {
+			Texture2D[] allianceIcons = new Texture2D[] {
 				Game.Content.Load<Texture2D>("Resources/Pictures/symbol-1-small"),
 				Game.Content.Load<Texture2D>("Resources/Pictures/symbol-2-small"),
 				Game.Content.Load<Texture2D>("Resources/Pictures/symbol-3-small"),
@@ -549,7 +549,7 @@ namespace PrineFen
 
 			foreach (Alliance alliance in alliances)
 			{
-				alliance.icon = mmIcons[alliance.id];
+				alliance.icon = allianceIcons[alliance.id];
 				foreach (Party party in alliance.parties)
 				{
 					foreach (Character character in party.characters)
@@ -1282,10 +1282,10 @@ namespace PrineFen
 		{
 			Direction result = Direction.Down;
 			
-			List<Point> path2 = map.PathToClosestEnemy(activeBattler, pathLast, new Point[0]);
-			if (path2.Count > 1)
+			List<Point> pathToEnemy = map.PathToClosestEnemy(activeBattler, pathLast, new Point[0]);
+			if (pathToEnemy.Count > 1)
 			{
-				result = Iso.GetDirection(pathLast, path2[1]);
+				result = Iso.GetDirection(pathLast, pathToEnemy[1]);
 			}
 
 			return result;
@@ -2461,25 +2461,25 @@ namespace PrineFen
 		{
 			foreach (Point pos in positions)
 			{
-				MapObject attackAreaShadow;
+				MapObject skillAreaShadow;
 				if (map.SkillHeightCheckOk(activeBattler.MapPosition, pos, skill))
 				{
-					attackAreaShadow =
+					skillAreaShadow =
 						new MapObject(Game, Game.Content.Load<TileData>("XML/Animations/Tiles/SkillArea"), MapObjectType.AreaIndicator, this.spriteBatch);
-					attackAreaShadow.Initialize();
+					skillAreaShadow.Initialize();
 				}
 				else
 				{
-					attackAreaShadow =
+					skillAreaShadow =
 						new MapObject(Game, Game.Content.Load<TileData>("XML/Animations/Tiles/SkillAreaInvalid"), MapObjectType.AreaIndicator, this.spriteBatch);
-					attackAreaShadow.Initialize();
+					skillAreaShadow.Initialize();
 				}
 
 				// Set default position on the map
-				attackAreaShadow.x = pos.X;
-				attackAreaShadow.y = pos.Y;
-				attackAreaShadow.height = map.TerrainHeight(new Point(attackAreaShadow.x, attackAreaShadow.y));
-				map.AddAreaIndicator(attackAreaShadow);
+				skillAreaShadow.x = pos.X;
+				skillAreaShadow.y = pos.Y;
+				skillAreaShadow.height = map.TerrainHeight(new Point(skillAreaShadow.x, skillAreaShadow.y));
+				map.AddAreaIndicator(skillAreaShadow);
 			}
 		}
 
@@ -3406,12 +3406,12 @@ namespace PrineFen
 			foreach (Sequence sequence in actionSequences)
 			{
 				sequence.Update(gameTime, turn);
-				foreach (SequenceEvent smEvent in sequence.firedEvents)
+				foreach (SequenceEvent sequenceEvent in sequence.firedEvents)
 				{
 					trigger = false;
-					if (!smEvent.processed)
+					if (!sequenceEvent.processed)
 					{
-						switch (smEvent.data.condition)
+						switch (sequenceEvent.data.condition)
 						{
 							case EventCondition.None:
 								trigger = true;
@@ -3425,24 +3425,24 @@ namespace PrineFen
 					}
 					if (trigger)
 					{
-						switch (smEvent.data.type)
+						switch (sequenceEvent.data.type)
 						{
 							case EventType.Surrender:
 								sequence.actionPerformer.party.Surrender();
 								break;
 							case EventType.Animation:
-								switch (smEvent.data.target)
+								switch (sequenceEvent.data.target)
 								{
 									case EventTarget.Targets:
 										foreach (Character c in actionTargets)
 										{
-											Animation anim = new Animation(Game, ((Jalvelio)Game).db.SkillAnimationData(smEvent.data.id));
+											Animation anim = new Animation(Game, ((Jalvelio)Game).db.SkillAnimationData(sequenceEvent.data.id));
 											anim.Initialize();
 											c.AddAnimation(anim);
 										}
 										break;
 									case EventTarget.Performer:
-										Animation anim2 = new Animation(Game, ((Jalvelio)Game).db.SkillAnimationData(smEvent.data.id));
+										Animation anim2 = new Animation(Game, ((Jalvelio)Game).db.SkillAnimationData(sequenceEvent.data.id));
 										anim2.Initialize();
 										sequence.actionPerformer.AddAnimation(anim2);
 										break;
@@ -3454,7 +3454,7 @@ namespace PrineFen
 										{
 											if (map.IsPositionEmpty(p))
 											{
-												Animation anim3 = new Animation(Game, ((Jalvelio)Game).db.SkillAnimationData(smEvent.data.id));
+												Animation anim3 = new Animation(Game, ((Jalvelio)Game).db.SkillAnimationData(sequenceEvent.data.id));
 												anim3.Initialize();
 
 												MapObject animPivot = new MapObject(Game, Game.Content.Load<TileData>("XML/Animations/Tiles/Pivot"), MapObjectType.AnimationPivot, this.spriteBatch);
@@ -3473,10 +3473,10 @@ namespace PrineFen
 								}
 								break;
 							case EventType.BattleText:
-								switch (smEvent.data.target)
+								switch (sequenceEvent.data.target)
 								{
 									case EventTarget.Performer:
-										PopupAnimation popupAnim = new PopupAnimation(Game, PopupAnimationType.Cast, 0, smEvent.data.name);
+										PopupAnimation popupAnim = new PopupAnimation(Game, PopupAnimationType.Cast, 0, sequenceEvent.data.name);
 										popupAnim.Initialize();
 										sequence.actionPerformer.AddPopupAnimation(popupAnim);
 										break;
@@ -3488,7 +3488,7 @@ namespace PrineFen
 									switch (sequence.actionPerformer.action.Type)
 									{
 										case BattleActionType.Attack:
-											switch (smEvent.data.target)
+											switch (sequenceEvent.data.target)
 											{
 												case EventTarget.Targets:
 													foreach (Character target in actionTargets)
@@ -3519,7 +3519,7 @@ namespace PrineFen
 											break;
 										case BattleActionType.Skill:
 											SkillData usedSkill = ((Jalvelio) Game).db.SkillData(sequence.actionPerformer.action.SkillId);
-											switch (smEvent.data.target)
+											switch (sequenceEvent.data.target)
 											{
 												case EventTarget.Targets:
 													foreach (Character target in actionTargets)
@@ -3572,7 +3572,7 @@ namespace PrineFen
 								{
 									case BattleActionType.Skill:
 										SkillData usedSkill = ((Jalvelio)Game).db.SkillData(sequence.actionPerformer.action.SkillId);
-										switch (smEvent.data.target)
+										switch (sequenceEvent.data.target)
 										{
 											case EventTarget.Targets:
 												this.drainDamages.Clear();
@@ -3599,17 +3599,17 @@ namespace PrineFen
 								break;
 							case EventType.Popup:
 								int additionalDelay = 0;
-								smEvent.character.DetermineDamage(smEvent.damage);
-								foreach (PopupAnimation popupAnim in MakeDamageAnimations(smEvent.damage, smEvent.character))
+								sequenceEvent.character.DetermineDamage(sequenceEvent.damage);
+								foreach (PopupAnimation popupAnim in MakeDamageAnimations(sequenceEvent.damage, sequenceEvent.character))
 								{
 									popupAnim.Delay(additionalDelay);
 									additionalDelay += 500;
-									smEvent.character.AddPopupAnimation(popupAnim);
+									sequenceEvent.character.AddPopupAnimation(popupAnim);
 								}
-								smEvent.character.ApplyDamage(smEvent.damage);
+								sequenceEvent.character.ApplyDamage(sequenceEvent.damage);
 								break;
 							case EventType.DrainPopup:
-								switch (smEvent.data.target)
+								switch (sequenceEvent.data.target)
 								{
 									case EventTarget.Performer:
 										int additionalDelay2 = 0;
@@ -3645,10 +3645,10 @@ namespace PrineFen
 								}
 								break;
 							case EventType.Pose:
-								switch (smEvent.data.target)
+								switch (sequenceEvent.data.target)
 								{
 									case EventTarget.Performer:
-										switch (smEvent.data.pose)
+										switch (sequenceEvent.data.pose)
 										{
 											case EventPose.Turn:
 												sequence.actionPerformer.StartPose(EventPose.Turn);
@@ -3661,7 +3661,7 @@ namespace PrineFen
 												break;
 											case EventPose.Weapon:
 												sequence.actionPerformer.StartPose(EventPose.Weapon,
-                                        	                                   smEvent.data.id);
+                                        	                                   sequenceEvent.data.id);
 												break;
 											case EventPose.Fall:
 												sequence.actionPerformer.StartPose(EventPose.Fall);
@@ -3674,20 +3674,20 @@ namespace PrineFen
 								}
 								break;
 							case EventType.Sound:
-								if (smEvent.data.soundCondition != EventSoundCondition.AttackHits ||
+								if (sequenceEvent.data.soundCondition != EventSoundCondition.AttackHits ||
 									sequence.lastAttackHit || sequence.actionPerformer != performer)
 								{
-									SoundEffect sound = Game.Content.Load<SoundEffect>("Resources/Sounds/" + smEvent.data.name);
+									SoundEffect sound = Game.Content.Load<SoundEffect>("Resources/Sounds/" + sequenceEvent.data.name);
 									sound.Play();
 								}
 								break;
 							case EventType.Projectile:
-								switch (smEvent.data.target)
+								switch (sequenceEvent.data.target)
 								{
 									case EventTarget.Targets:
 										foreach (Character target in actionTargets)
 										{
-												ProjectileData projData = ((Jalvelio) Game).db.ProjectileData(smEvent.data.id);
+												ProjectileData projData = ((Jalvelio) Game).db.ProjectileData(sequenceEvent.data.id);
 												
 												Animation projectileFlightAnimation =
 													new Animation(Game, Game.Content.Load<AnimationData>("XML/Animations/Projectiles/Projectile" +
@@ -3717,7 +3717,7 @@ namespace PrineFen
 										Point projectileTarget =
 											skillAreaPositions[skillAreaPositions.Count - 1];
 
-										ProjectileData projData2 = ((Jalvelio)Game).db.ProjectileData(smEvent.data.id);
+										ProjectileData projData2 = ((Jalvelio)Game).db.ProjectileData(sequenceEvent.data.id);
 
 										Animation projectileFlightAnimation2 =
 											new Animation(Game, Game.Content.Load<AnimationData>("XML/Animations/Projectiles/Projectile" +
@@ -3736,7 +3736,7 @@ namespace PrineFen
 								}
 								break;
 							case EventType.CameraFocus:
-								switch (smEvent.data.cameraMode)
+								switch (sequenceEvent.data.cameraMode)
 								{
 									case EventCameraMode.Yes:
 										foreach (Character c in actionTargets)
@@ -3747,13 +3747,13 @@ namespace PrineFen
 								}
 								break;
 							case EventType.Movement:
-								switch (smEvent.data.target)
+								switch (sequenceEvent.data.target)
 								{
 									case EventTarget.Targets:
 										foreach (Character c in actionTargets)
 										{
-											int directionRaw = ((int)smEvent.data.movement.rotation + sequence.actionPerformer.orientation)%4;
-											if (smEvent.data.movement.turn)
+											int directionRaw = ((int)sequenceEvent.data.movement.rotation + sequence.actionPerformer.orientation)%4;
+											if (sequenceEvent.data.movement.turn)
 											{
 												c.Turn((Direction)directionRaw);
 											}
@@ -3765,18 +3765,18 @@ namespace PrineFen
 												case 2: movement = new Vector2(1f, 0); break;
 												case 3: movement = new Vector2(0, -1f); break;
 											}
-											movement *= smEvent.data.movement.length;
+											movement *= sequenceEvent.data.movement.length;
 
 											Vector2 movedPosition = c.MapPositionVector + movement;
 											if (map.IsPositionAvailable(Iso.ToPoint(movedPosition), c))
 											{
-												c.RawMove(movement, smEvent.data.movement.duration, smEvent.data.movement.jump);
+												c.RawMove(movement, sequenceEvent.data.movement.duration, sequenceEvent.data.movement.jump);
 											}
 										}
 										break;
 									case EventTarget.Performer:
-										int direction = ((int)smEvent.data.movement.rotation + sequence.actionPerformer.orientation) % 4;
-										if (smEvent.data.movement.turn)
+										int direction = ((int)sequenceEvent.data.movement.rotation + sequence.actionPerformer.orientation) % 4;
+										if (sequenceEvent.data.movement.turn)
 										{
 											sequence.actionPerformer.Turn((Direction)direction);
 										}
@@ -3788,18 +3788,18 @@ namespace PrineFen
 											case 2: performerMovement = new Vector2(1f, 0); break;
 											case 3: performerMovement = new Vector2(0, -1f); break;
 										}
-										performerMovement *= smEvent.data.movement.length;
+										performerMovement *= sequenceEvent.data.movement.length;
 										
 										Vector2 performerMovedPosition = sequence.actionPerformer.MapPositionVector + performerMovement;
 										if (map.IsPositionAvailable(Iso.ToPoint(performerMovedPosition), sequence.actionPerformer))
 										{
-											sequence.actionPerformer.RawMove(performerMovement, smEvent.data.movement.duration, smEvent.data.movement.jump);
+											sequence.actionPerformer.RawMove(performerMovement, sequenceEvent.data.movement.duration, sequenceEvent.data.movement.jump);
 										}
 										break;
 								}
 								break;
 							case EventType.Shake:
-								switch (smEvent.data.target)
+								switch (sequenceEvent.data.target)
 								{
 									case EventTarget.Targets:
 										foreach (Character target in actionTargets)
@@ -3818,7 +3818,7 @@ namespace PrineFen
 								{
 									if(map.IsPositionEmpty(p))
 									{
-										DestructibleData destructibleData = ((Jalvelio)Game).db.DestructibleData(smEvent.data.id);
+										DestructibleData destructibleData = ((Jalvelio)Game).db.DestructibleData(sequenceEvent.data.id);
 										MapObject destructibleObject = new MapObject(
 											Game, Game.Content.Load<TileData>(
 												"XML/Animations/Tiles/Destructibles/Destructible" +
@@ -3844,7 +3844,7 @@ namespace PrineFen
 								sequence.actionPerformer.AddPopupAnimation(popAnim);
                                 break;
 						}
-						smEvent.processed = true;
+						sequenceEvent.processed = true;
 					}
 				}
 				if(sequence.IsPlaying || map.IsPlaying) waitCount = 400;
