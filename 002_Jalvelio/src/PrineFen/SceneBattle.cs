@@ -504,9 +504,8 @@ namespace PrineFen
 					{
 						bool tileSelected = false;
 						// Try first the map's designated positions
-						foreach (GameMap.SpawnPosition spawnPos in map.spawnPositions)
+						foreach (GameMap.SpawnPosition pos in map.spawnPositions)
 						{
-							GameMap.SpawnPosition pos = spawnPos;
 							if (!positions.Contains(pos.point) &&
 								alliance.id == (pos.allianceId + randomTeam) % 4)
 							{
@@ -992,8 +991,7 @@ namespace PrineFen
 		// THIS SHOULD RUN NOT ON THE MAIN THREAD
 		private void SelectAIAction()
 		{
-			System.Threading.Thread aiThread = System.Threading.Thread.CurrentThread;
-			aiThread.SetProcessorAffinity(new int[]{4});
+			System.Threading.Thread.CurrentThread.SetProcessorAffinity(new int[]{4});
 
 			// Shows the walk range of the battler
 			foreach (Point p in activeBattlerWalkPositions)
@@ -1359,7 +1357,6 @@ namespace PrineFen
 		private double MpConsumptionFactor(Character character, int mpConsumption)
 		{
 			double mp = character.MP;
-			double mpMax = character.MP;
 			double score = aiMpConsumptionWeight * mpConsumption / mp;
 			return score;
 		}
@@ -3128,7 +3125,7 @@ namespace PrineFen
 		private void UpdateEquipSelection(GameTime gameTime)
 		{
 			this.equipmentInfoWindow.EquipmentData =
-				((Jalvelio) Game).db.WeaponData(((Weapon) inventoryWindow.EquipmentObject).id);
+				((Jalvelio) Game).db.WeaponData(inventoryWindow.EquipmentObject.id);
 			
 			if (Input.Trigger(Command.B, (int)activeBattler.party.partyControl))
 			{
@@ -4129,12 +4126,12 @@ namespace PrineFen
 							if (p.equipmentType == EquipmentType.Weapon)
 							{
 								item = new Weapon(((Jalvelio) Game).db.WeaponData(p.equipmentId), Game);
-								party.inventory.Add((Weapon) item);
+								party.inventory.Add(item);
 							}
 							else
 							{
 								item = new Protection(((Jalvelio) Game).db.ProtectionData(p.equipmentId), Game);
-								party.inventory.Add((Protection) item);
+								party.inventory.Add(item);
 							}
 						}
 						int gold = (party.alliance.IsDefeated()) ? battleOptions.losersGold : battleOptions.winnersGold;
