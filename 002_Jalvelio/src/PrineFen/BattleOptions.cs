@@ -71,15 +71,15 @@ namespace PrineFen {
         {
             avgLevel = GetAvgLevel(alliances) + 5 * bonus;
 
-            winnersGold += (int)(avgLevel * (double)100);
-            losersGold += (int)(avgLevel * (double)25);
+            winnersGold += (int)(avgLevel * 100);
+            losersGold += (int)(avgLevel * 25);
 
             foreach (Alliance alliance in alliances)
             {
                 foreach (Party party in alliance.parties)
                 {
-                    winnersGold += (int)(avgLevel * (double)10 * party.characters.Count);
-                    losersGold += (int)(avgLevel * (double)2.5 * party.characters.Count);
+                    winnersGold += (int)(avgLevel * 10 * party.characters.Count);
+                    losersGold += (int)(avgLevel * 2.5 * party.characters.Count);
                 }
             }
 

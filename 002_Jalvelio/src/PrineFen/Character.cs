@@ -2302,7 +2302,7 @@ namespace PrineFen
                         this.nextMovementStatus = MovementStatus.Idle;
                     }
                     this.mapPosition = mapPosition + movement;
-                    this.realPosition = new Vector2((float)this.mapPosition.X, (float)this.mapPosition.Y);
+                    this.realPosition = new Vector2(this.mapPosition.X, this.mapPosition.Y);
                     this.movement = new Vector2();
                     this.jumping = false;
                     this.jump_height = 0;
@@ -2310,7 +2310,7 @@ namespace PrineFen
                 }
                 else
                 {
-                    float linearpos = (float)this.movementElapsedTimeMs / (float)movementDurationMs;
+                    float linearpos = this.movementElapsedTimeMs / (float)movementDurationMs;
 
                     if (this.jumping)
                     {//intermediate jump position
@@ -2530,7 +2530,7 @@ namespace PrineFen
                     }
                     this.characterPose.Start();
                     this.height_diff = this.map.TerrainHeight(Iso.ToPoint(this.mapPosition + movement)) - this.map.TerrainHeight(Iso.ToPoint(this.mapPosition));
-                    this.jump = (this.characterClass.isFlying) ? 0 : ((this.height_diff > 0) ? this.height_diff : Math.Abs(this.height_diff) / (float)2);
+                    this.jump = (this.characterClass.isFlying) ? 0 : ((this.height_diff > 0) ? this.height_diff : Math.Abs(this.height_diff) / 2);
                     this.movementDurationMs = defaultJumpDuration;
                 }
                 else

@@ -37,7 +37,7 @@ namespace PrineFen
             position = origin;
             movement = destination - origin;
             movement.Z = movement.Z / 2;            
-            duration = movement.Length() / (float)speed * 1000;
+            duration = movement.Length() / speed * 1000;
             movementProgress = 0;
 
             direction = Iso.GetDirection(new Point((int)origin.X, (int)origin.Y), new Point((int)destination.X, (int)destination.Y));
@@ -79,8 +79,8 @@ namespace PrineFen
 
             if (isArrow)
             {
-                int dx = (int)((int)(Iso.toScreenX(destination.X, destination.Y, destination.Z, mapRotation, mapwidth, 0) / zoom) - (int)(Iso.toScreenX(origin.X, origin.Y, origin.Z, mapRotation, mapwidth, 0) / zoom));
-                int dy = (int)((int)(Iso.toScreenY(destination.X, destination.Y, destination.Z, mapRotation, mapwidth, 0) / zoom) - (int)(Iso.toScreenY(origin.X, origin.Y, origin.Z, mapRotation, mapwidth, 0) / zoom));
+                int dx = (int)(Iso.toScreenX(destination.X, destination.Y, destination.Z, mapRotation, mapwidth, 0) / zoom) - (int)(Iso.toScreenX(origin.X, origin.Y, origin.Z, mapRotation, mapwidth, 0) / zoom);
+                int dy = (int)(Iso.toScreenY(destination.X, destination.Y, destination.Z, mapRotation, mapwidth, 0) / zoom) - (int)(Iso.toScreenY(origin.X, origin.Y, origin.Z, mapRotation, mapwidth, 0) / zoom);
 
                 float d = movement.Length();
                 float t = movementProgress;

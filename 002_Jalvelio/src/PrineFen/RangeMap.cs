@@ -34,7 +34,7 @@ namespace PrineFen
             //Map size
             width = 21;
             height = 21;
-            center = (int)((width+1)/2);
+            center = (width+1)/2;
             mapCenter = new Point(center, center);
 
             //Create the sprite list from the map
@@ -48,7 +48,7 @@ namespace PrineFen
             this.skillData = skillData;
 
             this.classId = classId;
-            HTRandom random = new HTRandom((int)System.DateTime.Now.Millisecond);
+            HTRandom random = new HTRandom(System.DateTime.Now.Millisecond);
             character = ((Jalvelio)game).db.RecruitByClassId(classId);
             character.MapPositionVector = new Vector2(11, 11);
         }
