@@ -565,7 +565,7 @@ namespace PrineFen
 
         public GameMap map;
         private float movementElapsedTimeMs; //time elapsed since we started the current movement (and pose animation), in milliseconds
-        private int movementDurationMs = 300; //duration of the current movement, in milliseconds
+        private int movementDurationMs = defaultMovementDuration; //duration of the current movement, in milliseconds
         private MovementStatus movementStatus; //status of the character when it's moving
         private MovementStatus nextMovementStatus; //status to apply once the current movement is over
 
@@ -2136,7 +2136,7 @@ namespace PrineFen
                     SoundEffect sound = Game.Content.Load<SoundEffect>("Resources/Sounds/death");
                     sound.Play();
                     ((SceneBattle)map.scene).killedCharacters.Add(this);
-                    this.party.battlePoints += -40;
+                    this.party.battlePoints += GameValues.DEAD_ALLY_POINTS;
                 }
             }
         }
@@ -2180,7 +2180,7 @@ namespace PrineFen
            
             foreach (State state in battleStatus.ActiveStates())
             {
-                int offsetY = map.options.options[2].value > 0 ? 16 : 0;
+                int offsetY = map.options.options[(int)MapOptions.MapOptionsEnum.Names].value > 0 ? 16 : 0;
                 state.UpdateScreenProperties(screenX, screenY, screenZ + 219010, orientation + cameraRotation, zoom, characterClass.height, offsetY  );
             }
 

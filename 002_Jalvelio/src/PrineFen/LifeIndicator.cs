@@ -91,7 +91,7 @@ namespace PrineFen
             color = Utils.MixOverlay(fillColor, (byte)overlayOpacity.Value);
             spriteBatch.Draw(symbol, rect, symbol.Bounds, color, 0, Vector2.Zero, SpriteEffects.None, z);
 
-            int nameOption = character.map.options.options[2].value;
+            int nameOption = character.map.options.options[(int)MapOptions.MapOptionsEnum.Names].value;
             if (nameOption > 0)
             {
                 rect = new Rectangle(x - ox - 50, y - oy - 42, 150, 12 + 3 * nameOption);
