@@ -2098,7 +2098,7 @@ namespace PrineFen
             {
                 if (this.battleStatus.currentWeaponDamage != 0)
                 {
-                    this.Weapon.health = Math.Max(0, this.Weapon.health -= 1);
+                    this.Weapon.health = Math.Max(0, this.Weapon.health - 1);
                     this.battleStatus.currentWeaponDamage--;
                 }
             }
@@ -2106,7 +2106,7 @@ namespace PrineFen
             {
                 if (this.battleStatus.currentArmorDamage != 0)
                 {
-                    this.Armor.health = Math.Max(0, this.Armor.health -= 1);
+                    this.Armor.health = Math.Max(0, this.Armor.health - 1);
                     this.battleStatus.currentArmorDamage--;
                 }
             }
@@ -2114,7 +2114,7 @@ namespace PrineFen
             {
                 if (this.battleStatus.currentShieldDamage != 0)
                 {
-                    this.Shield.health = Math.Max(0, this.Shield.health -= 1);
+                    this.Shield.health = Math.Max(0, this.Shield.health - 1);
                     this.battleStatus.currentShieldDamage--;
                 }
             }
@@ -2122,7 +2122,7 @@ namespace PrineFen
             {
                 if (this.battleStatus.currentHelmetDamage != 0)
                 {
-                    this.Helmet.health = Math.Max(0, this.Helmet.health -= 1);
+                    this.Helmet.health = Math.Max(0, this.Helmet.health - 1);
                     this.battleStatus.currentHelmetDamage--;
                 }
             }
