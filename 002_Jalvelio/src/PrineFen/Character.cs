@@ -1623,32 +1623,32 @@ namespace PrineFen
         {
             List<StateChange> changeList = new List<StateChange>();
 
-            List<StateChange> minInflicted = new List<StateChange>(); //combination of the skill inflicted states and the weapon ones
+            List<StateChange> inflictedStates = new List<StateChange>(); //combination of the skill inflicted states and the weapon ones
 
-            minInflicted.AddRange(skill.plusStateSet);
+            inflictedStates.AddRange(skill.plusStateSet);
 
             if (skill.attackF > 0) //add weapon inflicted states to the skill ones if it's a physical ability
             {
                 foreach (StateChange stateChange in weapon.StateChanges)
                 {
                     bool hasItemInflictedState = false;
-                    for (int i = 0; i < minInflicted.Count; i++)
+                    for (int i = 0; i < inflictedStates.Count; i++)
                     {
-                        StateChange s = minInflicted[i];
+                        StateChange s = inflictedStates[i];
                         if (s.id == stateChange.id)
                         {
                             hasItemInflictedState = true;
-                            minInflicted[i] = new StateChange() { id = s.id, fill = Math.Min(4, s.fill + stateChange.fill) }; //if the state is already in the list, add the weapon inflicted amount to the skill one
+                            inflictedStates[i] = new StateChange() { id = s.id, fill = Math.Min(4, s.fill + stateChange.fill) }; //if the state is already in the list, add the weapon inflicted amount to the skill one
                         }
                     }
                     if (!hasItemInflictedState) //add it to the list if it's not already inflicted by the skill
-                        minInflicted.Add(stateChange);
+                        inflictedStates.Add(stateChange);
                 }
             }
 
-            for (int i = 0; i < minInflicted.Count; i++)
+            for (int i = 0; i < inflictedStates.Count; i++)
             {
-                StateChange state = minInflicted[i];
+                StateChange state = inflictedStates[i];
                 if (!this.battleStatus.IsStateActive(state.id) && (state.fill - this.StateResistance(state.id)) > 0) //The state is not already active and its value won't be reduced to 0
                 {
                     StateChange newState = new StateChange();
@@ -2725,7 +2725,7 @@ namespace PrineFen
         }
 
         /// <summary>
-        /// Returns additional gitls needed to complete the skill.upcost payment.
+        /// Returns additional gUP needed to complete the skill.upcost payment.
         /// </summary>
         /// <param name="skill"></param>
         public int LearnSkill(SkillData skill)
