@@ -945,7 +945,7 @@ namespace PrineFen
             alliances.Add(new Alliance());
             alliances[0].name = "Allies";
             alliances[0].id = 0;
-            Party[] parties1 =
+            Party[] allyParties =
             {
                 campaign.party
             };
@@ -962,14 +962,14 @@ namespace PrineFen
                 }
             }
             campaign.party.CreateBattleReserves();
-            alliances[0].AddParty(parties1[0]);
+            alliances[0].AddParty(allyParties[0]);
 
             // Enemy AI alliance
             alliances.Add(new Alliance());
             alliances[1].name = "Enemies";
             alliances[1].id = 1;
-            Party[] parties2 = { new Party(rng, Game) };
-            parties2[0].partyControl = PartyControl.AI;
+            Party[] enemyParties = { new Party(rng, Game) };
+            enemyParties[0].partyControl = PartyControl.AI;
             int characterCount = Math.Max(1, Math.Min(8, 1 + rng.Next(stage.level)));
             for (int i = 0; i < characterCount; i++)
             {
@@ -983,13 +983,13 @@ namespace PrineFen
                 Character character = new Character(Game, -1, ((Jalvelio)Game).db.CharacterClassData(characterClassId), level, rank, rng);
                 character.Initialize();
                 character.selectedForBattle = true;
-                parties2[0].AddCharacter(character);
+                enemyParties[0].AddCharacter(character);
             }
-            alliances[1].AddParty(parties2[0]);
+            alliances[1].AddParty(enemyParties[0]);
 
             battleOptions = new BattleOptions(Game, stage.data.mapId);
             battleOptions.battleType = BattleType.Campaign;
-            battleOptions.options[4].value = 2;
+            battleOptions.options[(int)BattleOptionsEnum.Placement].value = 2;
             battleOptions.MakePrizes(alliances, dungeonBonus);
             battleOptions.stage = stage;
             int battleDataId = 0;
