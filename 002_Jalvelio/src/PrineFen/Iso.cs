@@ -57,7 +57,7 @@ namespace PrineFen
                 y_temp = x;
             }
 
-            return (int)((y_temp * 25) - (x_temp * 25) + ((map_width - 1) * 25) - (8 * tileHeight));
+            return (int)((y_temp * 25) - (x_temp * 25) + ((map_width - 1) * 25) - (GameValues.HEIGHT_UNIT * tileHeight));
         }
 
         public static int toScreenZ(double x, double y, int rotation, int map_width, int map_height)
