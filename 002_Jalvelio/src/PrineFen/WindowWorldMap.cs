@@ -27,8 +27,7 @@ namespace PrineFen
             get
             {
                 Location loc = null;
-                Point p = Point.Zero;
-                p = pointerPosition;
+                Point p = pointerPosition;
 
                 double minDist = 9999;
                 foreach (Location l in campaign.locations)
@@ -96,12 +95,12 @@ namespace PrineFen
 
             if (moving)
             {
-                int local = gameTime.ElapsedGameTime.Milliseconds;
+                int elapsedMilliseconds = gameTime.ElapsedGameTime.Milliseconds;
                 Point offset = Point.Zero;
-                if (Input.Pressed(Command.Up)) offset.Y -= (int)(local * 0.25f);
-                if (Input.Pressed(Command.Down)) offset.Y += (int)(local * 0.25f);
-                if (Input.Pressed(Command.Left)) offset.X -= (int)(local * 0.25f);
-                if (Input.Pressed(Command.Right)) offset.X += (int)(local * 0.25f);
+                if (Input.Pressed(Command.Up)) offset.Y -= (int)(elapsedMilliseconds * 0.25f);
+                if (Input.Pressed(Command.Down)) offset.Y += (int)(elapsedMilliseconds * 0.25f);
+                if (Input.Pressed(Command.Left)) offset.X -= (int)(elapsedMilliseconds * 0.25f);
+                if (Input.Pressed(Command.Right)) offset.X += (int)(elapsedMilliseconds * 0.25f);
                 pointerPosition.X += offset.X;
                 pointerPosition.Y += offset.Y;
             }
@@ -197,7 +196,7 @@ namespace PrineFen
             }
 
             // DRAW LINKS
-            Color alphagreen128 = new Color(64, 0, 0, 128);
+            Color alphaDarkRed128 = new Color(64, 0, 0, 128);
             for (int i = 0; i < campaign.links.Count; i++)
             {
                 Location l1 = campaign.GetLocationById(campaign.links[i][0]);
@@ -224,7 +223,7 @@ namespace PrineFen
                         }
                         else if ((l1.state == LocationState.Completed && l2.state == LocationState.Active) || (l2.state == LocationState.Completed && l1.state == LocationState.Active))
                         {
-                            spriteBatch.Draw(point, pointPosition, point.Bounds, alphagreen128, 0, Vector2.Zero, SpriteEffects.None, 0.000002f);
+                            spriteBatch.Draw(point, pointPosition, point.Bounds, alphaDarkRed128, 0, Vector2.Zero, SpriteEffects.None, 0.000002f);
                         }
                         else
                         {
