@@ -46,12 +46,12 @@ namespace PrineFen
 
         #region Inicializacion
 
-        public MapObject (Game game, IsoMapEditor.Classes.MapTile mt, IsoMapEditor.Classes.TileData tileData, MapObjectType type, string tilesetId, int id, SpriteBatch spriteBatch)
+        public MapObject (Game game, IsoMapEditor.Classes.MapTile mapTile, IsoMapEditor.Classes.TileData tileData, MapObjectType type, string tilesetId, int id, SpriteBatch spriteBatch)
             : base(game)
         {
             this.spriteBatch = spriteBatch;
             Init (tileData, type, id);
-            InitPosition (mt.X, mt.Y, mt.Height, mt.Orientation);
+            InitPosition (mapTile.X, mapTile.Y, mapTile.Height, mapTile.Orientation);
             contentPath = tilesetId + "/";
         }
 

@@ -59,36 +59,36 @@ namespace PrineFen
         protected override void DrawOnContents(SpriteBatch spriteBatch, GameTime gameTime)
         {
             // Panel
-            Rectangle r0 = new Rectangle(0, 0, innerWidth, innerHeight);
-            spriteBatch.Draw(skinBrownPanel, r0, skinBrownPanel.Bounds, Color.White, 0f, new Vector2(), SpriteEffects.None, 1e-06f);
+            Rectangle panelRect = new Rectangle(0, 0, innerWidth, innerHeight);
+            spriteBatch.Draw(skinBrownPanel, panelRect, skinBrownPanel.Bounds, Color.White, 0f, new Vector2(), SpriteEffects.None, 1e-06f);
             // Icon
             Texture2D stageIcon = stageIcons[(int)location.data.locationType];
-            Rectangle r1 = new Rectangle(0, 0, 60, 60);
-            spriteBatch.Draw(stageIcon, r1, stageIcon.Bounds, Color.White, 0f, new Vector2(), SpriteEffects.None, 2e-06f);
+            Rectangle iconRect = new Rectangle(0, 0, 60, 60);
+            spriteBatch.Draw(stageIcon, iconRect, stageIcon.Bounds, Color.White, 0f, new Vector2(), SpriteEffects.None, 2e-06f);
             // Point
             Texture2D locationPointPicture = locationPointPictures[(int)location.state];
-            Rectangle r2 = new Rectangle(432 - 284, 12, 20, 20);
-            spriteBatch.Draw(locationPointPicture, r2, locationPointPicture.Bounds, Color.White, 0f, new Vector2(), SpriteEffects.None, 2e-06f);
+            Rectangle pointRect = new Rectangle(432 - 284, 12, 20, 20);
+            spriteBatch.Draw(locationPointPicture, pointRect, locationPointPicture.Bounds, Color.White, 0f, new Vector2(), SpriteEffects.None, 2e-06f);
             // Ambush icon
-            Rectangle r3 = new Rectangle(100, 32, 20, 20);
-            spriteBatch.Draw(ambushIcon, r3, ambushIcon.Bounds, Color.White, 0f, new Vector2(), SpriteEffects.None, 2e-06f);
+            Rectangle ambushIconRect = new Rectangle(100, 32, 20, 20);
+            spriteBatch.Draw(ambushIcon, ambushIconRect, ambushIcon.Bounds, Color.White, 0f, new Vector2(), SpriteEffects.None, 2e-06f);
             // Ambush chance
-            Rectangle r4 = new Rectangle(120, 32, 48, 20);
+            Rectangle ambushRect = new Rectangle(120, 32, 48, 20);
             sb.Length = 0;
             sb.AppendNumber((int)campaign.AmbushProbability(location));
             sb.Append("%");
-            Utils.DrawTextBordered(spriteBatch, r4, sb.ToString(), font, Window.textColor, Color.Black, 8e-06f, TextAlign.Right);
+            Utils.DrawTextBordered(spriteBatch, ambushRect, sb.ToString(), font, Window.textColor, Color.Black, 8e-06f, TextAlign.Right);
             // Map preview
-            Rectangle r5 = new Rectangle(1, 1, innerWidth - 2, innerHeight - 22);
-            spriteBatch.Draw(((Jalvelio)Game).db.MapPreview(location.stages[0].data.mapId), r5, ((Jalvelio)Game).db.MapPreview(location.stages[0].data.mapId).Bounds, Color.White, 0f, new Vector2(), SpriteEffects.None, 1.5e-06f);
+            Rectangle previewRect = new Rectangle(1, 1, innerWidth - 2, innerHeight - 22);
+            spriteBatch.Draw(((Jalvelio)Game).db.MapPreview(location.stages[0].data.mapId), previewRect, ((Jalvelio)Game).db.MapPreview(location.stages[0].data.mapId).Bounds, Color.White, 0f, new Vector2(), SpriteEffects.None, 1.5e-06f);
             // Level and name
-            Rectangle r6 = new Rectangle(1, innerHeight - 40, innerWidth - 2, 16);
+            Rectangle levelRect = new Rectangle(1, innerHeight - 40, innerWidth - 2, 16);
             sb.Length = 0;
             sb.Append("Lv ");
             sb.AppendNumber(location.level);
-            Utils.DrawTextBordered(spriteBatch, r6, sb.ToString(), mapFont, systemColor, Color.Black, 8e-06f, TextAlign.Center);
-            Rectangle r7 = new Rectangle(1, innerHeight - 24, innerWidth - 2, 20);
-            Utils.DrawTextBordered(spriteBatch, r7, location.stages[0].data.name, mapFont, Window.textColor, Window.textBorderColor, 3e-06f, TextAlign.Center);
+            Utils.DrawTextBordered(spriteBatch, levelRect, sb.ToString(), mapFont, systemColor, Color.Black, 8e-06f, TextAlign.Center);
+            Rectangle nameRect = new Rectangle(1, innerHeight - 24, innerWidth - 2, 20);
+            Utils.DrawTextBordered(spriteBatch, nameRect, location.stages[0].data.name, mapFont, Window.textColor, Window.textBorderColor, 3e-06f, TextAlign.Center);
         }
     }
 }

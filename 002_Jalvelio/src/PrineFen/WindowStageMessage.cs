@@ -15,7 +15,7 @@ namespace PrineFen
         public float timeout = 500;  // time (ms.) before the message can be acknowledged
         public bool acknowledged;
 
-        private Texture2D a;
+        private Texture2D aButtonIcon;
 
         public WindowStageMessage(Game game, int x, int y, Character speaker, string text, int index)
             : base(game, x, y, 552, 100)
@@ -29,7 +29,7 @@ namespace PrineFen
         protected override void LoadContent()
         {
             base.LoadContent();
-            a = Game.Content.Load<Texture2D>("Resources/Pictures/Letter-A-icon");
+            aButtonIcon = Game.Content.Load<Texture2D>("Resources/Pictures/Letter-A-icon");
         }
 
         public override void Update(GameTime gameTime)
@@ -57,7 +57,7 @@ namespace PrineFen
             if (timeout == 0 && !acknowledged)
             {
                 Rectangle aRect = new Rectangle(index == 2 ? 0 : innerWidth - 24, innerHeight - 24, 24, 24);
-                spriteBatch.Draw(a, aRect, a.Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.1f);
+                spriteBatch.Draw(aButtonIcon, aRect, aButtonIcon.Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.1f);
             }
         }
     }
