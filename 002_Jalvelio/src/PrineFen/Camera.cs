@@ -49,7 +49,7 @@ namespace PrineFen
         public Point offset;
 
         /// <summary>
-        /// Then camera target. It is used when the Speed property is not Instant.
+        /// The camera target. It is used when the Speed property is not Instant.
         /// </summary>
         Point targetLocation;
 

@@ -38,7 +38,7 @@ namespace PrineFen
 		/// <summary>
 		/// Constructor
 		/// </summary>
-		/// <param name="data">Sfage's data</param>
+		/// <param name="data">Stage's data</param>
 		public Stage(StageData data)
 		{
 			this.data = data;

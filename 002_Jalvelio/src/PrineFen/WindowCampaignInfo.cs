@@ -12,8 +12,8 @@ namespace PrineFen
 	
 	
 	/// <summary>
-	/// Window Campaign Info class, displays information of an
-	/// odoracle campaign.
+	/// Window Campaign Info class, displays information of a
+	/// campaign.
 	/// </summary>
 	public class WindowCampaignInfo : Window
 	{		
