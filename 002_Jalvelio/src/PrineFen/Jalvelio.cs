@@ -506,15 +506,15 @@ namespace PrineFen
         void SaveCampaigns(StorageContainer container) {
             //Open uh a writing stream 
             // Because who needs readability
-            string containerName = "campaigns.xml";
+            string fileName = "campaigns.xml";
 
             // If there are any savegames in the container, delete them.
-            if (container.FileExists(containerName)) {
-                container.DeleteFile(containerName);
+            if (container.FileExists(fileName)) {
+                container.DeleteFile(fileName);
             }
 
 
-            using (Stream stream = container.CreateFile(containerName)) {
+            using (Stream stream = container.CreateFile(fileName)) {
                 // Write a new savegame
                 XmlSerializer serializer = new XmlSerializer(typeof(List<CampaignSavedata>));
                 serializer.Serialize(stream, campaignsSavedataList);
@@ -526,16 +526,16 @@ namespace PrineFen
         void SaveParties(StorageContainer container) {
             //Open uh a writing stream 
             // Because who needs readability
-            string containerName = "parties.xml";
+            string fileName = "parties.xml";
 
 
             // If there are any savegames in the container, delete them.
-            if (container.FileExists(containerName)) {
-                container.DeleteFile(containerName);
+            if (container.FileExists(fileName)) {
+                container.DeleteFile(fileName);
             }
 
 
-            using (Stream stream = container.CreateFile(containerName)) {
+            using (Stream stream = container.CreateFile(fileName)) {
 
 
 
@@ -561,13 +561,13 @@ namespace PrineFen
         void SaveMaps(StorageContainer container) {
             //Open uh a writing stream 
             // Because who needs readability
-            string containerName = "maps.xml";
+            string fileName = "maps.xml";
 
             // If there are any savegames in the container, delete them.
-            if (container.FileExists(containerName)) {
-                container.DeleteFile(containerName);
+            if (container.FileExists(fileName)) {
+                container.DeleteFile(fileName);
             }
-            using (Stream stream = container.CreateFile(containerName)) {
+            using (Stream stream = container.CreateFile(fileName)) {
                 XmlSerializer serializer = new XmlSerializer(typeof(List<Map>));
                 serializer.Serialize(stream, db.customMaps);
                 stream.Close();
@@ -577,13 +577,13 @@ namespace PrineFen
         void SaveGameOptions(StorageContainer container) {
             //Open uh a writing stream 
             // Because who needs readability
-            string containerName = "options.xml";
+            string fileName = "options.xml";
 
             // If there are any savegames in the container, delete them.
-            if (container.FileExists(containerName)) {
-                container.DeleteFile(containerName);
+            if (container.FileExists(fileName)) {
+                container.DeleteFile(fileName);
             }
-            using (Stream stream = container.CreateFile(containerName)) {
+            using (Stream stream = container.CreateFile(fileName)) {
                 XmlSerializer serializer = new XmlSerializer(typeof(GameOptions));
                 serializer.Serialize(stream, gameOptions);
                 stream.Close();
@@ -631,9 +631,9 @@ namespace PrineFen
         void LoadParties(StorageContainer container) {
             allParties = new List<Party>(); 
             
-            string containerName = "parties.xml";
+            string fileName = "parties.xml";
             try {
-                using (Stream stream = container.OpenFile(containerName, FileMode.Open)) {
+                using (Stream stream = container.OpenFile(fileName, FileMode.Open)) {
                     XmlSerializer serializer = new XmlSerializer(typeof(List<PartySavedata>));
 
                     List<PartySavedata> saveList = (List<PartySavedata>)serializer.Deserialize(stream);
@@ -685,9 +685,9 @@ namespace PrineFen
         }
 
         void LoadMaps(StorageContainer container) {
-            string containerName = "maps.xml";
+            string fileName = "maps.xml";
             try {
-                using (Stream stream = container.OpenFile(containerName, FileMode.Open)) {
+                using (Stream stream = container.OpenFile(fileName, FileMode.Open)) {
                     XmlSerializer serializer = new XmlSerializer(typeof(List<Map>));
                     db.customMaps = (List<Map>)serializer.Deserialize(stream);
                     // Close the file
@@ -701,10 +701,10 @@ namespace PrineFen
         }
 
         void LoadCampaigns(StorageContainer container) {
-            string containerName = "campaigns.xml";
+            string fileName = "campaigns.xml";
 
             try {
-                using (Stream stream = container.OpenFile(containerName, FileMode.Open)) {
+                using (Stream stream = container.OpenFile(fileName, FileMode.Open)) {
                     XmlSerializer serializer = new XmlSerializer(typeof(List<CampaignSavedata>));
                     campaignsSavedataList = (List<CampaignSavedata>)serializer.Deserialize(stream);
 
@@ -720,10 +720,10 @@ namespace PrineFen
 
         void LoadGameOptions(StorageContainer container) {
 
-            string containerName = "options.xml";
+            string fileName = "options.xml";
 
             try {
-                using (Stream stream = container.OpenFile(containerName, FileMode.Open)) {
+                using (Stream stream = container.OpenFile(fileName, FileMode.Open)) {
                     XmlSerializer serializer = new XmlSerializer(typeof(GameOptions));
                     gameOptions = (GameOptions)serializer.Deserialize(stream);
                     // Close the file
