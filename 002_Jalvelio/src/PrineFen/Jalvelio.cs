@@ -744,8 +744,8 @@ namespace PrineFen
 
             // Update game level stuff
 
-            SoundEffect.MasterVolume = ((float)gameOptions.options[0].value) / 20.0f;
-            MediaPlayer.Volume = ((float)gameOptions.options[1].value) / 20.0f;
+            SoundEffect.MasterVolume = ((float)gameOptions.options[(int)GameOptionsEnum.EffectsVolume].value) / 20.0f;
+            MediaPlayer.Volume = ((float)gameOptions.options[(int)GameOptionsEnum.MusicVolume].value) / 20.0f;
 
             
         }

@@ -155,8 +155,8 @@ namespace PrineFen {
                 StartPhaseSelection();
             }
 
-            SoundEffect.MasterVolume = (float)((Jalvelio)Game).gameOptions.options[0].value / (float)(20);
-            MediaPlayer.Volume = (float)((Jalvelio)Game).gameOptions.options[1].value / (float)(20);
+            SoundEffect.MasterVolume = (float)((Jalvelio)Game).gameOptions.options[(int)GameOptionsEnum.EffectsVolume].value / 20.0f;
+            MediaPlayer.Volume = (float)((Jalvelio)Game).gameOptions.options[(int)GameOptionsEnum.MusicVolume].value / 20.0f;
         }
 
         private void StartPhaseEdit()
