@@ -76,7 +76,7 @@ namespace PrineFen
             reserveCharacters = new List<Character>();
             characterDataList = new List<CharacterSavedata>();
             // Choose a random name for this Party.
-            name = name = ((Jalvelio)Game).db.partyNames[rng.Next(((Jalvelio)Game).db.partyNames.Count)];
+            name = ((Jalvelio)Game).db.partyNames[rng.Next(((Jalvelio)Game).db.partyNames.Count)];
             iconName = "Party Default Icon";
             // Create empty inventory.
             inventory = new Inventory();
