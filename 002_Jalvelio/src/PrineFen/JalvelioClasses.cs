@@ -184,7 +184,7 @@ namespace PrineFen
             if (data.type == EquipmentType.Weapon)
             {
                 foreach (Weapon w in AllWeapons())
-                    if (w.id == ((WeaponData)data).id)
+                    if (w.id == data.id)
                         result++;
             }
             else

@@ -47,7 +47,7 @@ namespace PrineFen
 
         protected override void DrawOnContents(SpriteBatch spriteBatch, GameTime gameTime)
         {
-            spriteBatch.Draw(helpPages[page], ((Texture2D)contents).Bounds, helpPages[page].Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.000001f);
+            spriteBatch.Draw(helpPages[page], contents.Bounds, helpPages[page].Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.000001f);
         }
 
         public override void Refresh()
