@@ -161,12 +161,10 @@ namespace PrineFen
         /// </summary>
         public static bool Repeat(Command command)
         {
-            int _ = -1;
             return Repeat(command, -1, out _);
         }
         public static bool Repeat(Command command, int index)
         {
-            int _ = -1;
             return Repeat(command, index, out _);
         }
         public static bool Repeat(Command command, int index, out int activeIndex)
@@ -176,8 +174,7 @@ namespace PrineFen
                 return Repeat(command, 0, out activeIndex)
                     || Repeat(command, 1, out activeIndex)
                     || Repeat(command, 2, out activeIndex)
-                    || Repeat(command, 3, out activeIndex)
-                    ? true : false;
+                    || Repeat(command, 3, out activeIndex);
             }
 
             activeIndex = index;
@@ -198,12 +195,10 @@ namespace PrineFen
         /// </summary>
         public static bool Trigger(Command command)
         {
-            int _ = -1;
             return Trigger(command, -1, out _);
         }
         public static bool Trigger(Command command, int index)
         {
-            int _ = -1;
             return Trigger(command, index, out _);
         }
         public static bool Trigger(Command command, int index, out int activeIndex)
@@ -213,8 +208,7 @@ namespace PrineFen
                 return Trigger(command, 0, out activeIndex)
                     || Trigger(command, 1, out activeIndex)
                     || Trigger(command, 2, out activeIndex)
-                    || Trigger(command, 3, out activeIndex)
-                    ? true : false;
+                    || Trigger(command, 3, out activeIndex);
             }
 
             activeIndex = index;
@@ -237,12 +231,10 @@ namespace PrineFen
         /// </summary>
         public static bool Pressed(Command command)
         {
-            int _ = -1;
             return Pressed(command, -1, out _);
         }
         public static bool Pressed(Command command, int index)
         {
-            int _ = -1;
             return Pressed(command, index, out _);
         }
         public static bool Pressed(Command command, int index, out int activeIndex)
@@ -252,8 +244,7 @@ namespace PrineFen
                 return Pressed(command, 0, out activeIndex)
                     || Pressed(command, 1, out activeIndex)
                     || Pressed(command, 2, out activeIndex)
-                    || Pressed(command, 3, out activeIndex)
-                    ? true : false;
+                    || Pressed(command, 3, out activeIndex);
             }
 
             activeIndex = index;
