@@ -28,7 +28,7 @@ namespace PrineFen {
             : base(game, x, y,
                    816, 315,
                    816, 48,
-                   1, 6,
+                   1, maxRows,
                    27) {
 
 	    List<string> allStatsNames = new List<string>();
