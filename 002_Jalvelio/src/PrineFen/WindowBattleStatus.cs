@@ -101,8 +101,8 @@ namespace PrineFen
         {
             int y2 = 0;
 
-            Rectangle source = new Rectangle(x + allianceSymbolBox.X, y + allianceSymbolBox.Y, allianceSymbolBox.Width, allianceSymbolBox.Height);
-            spriteBatch.Draw(AllianceFlags[alliance.id], source, AllianceFlags[alliance.id].Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, z + 0.000002f);
+            Rectangle destRect = new Rectangle(x + allianceSymbolBox.X, y + allianceSymbolBox.Y, allianceSymbolBox.Width, allianceSymbolBox.Height);
+            spriteBatch.Draw(AllianceFlags[alliance.id], destRect, AllianceFlags[alliance.id].Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, z + 0.000002f);
 
             for (int i = 0; i < alliance.parties.Count; i++)
             {
@@ -116,34 +116,34 @@ namespace PrineFen
 
         private int DrawPartyBox(SpriteBatch spriteBatch, Party party, int x, int y)
         {
-            Rectangle source;
+            Rectangle destRect;
 
             switch (party.partyControl)
             {
                 case PartyControl.Player1:
-                    source = new Rectangle(x + partyTypeBox.X, y + partyTypeBox.Y, partyTypeBox.Width, partyTypeBox.Height);
-                    spriteBatch.Draw(local[0], source, local[0].Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, z + 0.1f);
+                    destRect = new Rectangle(x + partyTypeBox.X, y + partyTypeBox.Y, partyTypeBox.Width, partyTypeBox.Height);
+                    spriteBatch.Draw(local[0], destRect, local[0].Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, z + 0.1f);
                     break;
                 case PartyControl.Player2:
-                    source = new Rectangle(x + partyTypeBox.X, y + partyTypeBox.Y, partyTypeBox.Width, partyTypeBox.Height);
-                    spriteBatch.Draw(local[1], source, local[1].Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, z + 0.1f);
+                    destRect = new Rectangle(x + partyTypeBox.X, y + partyTypeBox.Y, partyTypeBox.Width, partyTypeBox.Height);
+                    spriteBatch.Draw(local[1], destRect, local[1].Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, z + 0.1f);
                     break;
                 case PartyControl.Player3:
-                    source = new Rectangle(x + partyTypeBox.X, y + partyTypeBox.Y, partyTypeBox.Width, partyTypeBox.Height);
-                    spriteBatch.Draw(local[2], source, local[2].Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, z + 0.1f);
+                    destRect = new Rectangle(x + partyTypeBox.X, y + partyTypeBox.Y, partyTypeBox.Width, partyTypeBox.Height);
+                    spriteBatch.Draw(local[2], destRect, local[2].Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, z + 0.1f);
                     break;
                 case PartyControl.Player4:
-                    source = new Rectangle(x + partyTypeBox.X, y + partyTypeBox.Y, partyTypeBox.Width, partyTypeBox.Height);
-                    spriteBatch.Draw(local[3], source, local[3].Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, z + 0.1f);
+                    destRect = new Rectangle(x + partyTypeBox.X, y + partyTypeBox.Y, partyTypeBox.Width, partyTypeBox.Height);
+                    spriteBatch.Draw(local[3], destRect, local[3].Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, z + 0.1f);
                     break;
                 case PartyControl.AI:
-                    source = new Rectangle(x + partyTypeBox.X, y + partyTypeBox.Y, partyTypeBox.Width, partyTypeBox.Height);
-                    spriteBatch.Draw(AI, source, AI.Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, z + 0.1f);
+                    destRect = new Rectangle(x + partyTypeBox.X, y + partyTypeBox.Y, partyTypeBox.Width, partyTypeBox.Height);
+                    spriteBatch.Draw(AI, destRect, AI.Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, z + 0.1f);
                     break;
             }
 
-            source = new Rectangle(x + partyNameBox.X, y + partyNameBox.Y, partyNameBox.Width, partyNameBox.Height);
-            DrawText(spriteBatch, font, party.name, source, textColor, textBorderColor, 0.1f);
+            destRect = new Rectangle(x + partyNameBox.X, y + partyNameBox.Y, partyNameBox.Width, partyNameBox.Height);
+            DrawText(spriteBatch, font, party.name, destRect, textColor, textBorderColor, 0.1f);
 
             for (int j = 0; j < party.characters.Count; j++)
             {
@@ -161,30 +161,30 @@ namespace PrineFen
             DrawCharacterFace(spriteBatch, character, x, y);
             DrawCharacterLevel(spriteBatch, character, x, y);
             DrawCharacterName(spriteBatch, character, x, y);
-            DrawCharacterHP2(spriteBatch, character, x, y);
-            DrawCharacterMP2(spriteBatch, character, x, y);
+            DrawCharacterHP(spriteBatch, character, x, y);
+            DrawCharacterMP(spriteBatch, character, x, y);
             DrawCharacterState(spriteBatch, character, x, y);
         }
 
         private void DrawCharacterBoxBG(SpriteBatch spriteBatch, Character character, int x, int y)
         {
             int allianceID = character.party.alliance.id;
-            Rectangle source = new Rectangle(x, y, characterBox.Width, characterBox.Height);
+            Rectangle destRect = new Rectangle(x, y, characterBox.Width, characterBox.Height);
             Color color = character.IsDead ? disabledColor64 : Color.White;
 
             if (character.IsActiveBattler)
             {
-                spriteBatch.Draw(this.activeBattlerCharacterBoxBG, source, this.activeBattlerCharacterBoxBG.Bounds, color, 0, Vector2.Zero, SpriteEffects.None, 0.000001f);
+                spriteBatch.Draw(this.activeBattlerCharacterBoxBG, destRect, this.activeBattlerCharacterBoxBG.Bounds, color, 0, Vector2.Zero, SpriteEffects.None, 0.000001f);
             }
             else
             {
-                spriteBatch.Draw(this.characterBoxBGs[allianceID], source, this.characterBoxBGs[allianceID].Bounds, color, 0, Vector2.Zero, SpriteEffects.None, 0.000001f);
+                spriteBatch.Draw(this.characterBoxBGs[allianceID], destRect, this.characterBoxBGs[allianceID].Bounds, color, 0, Vector2.Zero, SpriteEffects.None, 0.000001f);
             }
 
             if (character.targeted)
             {
                 color.A = (byte)(255 * ((1 + oscillator) / 2));
-                spriteBatch.Draw(this.targetedCharacterBoxBG, source, this.targetedCharacterBoxBG.Bounds, color, 0, Vector2.Zero, SpriteEffects.None, 0.0000015f);
+                spriteBatch.Draw(this.targetedCharacterBoxBG, destRect, this.targetedCharacterBoxBG.Bounds, color, 0, Vector2.Zero, SpriteEffects.None, 0.0000015f);
             }
         }
 
@@ -213,7 +213,7 @@ namespace PrineFen
             DrawText(spriteBatch, font, character.name, destRect, color, textBorderColor, 0.1f);
         }
 
-        private void DrawCharacterHP2(SpriteBatch spriteBatch, Character character, int x, int y)
+        private void DrawCharacterHP(SpriteBatch spriteBatch, Character character, int x, int y)
         {
             Rectangle rect = new Rectangle(x + characterHPBox.X, y + characterHPBox.Y, characterHPBox.Width, characterHPBox.Height - 2);
             Color color = character.IsDead ? disabledColor128 : Color.Orange;
@@ -238,7 +238,7 @@ namespace PrineFen
             }
         }
 
-        private void DrawCharacterMP2(SpriteBatch spriteBatch, Character character, int x, int y)
+        private void DrawCharacterMP(SpriteBatch spriteBatch, Character character, int x, int y)
         {
             Rectangle rect = new Rectangle(x + characterMPBox.X, y + characterMPBox.Y, characterMPBox.Width, characterMPBox.Height - 2);
             Color color = character.IsDead ? disabledColor128 : Color.DeepSkyBlue;
@@ -280,14 +280,14 @@ namespace PrineFen
             Rectangle source = new Rectangle(contentsOffset.X, contentsOffset.Y, innerWidth, innerHeight);
             double ratio = Math.Min(Math.Min(1, (double)480 / innerWidth), Math.Min(1, (double)600 / innerHeight));
             ratio = 1;
-            Rectangle dest = new Rectangle(position.X + 24, position.Y + 24, (int)(innerWidth * ratio), (int)(innerHeight * ratio));
+            Rectangle dest = new Rectangle(position.X + hBorderSize, position.Y + vBorderSize, (int)(innerWidth * ratio), (int)(innerHeight * ratio));
 
             if (contents == null) return;
 
             Color color = Color.White;
             color.A = (byte)((1 - visibilityTransition.Value) * contentsOpacity);
 
-            spriteBatch.Draw((Texture2D)contents, dest, source, color, 0, Vector2.Zero, SpriteEffects.None, z + 0.000002f);
+            spriteBatch.Draw(contents, dest, source, color, 0, Vector2.Zero, SpriteEffects.None, z + 0.000002f);
         }
     }
 }

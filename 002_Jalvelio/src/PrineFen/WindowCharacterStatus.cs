@@ -145,8 +145,8 @@ namespace PrineFen
 			Rectangle frame4 = new Rectangle(10 * TILE, 2, (12) * TILE, 11 * TILE);
 			Rectangle frame5 = new Rectangle((int)(6.5 * TILE), 2 + (11) * TILE, (int)(6.5 * TILE), 5 * TILE);
 			Rectangle frame6 = new Rectangle((int)(6.5 * TILE), 2 + (16) * TILE, (int)(6.5 * TILE), 2 * TILE);
-			Rectangle frame7 = new Rectangle((int)(13 * TILE), 2 + (15) * TILE, (int)(10 * TILE), 5 * TILE);
-			Rectangle frame8 = new Rectangle((int)(13 * TILE), 2 + 11 * TILE, (int)(10 * TILE), 4 * TILE);
+			Rectangle frame7 = new Rectangle(13 * TILE, 2 + (15) * TILE, 10 * TILE, 5 * TILE);
+			Rectangle frame8 = new Rectangle(13 * TILE, 2 + 11 * TILE, 10 * TILE, 4 * TILE);
 
 			DrawFrame(spriteBatch, frame0, skinTransparentBrownPanel);
 			DrawFrame(spriteBatch, frame1, skinTransparentBrownPanel);
@@ -323,11 +323,11 @@ namespace PrineFen
 					jumpRect, Color.LightSteelBlue, Window.textBorderColor, 0.1f, TextAlign.Right);
 			}
 
-			Rectangle evaNameRect = new Rectangle(frame2X, frame2Y + 24 + 2, 60, 18);
-			Rectangle evaRect = new Rectangle(frame2X + 12 * 12, frame2Y + 24, 6 * 12, 24);
-			Rectangle evaCandRect = new Rectangle(frame2X + 60, frame2Y + 24, 7 * 12, 24);
+			Rectangle speedNameRect = new Rectangle(frame2X, frame2Y + 24 + 2, 60, 18);
+			Rectangle speedRect = new Rectangle(frame2X + 12 * 12, frame2Y + 24, 6 * 12, 24);
+			Rectangle speedCandRect = new Rectangle(frame2X + 60, frame2Y + 24, 7 * 12, 24);
 			DrawText(spriteBatch, systemFont,
-				GameValues.STAT_SHORT_NAMES[(int)GameValues.Stat.Speed], evaNameRect,
+				GameValues.STAT_SHORT_NAMES[(int)GameValues.Stat.Speed], speedNameRect,
 				systemColor, systemBorderColor, 0.1f);
 			if (equipmentItemData != null)
 			{
@@ -339,7 +339,7 @@ namespace PrineFen
 					sb.Append("+");
 					sb.AppendNumber(currentAndCandidateStatus[8][1] - currentAndCandidateStatus[8][0]);
 					DrawText(spriteBatch, numbersFont, sb.ToString(),
-						evaCandRect, changeColor, Window.textBorderColor, 0.1f, TextAlign.Right);
+						speedCandRect, changeColor, Window.textBorderColor, 0.1f, TextAlign.Right);
 				}
 				else if (currentAndCandidateStatus[8][0] > currentAndCandidateStatus[8][1])
 				{
@@ -347,20 +347,20 @@ namespace PrineFen
 					sb.Length = 0;
 					sb.AppendNumber(currentAndCandidateStatus[8][1] - currentAndCandidateStatus[8][0]);
 					DrawText(spriteBatch, numbersFont, sb.ToString(),
-						evaCandRect, changeColor, Window.textBorderColor, 0.1f, TextAlign.Right);
+						speedCandRect, changeColor, Window.textBorderColor, 0.1f, TextAlign.Right);
 				}
 				
 				sb.Length = 0;
 				sb.AppendNumber(currentAndCandidateStatus[8][1]);
 				DrawText(spriteBatch, numbersFont, sb.ToString(),
-					evaRect, changeColor, Window.textBorderColor, 0.1f, TextAlign.Right);
+					speedRect, changeColor, Window.textBorderColor, 0.1f, TextAlign.Right);
 			}
 			else
 			{
 				sb.Length = 0;
 				sb.AppendNumber(currentAndCandidateStatus[8][0]);
 				DrawText(spriteBatch, numbersFont, sb.ToString(),
-					evaRect, textColor, Window.textBorderColor, 0.1f, TextAlign.Right);
+					speedRect, textColor, Window.textBorderColor, 0.1f, TextAlign.Right);
 			}
 
 			// Frame 3 battle stats
