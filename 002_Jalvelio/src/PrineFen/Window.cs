@@ -369,15 +369,15 @@ namespace PrineFen
         
         protected void DrawBorders( SpriteBatch spriteBatch )
         {
-            int innerWidth = width - 2 * tsize;
-            int numHBorders = 1 + (int)(innerWidth / skinBorderH.Width);
-            int hBorderWidth = innerWidth / numHBorders;
-            int hrem = innerWidth - numHBorders*hBorderWidth;
+            int hBordersLength = width - 2 * tsize;
+            int numHBorders = 1 + hBordersLength / skinBorderH.Width;
+            int hBorderWidth = hBordersLength / numHBorders;
+            int hrem = hBordersLength - numHBorders*hBorderWidth;
 
-            int InnerHeight = height - 2 * tsize;
-            int numVBorders = 1 + (int)(InnerHeight / skinBorderV.Height);
-            int vBorderHeight = InnerHeight / numVBorders;
-            int vrem = InnerHeight - numVBorders * vBorderHeight;
+            int vBordersLength = height - 2 * tsize;
+            int numVBorders = 1 + vBordersLength / skinBorderV.Height;
+            int vBorderHeight = vBordersLength / numVBorders;
+            int vrem = vBordersLength - numVBorders * vBorderHeight;
 
  
             Color tint = Color.White;
@@ -393,7 +393,7 @@ namespace PrineFen
             {
                 spriteBatch.Draw(skinBorderH, new Rectangle(position.X + tsize + (i)*(hBorderWidth), position.Y + 2, hBorderWidth, vBorderSize), skinBorderH.Bounds, tint, 0.0f, Vector2.Zero, SpriteEffects.None, z + 0.000001f);
             }
-            //draw last piece with the remainder included.  (border width*numsegments< innerWidth)
+            //draw last piece with the remainder included.  (border width*numsegments< hBordersLength)
             spriteBatch.Draw(skinBorderH, new Rectangle(position.X + tsize + (numHBorders - 1) * (hBorderWidth), position.Y + 2, hBorderWidth + hrem, vBorderSize), skinBorderH.Bounds, tint, 0.0f, Vector2.Zero, SpriteEffects.None, z + 0.000001f);
 
             // Left border
@@ -441,7 +441,7 @@ namespace PrineFen
             if( contents == null ) { return; }
 
             // Alternate between two arrow frames following the oscillator.
-            int skinCodaY = oscillator > 0 ? 4 : 5;
+            int arrowFrame = oscillator > 0 ? 4 : 5;
 
             Color tint = Color.White;
             tint.A = (byte)((1.0f - visibilityTransition.Value) * indicatorsOpacity);
@@ -463,14 +463,14 @@ namespace PrineFen
             if (contentsOffset.Y > 0)
             {
                 Rectangle destRect = new Rectangle(position.X + width / 2 - 8, position.Y, 16, 8);
-                Rectangle srcRect = new Rectangle(skinCodaY * tsize, 144, tsize, tsize);
+                Rectangle srcRect = new Rectangle(arrowFrame * tsize, 144, tsize, tsize);
                 spriteBatch.Draw(windowskin, destRect, srcRect, tint, 0.0f, Vector2.Zero, SpriteEffects.None, z + 0.000002f);
             }
 
             if (contents.Height - contentsOffset.Y > innerHeight)
             {
                 Rectangle destRect = new Rectangle(position.X + width / 2 - 8, position.Y + height - 8, 16, 8);
-                Rectangle srcRect = new Rectangle(skinCodaY * tsize, 240, tsize, tsize);
+                Rectangle srcRect = new Rectangle(arrowFrame * tsize, 240, tsize, tsize);
                 spriteBatch.Draw(windowskin, destRect, srcRect, tint, 0.0f, Vector2.Zero, SpriteEffects.None, z + 0.000002f);
             }
         }

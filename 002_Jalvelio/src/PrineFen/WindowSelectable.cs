@@ -174,13 +174,11 @@ namespace PrineFen
         }
           while (TopRow > 0 && BottomRow < TopRow + PageRowMax)
           {
-            int currentTopRow = TopRow;
-            SetContentsTopRowNow(currentTopRow - 1);
+            SetContentsTopRowNow(TopRow - 1);
           }
           while (LeftColumn > 0 && RightColumn < LeftColumn + PageColumnMax)
           {
-            int currentLeftColumn = LeftColumn;
-            SetContentsLeftColumn(currentLeftColumn - 1);
+            SetContentsLeftColumn(LeftColumn - 1);
           }
       }
       else if (contents != null)
@@ -350,8 +348,8 @@ namespace PrineFen
       int col = index % ColumnCount;
       if (col < LeftColumn) SetContentsLeftColumn(col);
       if (col > LeftColumn + (PageColumnMax - 1)) SetContentsLeftColumn(col - (PageColumnMax - 1));
-      int x = columnWidth - cursorLeftMargin - indicatorSize;
-      int y = rowHeight - cursorBottomMargin;
+      int cursorWidth = columnWidth - cursorLeftMargin - indicatorSize;
+      int cursorHeight = rowHeight - cursorBottomMargin;
       int destX = (index % ColumnCount) * columnWidth + indicatorSize + cursorLeftMargin;
       int destY = (index / ColumnCount) * rowHeight;
       if (cursorUpdateMode == CursorUpdateMode.Fast)
@@ -376,8 +374,8 @@ namespace PrineFen
         cursor.Y = (int)(cursorOldPosition.Y + (newCursorPosition.Y - cursorOldPosition.Y) *
             cursorMovementProgress);
       }
-      cursor.Width = x;
-      cursor.Height = y;
+      cursor.Width = cursorWidth;
+      cursor.Height = cursorHeight;
     }
     // コンテンツオフセットをセット
     public void SetContentsTopRow(int row)
@@ -595,7 +593,7 @@ namespace PrineFen
         Rectangle r = new Rectangle(contentsOffset.X, contentsOffset.Y,
             innerWidth, Math.Min(innerHeight - headerHeight, contents.Height));
 
-        Rectangle destr = new Rectangle(position.X + 24, position.Y + 24 + headerHeight,
+        Rectangle destr = new Rectangle(position.X + hBorderSize, position.Y + vBorderSize + headerHeight,
             innerWidth, Math.Min(innerHeight - headerHeight, r.Height));
         Color c = Color.White;
         c.A = (byte)((1.0f - visibilityTransition.Value) * contentsOpacity);
@@ -605,7 +603,7 @@ namespace PrineFen
       if (headerContents != null)
       {
         Rectangle r = new Rectangle(0, 0, headerContents.Width, headerContents.Height);
-        Rectangle destr = new Rectangle(position.X + 24, position.Y + 24,
+        Rectangle destr = new Rectangle(position.X + hBorderSize, position.Y + vBorderSize,
           headerContents.Width, headerContents.Height);
         Color c = Color.White;
         c.A = (byte)((1.0f - visibilityTransition.Value) * contentsOpacity);
