@@ -213,7 +213,7 @@ namespace PrineFen
             Opacity.Update(gameTime);   //updates opacity animation
 
             //refresh 'blink' oscillating opacity
-            oscillator = (1.0 + Math.Sin((double)gameTime.TotalGameTime.TotalMilliseconds / 60.0)) / 2.0;
+            oscillator = (1.0 + Math.Sin(gameTime.TotalGameTime.TotalMilliseconds / 60.0)) / 2.0;
 
             overlayOpacity.Update(gameTime);
         }
