@@ -113,9 +113,9 @@ namespace PrineFen
                     if (characterEquipmentWindow.EquipmentObject != null)
                     {
                         if (characterEquipmentWindow.EquipmentObject.EquipmentType() == EquipmentType.Weapon)
-                            equipmentInfoWindow.EquipmentData = ((Jalvelio)Game).db.WeaponData(((Weapon)characterEquipmentWindow.EquipmentObject).id);
+                            equipmentInfoWindow.EquipmentData = ((Jalvelio)Game).db.WeaponData(characterEquipmentWindow.EquipmentObject.id);
                         else
-                            equipmentInfoWindow.EquipmentData = ((Jalvelio)Game).db.ProtectionData(((Protection)characterEquipmentWindow.EquipmentObject).id);
+                            equipmentInfoWindow.EquipmentData = ((Jalvelio)Game).db.ProtectionData(characterEquipmentWindow.EquipmentObject.id);
                     }
                     else
                     {
@@ -126,9 +126,9 @@ namespace PrineFen
                     if (inventoryWindow.EquipmentObject != null)
                     {
                         if (inventoryWindow.EquipmentObject.EquipmentType() == EquipmentType.Weapon)
-                            equipmentInfoWindow.EquipmentData = ((Jalvelio)Game).db.WeaponData(((Weapon)inventoryWindow.EquipmentObject).id);
+                            equipmentInfoWindow.EquipmentData = ((Jalvelio)Game).db.WeaponData(inventoryWindow.EquipmentObject.id);
                         else
-                            equipmentInfoWindow.EquipmentData = ((Jalvelio)Game).db.ProtectionData(((Protection)inventoryWindow.EquipmentObject).id);
+                            equipmentInfoWindow.EquipmentData = ((Jalvelio)Game).db.ProtectionData(inventoryWindow.EquipmentObject.id);
                     }
                     break;
             }
@@ -160,15 +160,15 @@ namespace PrineFen
 
         private void EquipFromInventory()
         {
-            EquipmentItem itemToBeEquipedAlone = inventoryWindow.EquipmentObject;
-            int previousCharacterEquippedIndex = characterEquipmentWindow.EquipmentType == EquipmentType.Protection ? characterEquipmentWindow.Index - 5 : -1;
-            if (party.WhichCharacterEquips(itemToBeEquipedAlone) != null)
-                party.WhichCharacterEquips(itemToBeEquipedAlone).Unequip(itemToBeEquipedAlone);
+            EquipmentItem itemToEquip = inventoryWindow.EquipmentObject;
+            int accessorySlotIndex = characterEquipmentWindow.EquipmentType == EquipmentType.Protection ? characterEquipmentWindow.Index - 5 : -1;
+            if (party.WhichCharacterEquips(itemToEquip) != null)
+                party.WhichCharacterEquips(itemToEquip).Unequip(itemToEquip);
             else
-                party.inventory.Remove(itemToBeEquipedAlone);
+                party.inventory.Remove(itemToEquip);
 
             // Equip it from inventory
-            EquipmentItem previousEquipment = CurrentCharacter.Equip(itemToBeEquipedAlone, previousCharacterEquippedIndex);
+            EquipmentItem previousEquipment = CurrentCharacter.Equip(itemToEquip, accessorySlotIndex);
             if (previousEquipment != null)
                 party.inventory.Add(previousEquipment);
         }
