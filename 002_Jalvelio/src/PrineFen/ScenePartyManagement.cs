@@ -166,24 +166,24 @@ namespace PrineFen
                     StartPhaseCharacterSelection ();
                     break;
                 case "Equip":
-                    SceneEquip s = new SceneEquip (Game, party, characterSelectWindow.Index, this);
-                    ((Jalvelio)Game).OpenScene (this, s);
+                    SceneEquip equipScene = new SceneEquip (Game, party, characterSelectWindow.Index, this);
+                    ((Jalvelio)Game).OpenScene (this, equipScene);
                     break;
                 case "Equip Shop":
-                    SceneShop s2 = new SceneShop (Game, party, characterSelectWindow.Index, this);
-                    ((Jalvelio)Game).OpenScene (this, s2);
+                    SceneShop shopScene = new SceneShop (Game, party, characterSelectWindow.Index, this);
+                    ((Jalvelio)Game).OpenScene (this, shopScene);
                     break;
                 case "Skills Shop":
-                    SceneSkillsShop s3 = new SceneSkillsShop (Game, null, party, characterSelectWindow.Index, this);
-                    ((Jalvelio)Game).OpenScene (this, s3);
+                    SceneSkillsShop skillsShopScene = new SceneSkillsShop (Game, null, party, characterSelectWindow.Index, this);
+                    ((Jalvelio)Game).OpenScene (this, skillsShopScene);
                     break;
                 case "Recruit":
-                    SceneRecruitment s4 = new SceneRecruitment (Game, this, party);
-                    ((Jalvelio)Game).OpenScene (this, s4);
+                    SceneRecruitment recruitmentScene = new SceneRecruitment (Game, this, party);
+                    ((Jalvelio)Game).OpenScene (this, recruitmentScene);
                     break;
                 case "Training":
-                    SceneDevelopment s5 = new SceneDevelopment (Game, null, party, characterSelectWindow.Index, this);
-                    ((Jalvelio)Game).OpenScene (this, s5);
+                    SceneDevelopment developmentScene = new SceneDevelopment (Game, null, party, characterSelectWindow.Index, this);
+                    ((Jalvelio)Game).OpenScene (this, developmentScene);
                     break;
                 case "Discharge":
                     partyCommandWindow.Active = false;
