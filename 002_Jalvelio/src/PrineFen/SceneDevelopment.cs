@@ -193,10 +193,10 @@ namespace PrineFen
 
                     increments[pointerIndex] -= decrement;
 
-                    int upDiff = Math.Min(GameValues.STAT_COSTS[pointerIndex], usedGUP);
-                    int gupDiff = GameValues.STAT_COSTS[pointerIndex] - upDiff;
-                    usedUP -= gupDiff;
-                    usedGUP -= upDiff;
+                    int gupDiff = Math.Min(GameValues.STAT_COSTS[pointerIndex], usedGUP);
+                    int upDiff = GameValues.STAT_COSTS[pointerIndex] - gupDiff;
+                    usedUP -= upDiff;
+                    usedGUP -= gupDiff;
 
                     developmentWindow.RefreshData(CurrentCharacter, GUP, increments, 
                         usedUP,
@@ -261,16 +261,16 @@ namespace PrineFen
                         x = 660;
                         y = 378 + pointerIndex * 24;
                         Rectangle dest = new Rectangle(x, y, 24, 20);
-                        Rectangle sour = new Rectangle(0, 0, pointer.Width, pointer.Height);
-                        spriteBatch.Draw(pointer, dest, sour, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 1f);
+                        Rectangle source = new Rectangle(0, 0, pointer.Width, pointer.Height);
+                        spriteBatch.Draw(pointer, dest, source, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 1f);
                     }
                     else
                     {
                         x = 532;
                         y = 604;
                         Rectangle dest = new Rectangle(x, y, 24, 20);
-                        Rectangle sour = new Rectangle(0, 0, pointer.Width, pointer.Height);
-                        spriteBatch.Draw(pointer, dest, sour, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 1f);
+                        Rectangle source = new Rectangle(0, 0, pointer.Width, pointer.Height);
+                        spriteBatch.Draw(pointer, dest, source, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 1f);
                     }
                     break;
                 default:
