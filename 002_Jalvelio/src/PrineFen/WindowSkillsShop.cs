@@ -86,9 +86,9 @@ namespace PrineFen
         // Bounds
         protected override void DrawOnHeaderContents(SpriteBatch spriteBatch)
         {
-            Rectangle rectTop = new Rectangle(64 + textMargin, 10, 114, 20);
+            Rectangle rectName = new Rectangle(64 + textMargin, 10, 114, 20);
             Rectangle rectCost = new Rectangle(184, 10, 80, 20);
-            DrawText(spriteBatch, systemFont, "Name", rectTop, systemColor, systemBorderColor, 0.1f);
+            DrawText(spriteBatch, systemFont, "Name", rectName, systemColor, systemBorderColor, 0.1f);
             DrawText(spriteBatch, systemFont, "Cost", rectCost, systemColor, systemBorderColor, 0.1f, TextAlign.Right);
             DrawHLine(spriteBatch, headerHeight - 3);
         }
@@ -96,43 +96,41 @@ namespace PrineFen
         {
             int x = (i % columns) * columnWidth;
             int y = (i / columns) * rowHeight;
-            SkillData d = skillDataList[i];
-            Rectangle r0 = new Rectangle(x + 32, y, 32, rowHeight);
-            Rectangle r1 = new Rectangle(x + 64 + textMargin, y + 4, 114, 24);
-            Rectangle r2 = new Rectangle(x + 184, y + 4, 54, 24);
-            Rectangle r4 = new Rectangle(x + 240, y + 4, 24, 24);
-            Rectangle r6 = new Rectangle(x + 184, y + 4, 80, 24);
+            SkillData skillData = skillDataList[i];
+            Rectangle iconRect = new Rectangle(x + 32, y, 32, rowHeight);
+            Rectangle nameRect = new Rectangle(x + 64 + textMargin, y + 4, 114, 24);
+            Rectangle costRect = new Rectangle(x + 184, y + 4, 54, 24);
+            Rectangle upTagRect = new Rectangle(x + 240, y + 4, 24, 24);
+            Rectangle acquiredRect = new Rectangle(x + 184, y + 4, 80, 24);
             // Stand by
-            bool available = character == null || character.CanBuySkill(d, GUp);
-            Color color = available || character.HasSkill(d) ? Color.White : disabledColor;
-            Rectangle source = new Rectangle(0, 0, d.icon.Width, d.icon.Height);
+            bool available = character == null || character.CanBuySkill(skillData, GUp);
+            Color color = available || character.HasSkill(skillData) ? Color.White : disabledColor;
+            Rectangle source = new Rectangle(0, 0, skillData.icon.Width, skillData.icon.Height);
             // Draw
-            spriteBatch.Draw(d.icon, r0, source, color, 0, new Vector2(), SpriteEffects.None, 0.1f);
-            DrawText(spriteBatch, font, d.name, r1, color, textBorderColor, 0.1f);
+            spriteBatch.Draw(skillData.icon, iconRect, source, color, 0, new Vector2(), SpriteEffects.None, 0.1f);
+            DrawText(spriteBatch, font, skillData.name, nameRect, color, textBorderColor, 0.1f);
             // Shop mode
             if (character == null)
             {
-                Color topColor = Color.White;
-                DrawText(spriteBatch, numbersFont, d.upCost.ToString(), r2, topColor, textBorderColor, 0.1f, TextAlign.Right);
-                Color tagColor = Color.Khaki;
-                DrawText(spriteBatch, font, "UP", r4, tagColor, textBorderColor, 0.1f);
+                DrawText(spriteBatch, numbersFont, skillData.upCost.ToString(), costRect, Color.White, textBorderColor, 0.1f, TextAlign.Right);
+                DrawText(spriteBatch, font, "UP", upTagRect, Color.Khaki, textBorderColor, 0.1f);
             }
             // Field mode
             else
             {
                 // Acquired
-                if (character.HasSkill(d))
+                if (character.HasSkill(skillData))
                 {
-                    DrawText(spriteBatch, font, "Acquired", r6, Color.Tomato, textBorderColor, 0.1f, TextAlign.Right);
+                    DrawText(spriteBatch, font, "Acquired", acquiredRect, Color.Tomato, textBorderColor, 0.1f, TextAlign.Right);
                     return;
                 }
                 // Standard up
-                Color topColor = available ? Color.White : disabledColor;
+                Color costColor = available ? Color.White : disabledColor;
                 sb.Length = 0;
-                sb.AppendNumber(d.upCost);
-                DrawText(spriteBatch, numbersFont, sb.ToString(), r2, topColor, textBorderColor, 0.1f, TextAlign.Right);
-                Color topTagColor = available ? Color.Khaki : disabledColor;
-                DrawText(spriteBatch, font, "UP", r4, topTagColor, textBorderColor, 0.1f);
+                sb.AppendNumber(skillData.upCost);
+                DrawText(spriteBatch, numbersFont, sb.ToString(), costRect, costColor, textBorderColor, 0.1f, TextAlign.Right);
+                Color upTagColor = available ? Color.Khaki : disabledColor;
+                DrawText(spriteBatch, font, "UP", upTagRect, upTagColor, textBorderColor, 0.1f);
             }
         }
 
