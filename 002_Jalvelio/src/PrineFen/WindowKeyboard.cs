@@ -148,9 +148,9 @@ namespace PrineFen
                     sb.Append("*");
             }
             String maskedText = sb.ToString();
-            String centeredText = plainText ? text : maskedText;
+            String shownText = plainText ? text : maskedText;
 
-            Utils.DrawTextBordered(spriteBatch, rect, centeredText, monoSpaceFont, textColor, textBorderColor, 0.1f);
+            Utils.DrawTextBordered(spriteBatch, rect, shownText, monoSpaceFont, textColor, textBorderColor, 0.1f);
 
             sb.Length = 0;
             for (int i = 0; i < cursorPosition; i++)
