@@ -57,24 +57,24 @@ namespace PrineFen
 
         protected override void DrawOnContents(SpriteBatch spriteBatch, GameTime gameTime)
         {
-            Rectangle macroRect1 = new Rectangle(0, 0, 10 * Window.TILE, 4 * Window.TILE);
-            Rectangle macroRect2 = new Rectangle(0, 96, 240, 48);
-            Rectangle macroRect3 = new Rectangle(0, 144, 240, 48);
-            Rectangle macroRect4 = new Rectangle(0, 192, 240, 104);
-            Rectangle macroRect5 = new Rectangle(0, 368, 240, 48);
-            Rectangle macroRect6 = new Rectangle(0, 296, 240, 72);
+            Rectangle infoFrame = new Rectangle(0, 0, 10 * Window.TILE, 4 * Window.TILE);
+            Rectangle lifeStatsFrame = new Rectangle(0, 96, 240, 48);
+            Rectangle movementStatsFrame = new Rectangle(0, 144, 240, 48);
+            Rectangle battleStatsFrame = new Rectangle(0, 192, 240, 104);
+            Rectangle weaponFrame = new Rectangle(0, 368, 240, 48);
+            Rectangle attackDefenseFrame = new Rectangle(0, 296, 240, 72);
 
-            DrawFrame(spriteBatch, macroRect1, this.skinTransparentBrownPanel);
-            DrawFrame(spriteBatch, macroRect2, this.skinTransparentBrownPanel);
-            DrawFrame(spriteBatch, macroRect3, this.skinTransparentBrownPanel);
-            DrawFrame(spriteBatch, macroRect4, this.skinTransparentBrownPanel);
-            DrawFrame(spriteBatch, macroRect5, this.skinTransparentBrownPanel);
-            DrawFrame(spriteBatch, macroRect6, this.skinTransparentBrownPanel);
+            DrawFrame(spriteBatch, infoFrame, this.skinTransparentBrownPanel);
+            DrawFrame(spriteBatch, lifeStatsFrame, this.skinTransparentBrownPanel);
+            DrawFrame(spriteBatch, movementStatsFrame, this.skinTransparentBrownPanel);
+            DrawFrame(spriteBatch, battleStatsFrame, this.skinTransparentBrownPanel);
+            DrawFrame(spriteBatch, weaponFrame, this.skinTransparentBrownPanel);
+            DrawFrame(spriteBatch, attackDefenseFrame, this.skinTransparentBrownPanel);
 
             if (this.character == null)
                 return;
 
-            int[][] macroData = new int[11][] {
+            int[][] statData = new int[11][] {
 				new int[] {this.character.MaxHP}, 
 				new int[] {this.character.MaxMP},
 				new int[] {this.character.Strength, this.skill != null ? this.skill.strenghtF : 0},
@@ -88,15 +88,15 @@ namespace PrineFen
 				new int[] {this.character.Jump}
             };
 
-            Rectangle rectTest = new Rectangle(0, 94, 120, 14);
-            DrawText(spriteBatch, systemFont, "Life Stats", rectTest, this.systemColor, Window.textBorderColor, 0.1f);
+            Rectangle rectLifeHeader = new Rectangle(0, 94, 120, 14);
+            DrawText(spriteBatch, systemFont, "Life Stats", rectLifeHeader, this.systemColor, Window.textBorderColor, 0.1f);
 
             Rectangle rect1 = new Rectangle(12, 110, 48, 18);
             Rectangle rect2 = new Rectangle(60, 108, 48, 24);
             for (int i = 0; i < 1; i++)
             {
                 DrawText(spriteBatch, systemFont, GameValues.STAT_SHORT_NAMES[i], rect1, this.systemColor, this.systemBorderColor, 0.1f);
-                DrawText(spriteBatch, numbersFont, macroData[i][0].ToString(), rect2, Window.textColor, Window.textBorderColor, 0.1f, TextAlign.Right);
+                DrawText(spriteBatch, numbersFont, statData[i][0].ToString(), rect2, Window.textColor, Window.textBorderColor, 0.1f, TextAlign.Right);
                 rect1.Y += 24;
                 rect2.Y += 24;
             }
@@ -105,7 +105,7 @@ namespace PrineFen
             for (int i = 1; i < 2; i++)
             {
                 DrawText(spriteBatch, systemFont, GameValues.STAT_SHORT_NAMES[i], rect1, this.systemColor, this.systemBorderColor, 0.1f);
-                DrawText(spriteBatch, numbersFont, macroData[i][0].ToString(), rect2, Window.textColor, Window.textBorderColor, 0.1f, TextAlign.Right);
+                DrawText(spriteBatch, numbersFont, statData[i][0].ToString(), rect2, Window.textColor, Window.textBorderColor, 0.1f, TextAlign.Right);
                 rect1.Y += 24;
                 rect2.Y += 24;
             }
@@ -118,14 +118,14 @@ namespace PrineFen
             Rectangle rectJumpIcon = new Rectangle(66, 156, 24, 24);
             Rectangle rectJumpText = new Rectangle(92, 156, 18, 24);
             spriteBatch.Draw(this.walk, rectWalkIcon, this.walk.Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.1f);
-            DrawText(spriteBatch, numbersFont, macroData[9][0].ToString(), rectWalkText, Color.LightGoldenrodYellow, Window.textBorderColor, 0.1f, TextAlign.Right);
+            DrawText(spriteBatch, numbersFont, statData[9][0].ToString(), rectWalkText, Color.LightGoldenrodYellow, Window.textBorderColor, 0.1f, TextAlign.Right);
             spriteBatch.Draw(this.jump, rectJumpIcon, this.jump.Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.1f);
-            DrawText(spriteBatch, numbersFont, macroData[10][0].ToString(), rectJumpText, Color.LightSteelBlue, Window.textBorderColor, 0.1f, TextAlign.Right);
+            DrawText(spriteBatch, numbersFont, statData[10][0].ToString(), rectJumpText, Color.LightSteelBlue, Window.textBorderColor, 0.1f, TextAlign.Right);
 
             Rectangle rect9Name = new Rectangle(132, 158, 60, 18);
             Rectangle rect9Value = new Rectangle(192, 156, 36, 24);
             DrawText(spriteBatch, systemFont, GameValues.STAT_SHORT_NAMES[8], rect9Name, this.systemColor, this.systemBorderColor, 0.1f);
-            DrawText(spriteBatch, numbersFont, macroData[8][0].ToString(), rect9Value, macroData[8][1] > 0 ? Color.LightGreen : Window.textColor, Window.textBorderColor, 0.1f, TextAlign.Right);
+            DrawText(spriteBatch, numbersFont, statData[8][0].ToString(), rect9Value, statData[8][1] > 0 ? Color.LightGreen : Window.textColor, Window.textBorderColor, 0.1f, TextAlign.Right);
 
             Rectangle rectBattleHeader = new Rectangle(0, 190, 120, 14);
             DrawText(spriteBatch, systemFont, "Battle Stats", rectBattleHeader, this.systemColor, Window.textBorderColor, 0.1f);
@@ -135,7 +135,7 @@ namespace PrineFen
             for (int i = 2; i < 5; i++)
             {
                 DrawText(spriteBatch, systemFont, GameValues.STAT_SHORT_NAMES[i], rect1, this.systemColor, this.systemBorderColor, 0.1f);
-                DrawText(spriteBatch, numbersFont, macroData[i][0].ToString(), rect2, macroData[i][1] > 0 ? Color.LightGreen : Window.textColor, Window.textBorderColor, 0.1f, TextAlign.Right);
+                DrawText(spriteBatch, numbersFont, statData[i][0].ToString(), rect2, statData[i][1] > 0 ? Color.LightGreen : Window.textColor, Window.textBorderColor, 0.1f, TextAlign.Right);
                 rect1.Y += 24;
                 rect2.Y += 24;
             }
@@ -144,7 +144,7 @@ namespace PrineFen
             for (int i = 5; i < 8; i++)
             {
                 DrawText(spriteBatch, systemFont, GameValues.STAT_SHORT_NAMES[i], rect1, this.systemColor, this.systemBorderColor, 0.1f);
-                DrawText(spriteBatch, numbersFont, macroData[i][0].ToString(), rect2, macroData[i][1] > 0 ? Color.LightGreen : Window.textColor, Window.textBorderColor, 0.1f, TextAlign.Right);
+                DrawText(spriteBatch, numbersFont, statData[i][0].ToString(), rect2, statData[i][1] > 0 ? Color.LightGreen : Window.textColor, Window.textBorderColor, 0.1f, TextAlign.Right);
                 rect1.Y += 24;
                 rect2.Y += 24;
             }
@@ -153,8 +153,8 @@ namespace PrineFen
             Rectangle infoHeader, faceRect, nameRect, classRect;
             Rectangle levelLabel, levelValue, upLabel, upValue;
 
-            xOrigin = macroRect1.X + 12;
-            yOrigin = macroRect1.Y + 12;
+            xOrigin = infoFrame.X + 12;
+            yOrigin = infoFrame.Y + 12;
 
             infoHeader = new Rectangle(xOrigin - 12, yOrigin - 14, 120, 14);
             faceRect = new Rectangle(xOrigin, yOrigin, 72, 72);
@@ -176,8 +176,8 @@ namespace PrineFen
             DrawText(spriteBatch, systemFont, "UP", upLabel, Color.Khaki, Window.textBorderColor, 0.1f);
             DrawText(spriteBatch, numbersFont, this.character.up.ToString(), upValue, Window.textColor, Window.textBorderColor, 0.1f, TextAlign.Right);
 
-            xOrigin = macroRect6.X + 12;
-            yOrigin = macroRect6.Y + 12;
+            xOrigin = attackDefenseFrame.X + 12;
+            yOrigin = attackDefenseFrame.Y + 12;
             Rectangle aspectHeader = new Rectangle(xOrigin - 12, yOrigin - 14, 120, 14);
             DrawText(spriteBatch, systemFont, "Attack/Defense", aspectHeader, this.systemColor, Window.textBorderColor, 0.1f);
             Rectangle defaultLabel = new Rectangle(xOrigin, yOrigin + 2, 60, 18);
@@ -185,15 +185,15 @@ namespace PrineFen
             DrawText(spriteBatch, systemFont, "ATK", defaultLabel, this.systemColor, this.systemBorderColor, 0.1f);
             DrawText(spriteBatch, numbersFont, this.character.Attack.ToString(), defaultValue, Window.textColor, Window.textBorderColor, 0.1f, TextAlign.Right);
 
-            xOrigin = macroRect6.X + 12;
-            yOrigin = macroRect6.Y + 36;
+            xOrigin = attackDefenseFrame.X + 12;
+            yOrigin = attackDefenseFrame.Y + 36;
             defaultLabel = new Rectangle(xOrigin, yOrigin + 2, 60, 18);
             defaultValue = new Rectangle(xOrigin + 60, yOrigin, 36, 24);
             DrawText(spriteBatch, systemFont, "EVA", defaultLabel, this.systemColor, this.systemBorderColor, 0.1f);
             DrawText(spriteBatch, numbersFont, this.character.Evasion.ToString(), defaultValue, Window.textColor, Window.textBorderColor, 0.1f, TextAlign.Right);
 
-            xOrigin = macroRect6.X - 12 + 144;
-            yOrigin = macroRect6.Y + 12;
+            xOrigin = attackDefenseFrame.X - 12 + 144;
+            yOrigin = attackDefenseFrame.Y + 12;
             Rectangle textRect;
             Rectangle valueRect;
             textRect = new Rectangle(xOrigin, yOrigin + 2, 60, 18);
@@ -209,8 +209,8 @@ namespace PrineFen
                 valueRect.Y += 24;
             }
 
-            xOrigin = macroRect5.X + 12;
-            yOrigin = macroRect5.Y + 12;
+            xOrigin = weaponFrame.X + 12;
+            yOrigin = weaponFrame.Y + 12;
             Rectangle weaponHeader = new Rectangle(xOrigin - 12, yOrigin - 14, 120, 14);
             DrawText(spriteBatch, systemFont, "Weapon", weaponHeader, this.systemColor, Window.textBorderColor, 0.1f);
             Rectangle iconRect = new Rectangle(xOrigin, yOrigin, 24, 24);
