@@ -64,30 +64,30 @@ namespace PrineFen
         {
             Rectangle portraitDrawFrame = new Rectangle(0, 2 + TILE * 3, TILE * 9, TILE * 10);
 
-            Rectangle drawFrameStatsRank = new Rectangle(0, 2, TILE * 9, TILE * 3);
+            Rectangle drawFrameInfo = new Rectangle(0, 2, TILE * 9, TILE * 3);
             Rectangle drawFrameStatsMove = new Rectangle(TILE * 9, 2, TILE * 9, TILE * 3);
-            Rectangle drawFrameModifiers = new Rectangle(TILE * 9, 2 + TILE * 3, TILE * 9, TILE * 3);
+            Rectangle drawFrameStatsLife = new Rectangle(TILE * 9, 2 + TILE * 3, TILE * 9, TILE * 3);
             Rectangle drawFrameStatsBattle = new Rectangle(TILE * 9, 2 + TILE * 6, TILE * 9, TILE * 7);
-            Rectangle drawFrameStatsStates = new Rectangle(TILE * 18, 2, TILE * 9, TILE * 6);
-            Rectangle drawFrameSkills = new Rectangle(TILE * 18, 2 + TILE * 6, TILE * 9, TILE * 4);
-            Rectangle drawFrameEquipment = new Rectangle(TILE * 18, 2 + TILE * 10, TILE * 9, TILE * 3);
-            Rectangle drawFrameRecruit = new Rectangle(TILE * 18, 2, TILE * 9, TILE * 10);
+            Rectangle drawFrameSkills = new Rectangle(TILE * 18, 2, TILE * 9, TILE * 6);
+            Rectangle drawFrameStates = new Rectangle(TILE * 18, 2 + TILE * 6, TILE * 9, TILE * 4);
+            Rectangle drawFrameElements = new Rectangle(TILE * 18, 2 + TILE * 10, TILE * 9, TILE * 3);
+            Rectangle drawFrameEquipment = new Rectangle(TILE * 18, 2, TILE * 9, TILE * 10);
 
             spriteBatch.Draw(character.characterClass.portrait, portraitDrawFrame, character.characterClass.portrait.Bounds, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.1f);
 
-            DrawFrame(spriteBatch, drawFrameStatsRank, skinTransparentBrownPanel);
-            DrawFrame(spriteBatch, drawFrameModifiers, skinTransparentBrownPanel);
+            DrawFrame(spriteBatch, drawFrameInfo, skinTransparentBrownPanel);
+            DrawFrame(spriteBatch, drawFrameStatsLife, skinTransparentBrownPanel);
             DrawFrame(spriteBatch, drawFrameStatsMove, skinTransparentBrownPanel);
             DrawFrame(spriteBatch, drawFrameStatsBattle, skinTransparentBrownPanel);
-            DrawFrame(spriteBatch, drawFrameEquipment, skinTransparentBrownPanel);
+            DrawFrame(spriteBatch, drawFrameElements, skinTransparentBrownPanel);
             if (statusViewMode == StatusViewMode.Equipment)
             {
-                DrawFrame(spriteBatch, drawFrameRecruit, skinTransparentBrownPanel);
+                DrawFrame(spriteBatch, drawFrameEquipment, skinTransparentBrownPanel);
             }
             else
             {
-                DrawFrame(spriteBatch, drawFrameStatsStates, skinTransparentBrownPanel);
                 DrawFrame(spriteBatch, drawFrameSkills, skinTransparentBrownPanel);
+                DrawFrame(spriteBatch, drawFrameStates, skinTransparentBrownPanel);
             }
 
             #region Stat Status Ranks
@@ -109,8 +109,8 @@ namespace PrineFen
             colorFromRank.Add("D", Color.Thistle);
             colorFromRank.Add("E", Color.DarkViolet);
 
-            int statsRankX = drawFrameModifiers.X + 12;
-            int statsRankY = drawFrameModifiers.Y + 12;
+            int statsRankX = drawFrameStatsLife.X + 12;
+            int statsRankY = drawFrameStatsLife.Y + 12;
 
             Rectangle statsRankLabel = new Rectangle(statsRankX - 12, statsRankY - 14, 8 * 15, 14);
             DrawText(spriteBatch, systemFont, "Life Stats", statsRankLabel, systemColor, textBorderColor, 0.1f);
@@ -207,8 +207,8 @@ namespace PrineFen
             #endregion
 
             #region Recruit Stats
-            int infoX = drawFrameStatsRank.X + 12;
-            int infoY = drawFrameStatsRank.Y + 12;
+            int infoX = drawFrameInfo.X + 12;
+            int infoY = drawFrameInfo.Y + 12;
 
             Rectangle infoLabel = new Rectangle(infoX - 12, infoY - 14, 8 * 15, 14);
             DrawText(spriteBatch, systemFont, "Info", infoLabel, systemColor, textBorderColor, 0.1f);
@@ -219,8 +219,8 @@ namespace PrineFen
             Rectangle infoLv = new Rectangle(infoX + 48 + 4 + 8 * 12 + 4 + 16, infoY + 24, 20, 18);
             Rectangle infoUpLabel = new Rectangle(infoX + 48 + 4, infoY + 24 * 2 - 6, 36, 16);
             Rectangle infoUp = new Rectangle(infoX + 48 + 4 + 36 + 2, infoY + 24 * 2 - 6, 98, 16);
-            Rectangle gridRectanlge = new Rectangle(0, 0, character.Face.Width, character.Face.Height);
-            spriteBatch.Draw(character.Face, infoFace, gridRectanlge, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.1f);
+            Rectangle faceSource = new Rectangle(0, 0, character.Face.Width, character.Face.Height);
+            spriteBatch.Draw(character.Face, infoFace, faceSource, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.1f);
             DrawText(spriteBatch, font, character.name, infoName, textColor, textBorderColor, 0.1f);
             DrawText(spriteBatch, font, character.characterClass.name, infoClass, Color.Silver, textBorderColor, 0.1f);
             DrawText(spriteBatch, font, "Lv", infoLvLabel, systemColor, textBorderColor, 0.1f);
@@ -232,8 +232,8 @@ namespace PrineFen
             #endregion
 
             #region Element Elements
-            int statsElementsX = drawFrameEquipment.X + 12;
-            int statsElementsY = drawFrameEquipment.Y + 12;
+            int statsElementsX = drawFrameElements.X + 12;
+            int statsElementsY = drawFrameElements.Y + 12;
 
             Rectangle statsElementsLabel = new Rectangle(statsElementsX - 12, statsElementsY - 14, 8 * 15, 14);
             DrawText(spriteBatch, systemFont, "Elemental Affinity", statsElementsLabel, systemColor, textBorderColor, 0.1f);
@@ -255,8 +255,8 @@ namespace PrineFen
             if (statusViewMode == StatusViewMode.Skills)
             {
                 #region States Stats
-                int statsStatesX = drawFrameSkills.X + 12;
-                int statsStatesY = drawFrameSkills.Y + 12;
+                int statsStatesX = drawFrameStates.X + 12;
+                int statsStatesY = drawFrameStates.Y + 12;
 
                 Rectangle statsStatesLabel = new Rectangle(statsStatesX - 12, statsStatesY - 14, 180, 14);
                 DrawText(spriteBatch, systemFont, "Status Ailment Resistance", statsStatesLabel, systemColor, textBorderColor, 0.1f);
@@ -275,8 +275,8 @@ namespace PrineFen
                 #endregion
 
                 #region Skill Stats
-                int statsSkillX = drawFrameStatsStates.X + 12;
-                int statsSkillY = drawFrameStatsStates.Y + 12;
+                int statsSkillX = drawFrameSkills.X + 12;
+                int statsSkillY = drawFrameSkills.Y + 12;
 
                 Rectangle statsSkillLabel = new Rectangle(statsSkillX - 12, statsSkillY - 14, 8 * 15, 14);
                 DrawText(spriteBatch, systemFont, "Skills", statsSkillLabel, systemColor, textBorderColor, 0.1f);
@@ -295,8 +295,8 @@ namespace PrineFen
             else
             {
                 #region Equipment Slots
-                int statsEquipX = drawFrameRecruit.X + 12;
-                int statsEquipY = drawFrameRecruit.Y + 12;
+                int statsEquipX = drawFrameEquipment.X + 12;
+                int statsEquipY = drawFrameEquipment.Y + 12;
 
                 Rectangle statsEquipLabel = new Rectangle(statsEquipX - 12, statsEquipY - 14, 8 * 15, 14);
                 DrawText(spriteBatch, systemFont, "Equipment", statsEquipLabel, systemColor, textBorderColor, 0.1f);
