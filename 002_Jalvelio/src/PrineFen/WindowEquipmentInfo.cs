@@ -58,27 +58,27 @@ namespace PrineFen
 			refreshContentsFlag = true;
 		}
 		protected override void DrawOnContents(SpriteBatch spriteBatch, GameTime gameTime){
-			Rectangle	collectionFrameRect			= new Rectangle(   0,	 2, 480,  48);
-			Rectangle	overallFrameRect			= new Rectangle( 168,	50, 312, 120);
+			Rectangle	headerFrameRect			= new Rectangle(   0,	 2, 480,  48);
+			Rectangle	bonusFrameRect			= new Rectangle( 168,	50, 312, 120);
 			Rectangle	rangeFrameRect				= new Rectangle(   0,	50, 168, 216);
-			Rectangle	heightFrameRect				= new Rectangle(   0,	50, 168, 120);
-			Rectangle	elementFrameRect			= new Rectangle( 264,	170, 216,  96);
-			Rectangle	detailsFrameRect			= new Rectangle( 168,	170,  96,  96);
-			Rectangle	protectionDetailsFrameRect	= new Rectangle( 168,	170,  96,  96);
-			Rectangle	protectionDefenseFrameRect	= new Rectangle(   0,	170, 168,  96);
+			Rectangle	defenseFrameRect				= new Rectangle(   0,	50, 168, 120);
+			Rectangle	stateFrameRect			= new Rectangle( 264,	170, 216,  96);
+			Rectangle	weaponElementFrameRect			= new Rectangle( 168,	170,  96,  96);
+			Rectangle	autoStateFrameRect	= new Rectangle( 168,	170,  96,  96);
+			Rectangle	protectionElementFrameRect	= new Rectangle(   0,	170, 168,  96);
 			Rectangle	description					= new Rectangle(   0,	266, 480,  48);
-			DrawFrame( spriteBatch, collectionFrameRect,		skinTransparentBrownPanel );
+			DrawFrame( spriteBatch, headerFrameRect,		skinTransparentBrownPanel );
 			DrawFrame( spriteBatch, description,				skinTransparentBrownPanel );
-			DrawFrame( spriteBatch, overallFrameRect,			skinTransparentBrownPanel );
+			DrawFrame( spriteBatch, bonusFrameRect,			skinTransparentBrownPanel );
 			if ( equipmentItemData != null && equipmentItemData.type == EquipmentType.WEAPON ) {
 				DrawFrame( spriteBatch, rangeFrameRect,				skinTransparentBrownPanel );
-				DrawFrame( spriteBatch, detailsFrameRect,			skinTransparentBrownPanel );
-				DrawFrame( spriteBatch, elementFrameRect,			skinTransparentBrownPanel );
+				DrawFrame( spriteBatch, weaponElementFrameRect,			skinTransparentBrownPanel );
+				DrawFrame( spriteBatch, stateFrameRect,			skinTransparentBrownPanel );
 			} else {
-				DrawFrame( spriteBatch, heightFrameRect,			skinTransparentBrownPanel );
-				DrawFrame( spriteBatch, protectionDetailsFrameRect,	skinTransparentBrownPanel );
-				DrawFrame( spriteBatch, protectionDefenseFrameRect, skinTransparentBrownPanel );
-				DrawFrame( spriteBatch, elementFrameRect,			skinTransparentBrownPanel );
+				DrawFrame( spriteBatch, defenseFrameRect,			skinTransparentBrownPanel );
+				DrawFrame( spriteBatch, autoStateFrameRect,	skinTransparentBrownPanel );
+				DrawFrame( spriteBatch, protectionElementFrameRect, skinTransparentBrownPanel );
+				DrawFrame( spriteBatch, stateFrameRect,			skinTransparentBrownPanel );
 			}
 			if ( equipmentItemData == null )
 				return;
@@ -107,24 +107,24 @@ namespace PrineFen
 				Rectangle categoryHeader	= new Rectangle( 288,  12,  72,  24);
 				DrawText( spriteBatch, font, (equipmentItemData as WeaponData).category.ToString(), categoryHeader, Window.textColor, Window.textBorderColor, 0.1f );
 
-				Rectangle elemAlignmentFrame	= new Rectangle( detailsFrameRect.X, detailsFrameRect.Y - 2, 144,	14 );
+				Rectangle elemAlignmentFrame	= new Rectangle( weaponElementFrameRect.X, weaponElementFrameRect.Y - 2, 144,	14 );
 				DrawText( spriteBatch, systemFont, "Elem. Alignment", elemAlignmentFrame, systemColor, Window.textBorderColor, 0.1f );
 				int index	= 0;
 				foreach ( ElementData elementData in (Game as Jalvelio).db.elements ) {
-					elemAlignmentFrame	= new Rectangle( detailsFrameRect.X + 12 + (index % 3) * 24,	detailsFrameRect.Y + 12 + (index / 3) * 24, 24, 24 );
+					elemAlignmentFrame	= new Rectangle( weaponElementFrameRect.X + 12 + (index % 3) * 24,	weaponElementFrameRect.Y + 12 + (index / 3) * 24, 24, 24 );
 					Color color	= Array.IndexOf( (equipmentItemData as WeaponData).elements, elementData.element ) > -1 ? Color.White : disabledColor128;
 					spriteBatch.Draw( elementData.icon, elemAlignmentFrame, elementData.icon.Bounds, color, 0.0f, Vector2.Zero, SpriteEffects.None, 0.1f );
 					index++;
 				}
 
-				Rectangle statusChangeFrame	= new Rectangle( elementFrameRect.X, elementFrameRect.Y - 2, 120,	14 );
+				Rectangle statusChangeFrame	= new Rectangle( stateFrameRect.X, stateFrameRect.Y - 2, 120,	14 );
 				DrawText( spriteBatch, systemFont, "Status Change", statusChangeFrame, systemColor, Window.textBorderColor, 0.1f );
 				index	= 0;
 				foreach ( StateData state in (Game as Jalvelio).db.states ) {
-					statusChangeFrame	= new Rectangle( elementFrameRect.X + 12 + (index % 4) * 48,	elementFrameRect.Y + 12 + (index / 4) * 24, 24, 24 );
+					statusChangeFrame	= new Rectangle( stateFrameRect.X + 12 + (index % 4) * 48,	stateFrameRect.Y + 12 + (index / 4) * 24, 24, 24 );
 					Color	color	= (equipmentItemData as WeaponData).StateChangeFill( state.id ) > 0 ? Color.White : disabledColor128;
 					spriteBatch.Draw( state.icon, statusChangeFrame, state.icon.Bounds, color, 0.0f, Vector2.Zero, SpriteEffects.None, 0.1f );
-					statusChangeFrame	= new Rectangle( elementFrameRect.X + 36 + (index % 4) * 48,	elementFrameRect.Y + 12 + (index / 4) * 24, 20, 24 );
+					statusChangeFrame	= new Rectangle( stateFrameRect.X + 36 + (index % 4) * 48,	stateFrameRect.Y + 12 + (index / 4) * 24, 20, 24 );
 					if ( (equipmentItemData as WeaponData).StateChangeFill( state.id ) > 0 )
 						spriteBatch.Draw( equipDmgIcons[( equipmentItemData as WeaponData ).StateChangeFill( state.id ) - 1][0], statusChangeFrame, equipDmgIcons[0][0].Bounds, Color.White, 0.0f, Vector2.Zero, SpriteEffects.None, 0.1f );
 					index++;
@@ -180,17 +180,17 @@ namespace PrineFen
 				sb.Length = 0;
 				sb.AppendNumber( ( equipmentItemData as ProtectionData ).eva );
 				DrawText( spriteBatch, numbersFont, sb.ToString(), evaValue, evaValueColor, Window.textBorderColor, 0.1f, TextAlign.Right );
-				Rectangle elemAlignmentFrame	= new Rectangle( protectionDefenseFrameRect.X, protectionDefenseFrameRect.Y - 2, 144,	14 );
+				Rectangle elemAlignmentFrame	= new Rectangle( protectionElementFrameRect.X, protectionElementFrameRect.Y - 2, 144,	14 );
 				DrawText( spriteBatch, systemFont, "Elemental Affinity", elemAlignmentFrame, systemColor, Window.textBorderColor, 0.1f );
 				int index	= 0;
 				foreach ( ElementData elementData in (Game as Jalvelio).db.elements ) {
-					elemAlignmentFrame	= new Rectangle( protectionDefenseFrameRect.X + 12 + (index % 3) * 48,	protectionDefenseFrameRect.Y + 12 + (index / 3) * 24, 24, 24 );
+					elemAlignmentFrame	= new Rectangle( protectionElementFrameRect.X + 12 + (index % 3) * 48,	protectionElementFrameRect.Y + 12 + (index / 3) * 24, 24, 24 );
 					Color color	= (equipmentItemData as ProtectionData).ElementalDamageFactor( elementData.element ) != 100 ? Color.White : disabledColor128;
 					spriteBatch.Draw( elementData.icon, elemAlignmentFrame, elementData.icon.Bounds, color, 0.0f, Vector2.Zero, SpriteEffects.None, 0.1f );
-					elemAlignmentFrame	= new Rectangle( protectionDefenseFrameRect.X + 12 + (index % 3) * 48 + 24,	protectionDefenseFrameRect.Y + 12 + (index / 3) * 24, 20, 24 );
+					elemAlignmentFrame	= new Rectangle( protectionElementFrameRect.X + 12 + (index % 3) * 48 + 24,	protectionElementFrameRect.Y + 12 + (index / 3) * 24, 20, 24 );
 					if ( (equipmentItemData as ProtectionData).ElementalDamageFactor( elementData.element ) != 100 ) {
 						int	factor	= (Game as Jalvelio).db.ProtectionData( equipmentItemData.id ).ElementalDamageFactor(elementData.element);
-						elemAlignmentFrame	= new Rectangle( protectionDefenseFrameRect.X + 12 + (index % 3) * 48 + 24,	protectionDefenseFrameRect.Y + 12 + (index / 3) * 24, 22, 16 );
+						elemAlignmentFrame	= new Rectangle( protectionElementFrameRect.X + 12 + (index % 3) * 48 + 24,	protectionElementFrameRect.Y + 12 + (index / 3) * 24, 22, 16 );
                         color = factor >= 0 ? Color.White : Color.LightGreen;
 						sb.Length = 0;
 						sb.AppendNumber( Math.Abs( factor ) );
@@ -199,16 +199,16 @@ namespace PrineFen
 					index++;
 				}
 
-				int				bonusContentsX	= elementFrameRect.X + 12;
-				int				bonusContentsY	= elementFrameRect.Y + 12;
+				int				resistContentsX	= stateFrameRect.X + 12;
+				int				resistContentsY	= stateFrameRect.Y + 12;
 
-				Rectangle resistFrameLabel	= new Rectangle( bonusContentsX - 12, bonusContentsY - 14, 180, 14 );
+				Rectangle resistFrameLabel	= new Rectangle( resistContentsX - 12, resistContentsY - 14, 180, 14 );
 				DrawText( spriteBatch, systemFont, "Status Ailment Resistance", resistFrameLabel, systemColor, Window.textBorderColor, 0.1f );
 				index	= 0;
 				
                 foreach ( StateData state in (Game as Jalvelio).db.states ) {
-					int x	= bonusContentsX + (index % 4) * 48;
-					int y	= bonusContentsY + ( index / 4) * 24;
+					int x	= resistContentsX + (index % 4) * 48;
+					int y	= resistContentsY + ( index / 4) * 24;
 					Rectangle resistFrameRect	= new Rectangle( x, y, 24, 24 );
 					Rectangle resistValueRect	= new Rectangle( x + 24, y, 20, 24 );
 					Color	color	= (equipmentItemData as ProtectionData).StateResistance( state.id ) != 0 ? Color.White : disabledColor128;
@@ -218,11 +218,11 @@ namespace PrineFen
 					index++;
 				}
 
-				Rectangle autoStateLabel	= new Rectangle( protectionDetailsFrameRect.X,		protectionDetailsFrameRect.Y - 2, 120,	14 );
+				Rectangle autoStateLabel	= new Rectangle( autoStateFrameRect.X,		autoStateFrameRect.Y - 2, 120,	14 );
 				DrawText( spriteBatch, systemFont, "Auto Status", autoStateLabel, systemColor, Window.textBorderColor, 0.1f );
 				index	= 0;
 				foreach ( StateChange stateChange in (equipmentItemData as ProtectionData).autoStateChanges ) {
-					autoStateLabel	= new Rectangle( protectionDetailsFrameRect.X + 12 + (index * 30), protectionDetailsFrameRect.Y + 12, 24, 24 );
+					autoStateLabel	= new Rectangle( autoStateFrameRect.X + 12 + (index * 30), autoStateFrameRect.Y + 12, 24, 24 );
 					spriteBatch.Draw( (Game as Jalvelio).db.StateData( stateChange.id ).icon, autoStateLabel, (Game as Jalvelio).db.StateData( stateChange.id ).icon.Bounds, Color.White, 0.0f, Vector2.Zero, SpriteEffects.None, 0.1f );
 					index++;
 				}
@@ -241,11 +241,11 @@ namespace PrineFen
 				equipmentItemData.jumpPlus
 			};
 			
-				Rectangle parameterBonusesLabel		= new Rectangle( overallFrameRect.X,		overallFrameRect.Y - 2, 120,	14 );
+				Rectangle parameterBonusesLabel		= new Rectangle( bonusFrameRect.X,		bonusFrameRect.Y - 2, 120,	14 );
 				DrawText( spriteBatch, systemFont, "Stats Bonus", parameterBonusesLabel, systemColor, Window.textBorderColor, 0.1f );
 				for ( int i = 0; i < 11; i++ ) {
-					 parameterBonusesLabel		= new Rectangle( overallFrameRect.X + 12 + 96 * (i / 4), overallFrameRect.Y + 12 + 24 * (i % 4) + 2, 40,	18 );
-					 Rectangle parameterBonusesValue	= new Rectangle( parameterBonusesLabel.X + 40, overallFrameRect.Y + 12 + 24 * (i % 4) , 48,	24 );
+					 parameterBonusesLabel		= new Rectangle( bonusFrameRect.X + 12 + 96 * (i / 4), bonusFrameRect.Y + 12 + 24 * (i % 4) + 2, 40,	18 );
+					 Rectangle parameterBonusesValue	= new Rectangle( parameterBonusesLabel.X + 40, bonusFrameRect.Y + 12 + 24 * (i % 4) , 48,	24 );
 					 Color labelColor	= bonuses[i] == 0 ? disabledColor128 : systemColor;
 					 DrawText( spriteBatch, systemFont, GameValues.STAT_SHORT_NAMES[i], parameterBonusesLabel, labelColor, systemBorderColor, 0.1f );
 					 Color color	= bonuses[i] == 0 ? disabledColor128 : Window.textColor;
