@@ -101,11 +101,11 @@ namespace PrineFen
 			mapSelectWindow.Z = OverOverlayZ;
 			mapSelectWindow.Visible = false;
 			var validatedMaps = new List<IsoMapEditor.Classes.Map>();
-			var anyMapMap = new IsoMapEditor.Classes.Map();
-			anyMapMap.id = -1;
-			anyMapMap.name = "<random>";
-			anyMapMap.validated = true;
-			validatedMaps.Add(anyMapMap);
+			var randomMap = new IsoMapEditor.Classes.Map();
+			randomMap.id = -1;
+			randomMap.name = "<random>";
+			randomMap.validated = true;
+			validatedMaps.Add(randomMap);
 
 			validatedMaps.AddRange(((Jalvelio)Game).db.project.maps);
 			validatedMaps.AddRange(((Jalvelio)Game).db.customMaps);
@@ -270,8 +270,8 @@ namespace PrineFen
 				partySelectWindow.Visible = false;
 				StartPhaseSlotSelection();
 
-				var cursorSound = Game.Content.Load<SoundEffect>("Resources/Sounds/Select");
-				cursorSound.Play();
+				var selectSound = Game.Content.Load<SoundEffect>("Resources/Sounds/Select");
+				selectSound.Play();
 				HideOverlay();
 			}
 		}

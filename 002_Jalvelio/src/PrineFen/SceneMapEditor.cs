@@ -23,8 +23,8 @@ namespace PrineFen
         private WindowConfirm deleteMapConfirmWindow;
         private WindowFastOptions optionsWindow;
         private WindowKeyboard keyboardWindow;
-        private Command[] commands = { Command.Up, Command.Right, Command.Down, Command.Left };
-        private Command[][] acommands = { new Command[] { Command.LTUp, Command.LTLeft }, new Command[] { Command.LTRight, Command.LTUp }, new Command[] { Command.LTDown, Command.LTRight }, new Command[] { Command.LTLeft, Command.LTDown } };
+        private Command[] directionCommands = { Command.Up, Command.Right, Command.Down, Command.Left };
+        private Command[][] directionLTCommands = { new Command[] { Command.LTUp, Command.LTLeft }, new Command[] { Command.LTRight, Command.LTUp }, new Command[] { Command.LTDown, Command.LTRight }, new Command[] { Command.LTLeft, Command.LTDown } };
 
         public Point AreaCenter { get { return currentTile; } }
 
@@ -278,7 +278,7 @@ namespace PrineFen
             }
             for (int i = 0; i < 4; i++)
             {
-                if (Input.Repeat(Input.Rotate(commands[i], gameMap.camera.rotation)) || (Input.Repeat(Input.Rotate(acommands[i][0], gameMap.camera.rotation)) && Input.Pressed(Input.Rotate(acommands[i][1], gameMap.camera.rotation))))
+                if (Input.Repeat(Input.Rotate(directionCommands[i], gameMap.camera.rotation)) || (Input.Repeat(Input.Rotate(directionLTCommands[i][0], gameMap.camera.rotation)) && Input.Pressed(Input.Rotate(directionLTCommands[i][1], gameMap.camera.rotation))))
                 {
                     Point[] coordinates = { new Point(currentTile.X, currentTile.Y - 1), new Point(currentTile.X + 1, currentTile.Y), new Point(currentTile.X, currentTile.Y + 1), new Point(currentTile.X - 1, currentTile.Y) };
                     if (gameMap.IsPositionInMap(coordinates[i]))
