@@ -25,7 +25,7 @@ namespace PrineFen
 
         protected override void DrawOnContents(SpriteBatch spriteBatch, GameTime gameTime)
         {
-            spriteBatch.Draw(map, ((Texture2D)contents).Bounds, Color.White);
+            spriteBatch.Draw(map, contents.Bounds, Color.White);
         }
 
     }
