@@ -66,8 +66,8 @@ namespace PrineFen
 			Rectangle rName = new Rectangle(x + 48, y + 6, 100, 20);
 			Rectangle rClass = new Rectangle(x + 48, y + 28, 80, 16);
 
-			Rectangle rCLabel = new Rectangle(x + 150, y + 6, 30, 18);
-			Rectangle rCValue = new Rectangle(x + 140, y + 24, 40, 24);
+			Rectangle rUpLabel = new Rectangle(x + 150, y + 6, 30, 18);
+			Rectangle rUpValue = new Rectangle(x + 140, y + 24, 40, 24);
 
 			spriteBatch.Draw(ch.Face, rFace, ch.Face.Bounds, color, 0.0f, Vector2.Zero, SpriteEffects.None, 0.1f);
 			spriteBatch.Draw(rank[ch.rank], rRank, rank[0].Bounds, Color.White, 0.0f, Vector2.Zero, SpriteEffects.None, 0.15f);
@@ -79,10 +79,10 @@ namespace PrineFen
 			sb.AppendNumber(ch.level);
 			DrawText(spriteBatch, numbersFont, sb.ToString(), rLvValue, textColor, textBorderColor, 0.15f, TextAlign.Right);
 
-			DrawText(spriteBatch, font, "UP", rCLabel, Color.Khaki, textBorderColor, 0.1f, TextAlign.Center);
+			DrawText(spriteBatch, font, "UP", rUpLabel, Color.Khaki, textBorderColor, 0.1f, TextAlign.Center);
 			sb.Length = 0;
 			sb.AppendNumber(ch.up);
-			DrawText(spriteBatch, numbersFont, sb.ToString(), rCValue, textColor, textBorderColor, 0.1f, TextAlign.Right);
+			DrawText(spriteBatch, numbersFont, sb.ToString(), rUpValue, textColor, textBorderColor, 0.1f, TextAlign.Right);
 		}
 
 		protected override int ItemCount()

@@ -160,28 +160,28 @@ namespace PrineFen
 			y = 144;
 			spriteBatch.Draw(pixel, new Rectangle(x, y, innerWidth - x * 2, 1), new Rectangle(0, 0, 1, 1), systemColor, 0.0f, Vector2.Zero, SpriteEffects.None, 0.15f);
 			y = 146;
-			Rectangle rAttitude = new Rectangle(x, y, 32, 18);
-			Rectangle rAttitudeValue = new Rectangle(x + 36, y, 54, 18);
+			Rectangle rStat = new Rectangle(x, y, 32, 18);
+			Rectangle rStatValue = new Rectangle(x + 36, y, 54, 18);
 			for (int i = 0, istat = 0; i < 3; i++, istat++)
 			{
-				DrawText(spriteBatch, systemFont, statNames[istat], rAttitude, systemColor, systemBorderColor, 0.1f);
+				DrawText(spriteBatch, systemFont, statNames[istat], rStat, systemColor, systemBorderColor, 0.1f);
 				sb.Length = 0;
 				sb.AppendNumber(stats[istat]);
-				DrawText(spriteBatch, numbersFont, sb.ToString(), rAttitudeValue, textColor, textBorderColor, 0.1f, TextAlign.Right);
-				rAttitude.Y += 18;
-				rAttitudeValue.Y += 18;
+				DrawText(spriteBatch, numbersFont, sb.ToString(), rStatValue, textColor, textBorderColor, 0.1f, TextAlign.Right);
+				rStat.Y += 18;
+				rStatValue.Y += 18;
 			}
 			x = 114;
-			rAttitude = new Rectangle(x, y, 32, 18);
-			rAttitudeValue = new Rectangle(x + 36, y, 54, 18);
+			rStat = new Rectangle(x, y, 32, 18);
+			rStatValue = new Rectangle(x + 36, y, 54, 18);
 			for (int i = 0, istat = 3; i < 3; i++, istat++)
 			{
-				DrawText(spriteBatch, systemFont, statNames[istat], rAttitude, systemColor, systemBorderColor, 0.1f);
+				DrawText(spriteBatch, systemFont, statNames[istat], rStat, systemColor, systemBorderColor, 0.1f);
 				sb.Length = 0;
 				sb.AppendNumber(stats[istat]);
-				DrawText(spriteBatch, numbersFont, sb.ToString(), rAttitudeValue, textColor, textBorderColor, 0.1f, TextAlign.Right);
-				rAttitude.Y += 18;
-				rAttitudeValue.Y += 18;
+				DrawText(spriteBatch, numbersFont, sb.ToString(), rStatValue, textColor, textBorderColor, 0.1f, TextAlign.Right);
+				rStat.Y += 18;
+				rStatValue.Y += 18;
 			}
 
 			// Battle parameters
@@ -189,28 +189,28 @@ namespace PrineFen
 			y = 106;
 			spriteBatch.Draw(pixel, new Rectangle(x, y, innerWidth - x * 2, 1), new Rectangle(0, 0, 1, 1), systemColor, 0.0f, Vector2.Zero, SpriteEffects.None, 0.15f);
 			y = 108;
-			rAttitude = new Rectangle(x, y, 32, 18);
-			rAttitudeValue = new Rectangle(x + 36, y, 54, 18);
+			rStat = new Rectangle(x, y, 32, 18);
+			rStatValue = new Rectangle(x + 36, y, 54, 18);
 			for (int i = 0, istat = 6; i < 2; i++, istat++)
 			{
-				DrawText(spriteBatch, systemFont, statNames[istat], rAttitude, systemColor, systemBorderColor, 0.1f);
+				DrawText(spriteBatch, systemFont, statNames[istat], rStat, systemColor, systemBorderColor, 0.1f);
 				sb.Length = 0;
 				sb.AppendNumber(stats[istat]);
-				DrawText(spriteBatch, numbersFont, sb.ToString(), rAttitudeValue, textColor, textBorderColor, 0.1f, TextAlign.Right);
-				rAttitude.Y += 18;
-				rAttitudeValue.Y += 18;
+				DrawText(spriteBatch, numbersFont, sb.ToString(), rStatValue, textColor, textBorderColor, 0.1f, TextAlign.Right);
+				rStat.Y += 18;
+				rStatValue.Y += 18;
 			}
 			x = 114;
-			rAttitude = new Rectangle(x, y, 32, 18);
-			rAttitudeValue = new Rectangle(x + 36, y, 54, 18);
+			rStat = new Rectangle(x, y, 32, 18);
+			rStatValue = new Rectangle(x + 36, y, 54, 18);
 			for (int i = 0, istat = 8; i < 2; i++, istat++)
 			{
-				DrawText(spriteBatch, systemFont, statNames[istat], rAttitude, systemColor, systemBorderColor, 0.1f);
+				DrawText(spriteBatch, systemFont, statNames[istat], rStat, systemColor, systemBorderColor, 0.1f);
 				sb.Length = 0;
 				sb.AppendNumber(stats[istat]);
-				DrawText(spriteBatch, numbersFont, sb.ToString(), rAttitudeValue, textColor, textBorderColor, 0.1f, TextAlign.Right);
-				rAttitude.Y += 18;
-				rAttitudeValue.Y += 18;
+				DrawText(spriteBatch, numbersFont, sb.ToString(), rStatValue, textColor, textBorderColor, 0.1f, TextAlign.Right);
+				rStat.Y += 18;
+				rStatValue.Y += 18;
 			}
 
 			// Equipment

@@ -122,18 +122,18 @@ namespace PrineFen
             y += 2;
 
             Rectangle iconWalk = new Rectangle(x, y, 18, 18);
-            Rectangle dstWalkCost = new Rectangle(x + 20, y, 18, 18);
+            Rectangle dstWalkValue = new Rectangle(x + 20, y, 18, 18);
             Rectangle iconJump = new Rectangle(x + 52, y, 18, 18);
-            Rectangle dstJumpCost = new Rectangle(x + 72, y, 18, 18);
+            Rectangle dstJumpValue = new Rectangle(x + 72, y, 18, 18);
 
             spriteBatch.Draw(walk, iconWalk, walk.Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.1f);
             spriteBatch.Draw(jump, iconJump, jump.Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.1f);
             sb.Length = 0;
             sb.AppendNumber(character.WalkRange);
-            DrawText(spriteBatch, numbersFont, sb.ToString(), dstWalkCost, Color.LightGoldenrodYellow, textBorderColor, 0.1f, TextAlign.Right);
+            DrawText(spriteBatch, numbersFont, sb.ToString(), dstWalkValue, Color.LightGoldenrodYellow, textBorderColor, 0.1f, TextAlign.Right);
             sb.Length = 0;
             sb.AppendNumber(character.Jump);
-            DrawText(spriteBatch, numbersFont, sb.ToString(), dstJumpCost, Color.LightSteelBlue, textBorderColor, 0.1f, TextAlign.Right);
+            DrawText(spriteBatch, numbersFont, sb.ToString(), dstJumpValue, Color.LightSteelBlue, textBorderColor, 0.1f, TextAlign.Right);
 
             x = 114;
             Rectangle dstSpeedName = new Rectangle(x, y, 32, 18);
@@ -262,12 +262,12 @@ namespace PrineFen
             foreach (EquipmentSlot eSlot in character.equipmentSlots)
             {
                 Rectangle iconEq = new Rectangle(x, y, 24, 24);
-                Rectangle dstStateHealth = new Rectangle(x + 2, y + 12, 20, 20);
+                Rectangle dstEquipHealth = new Rectangle(x + 2, y + 12, 20, 20);
                 if (eSlot.equippedObject != null)
                 {
                     Rectangle iconEqRect = new Rectangle(0, 0, eSlot.equippedObject.Icon.Width, eSlot.equippedObject.Icon.Height);
                     spriteBatch.Draw(eSlot.equippedObject.Icon, iconEq, iconEqRect, Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.1f);
-                    spriteBatch.Draw(equipHealthIcons[eSlot.equippedObject.health], dstStateHealth, equipHealthIcons[0].Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.15f);
+                    spriteBatch.Draw(equipHealthIcons[eSlot.equippedObject.health], dstEquipHealth, equipHealthIcons[0].Bounds, Color.White, 0, Vector2.Zero, SpriteEffects.None, 0.15f);
                 }
                 x += 24;
             }

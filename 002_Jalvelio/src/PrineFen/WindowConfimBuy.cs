@@ -48,23 +48,23 @@ namespace PrineFen
         {
             Rectangle fundsLabelRect = new Rectangle(0, 0, 60, 24);
             Rectangle gpRect = new Rectangle(60, 0, 156, 24);
-            Rectangle poLabelRect = new Rectangle(216, 0, 24, 24);
+            Rectangle fundsGpLabelRect = new Rectangle(216, 0, 24, 24);
 
             Rectangle costLabelRect = new Rectangle(0, 24, 60, 24);
             Rectangle costRect = new Rectangle(60, 24, 156, 24);
-            Rectangle costLabelLabelRect = new Rectangle(216, 24, 24, 24);
+            Rectangle costGpLabelRect = new Rectangle(216, 24, 24, 24);
 
             DrawText(spriteBatch, systemFont, "Funds", fundsLabelRect, systemColor, systemBorderColor, 0.1f);
             sb.Length = 0;
             sb.AppendNumber(gold);
             DrawText(spriteBatch, numbersFont, sb.ToString(), gpRect, textColor, textBorderColor, 0.1f, TextAlign.Right);
-            DrawText(spriteBatch, systemFont, "GP", poLabelRect, Color.Gold, textBorderColor, 0.1f, TextAlign.Right);
+            DrawText(spriteBatch, systemFont, "GP", fundsGpLabelRect, Color.Gold, textBorderColor, 0.1f, TextAlign.Right);
 
             DrawText(spriteBatch, systemFont, "Cost", costLabelRect, systemColor, systemBorderColor, 0.1f);
             sb.Length = 0;
             sb.AppendNumber(equipmentObjectData.price);
             DrawText(spriteBatch, numbersFont, sb.ToString(), costRect, textColor, textBorderColor, 0.1f, TextAlign.Right);
-            DrawText(spriteBatch, systemFont, "GP", costLabelLabelRect, Color.Gold, textBorderColor, 0.1f, TextAlign.Right);
+            DrawText(spriteBatch, systemFont, "GP", costGpLabelRect, Color.Gold, textBorderColor, 0.1f, TextAlign.Right);
 
             DrawHLine(spriteBatch, 48);
         }

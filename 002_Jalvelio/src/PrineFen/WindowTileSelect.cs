@@ -57,7 +57,7 @@ namespace PrineFen
         {
             base.LoadContent();
 
-            char[] readingSeparator = {'.'};
+            char[] extensionSeparator = {'.'};
 
             for (int t = 1; t < tilesetData.tiles.Count; t++) //ignores the first one
             {
@@ -70,7 +70,7 @@ namespace PrineFen
                 tileSprite.rows = 1;
                 tileSprite.orientations = tile.orientations;
                 tileSprite.animationTic = tile.animationSpeed;
-                tileSprite.textureName = "Tiles/" + tilesetData.id + "/" + tile.filename.Split(readingSeparator)[0];
+                tileSprite.textureName = "Tiles/" + tilesetData.id + "/" + tile.filename.Split(extensionSeparator)[0];
                 tileSprite.Initialize();
 
                 if (tile.layer == 0)
