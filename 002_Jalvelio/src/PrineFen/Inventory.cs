@@ -112,7 +112,7 @@ namespace PrineFen {
             {
                 foreach(Weapon item in weapons)
                 {
-                    if(item.id == ((WeaponData)data).id)
+                    if(item.id == data.id)
                     {
                         amount++;
                     }
@@ -122,7 +122,7 @@ namespace PrineFen {
             {
                 foreach (Protection item in protections)
                 {
-                    if (item.id == ((ProtectionData)data).id)
+                    if (item.id == data.id)
                     {
                         amount++;
                     }
