@@ -15,7 +15,7 @@ namespace PrineFen
         public int id;
 
         /// <summary>
-        /// Sort function to establish a player ID in the HTS. Uses the HP of each party.
+        /// Sort function to rank the alliances in the battle status window. Uses the HP of each party.
         /// </summary>
         public static int SortByTotalHP(Alliance a, Alliance b)
         {

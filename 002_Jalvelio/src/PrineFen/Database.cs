@@ -23,7 +23,7 @@ namespace PrineFen
             public List<Map> maps;
         }
 
-        private const int CustomMapFirstId = 500;
+        public const int CustomMapFirstId = 500;
         private const int RandomMapId = -1;
         private const int RecruitsPerClass = 2;
         private const int PricePerLevel = 150; // Random equipment of a level costs at most this much per level

@@ -238,7 +238,7 @@ namespace PrineFen
 				? ((Jalvelio)Game).db.project.maps[1 + rng.Next(((Jalvelio)Game).db.DefaultMapsCount() - 2)].id
 				: options.mapId;
 
-			if (mapId < 500)
+			if (mapId < Database.CustomMapFirstId)
 			{
 				this.backgroundName = ((Jalvelio)Game).db.TilesetData(((Jalvelio)Game).db.MapData(Game, this.mapId).tilesetId).name;
 				this.environmentSoundName = ((Jalvelio)Game).db.TilesetData(((Jalvelio)Game).db.MapData(Game, this.mapId).tilesetId).name;
@@ -284,7 +284,7 @@ namespace PrineFen
 
 			// Isometric Map
 			Map isoMap;
-			if (mapId < 500)
+			if (mapId < Database.CustomMapFirstId)
 			{
 				isoMap = ((Jalvelio)Game).db.MapData(Game, mapId);
 			}

@@ -293,7 +293,7 @@ namespace PrineFen
 				mapSelectWindow.Active = false;
 				mapSelectWindow.Visible = false;
 				battleOptions.mapId = mapSelectWindow.SelectedMap.id;
-				if(battleOptions.mapId >= 500)
+				if(battleOptions.mapId >= Database.CustomMapFirstId)
 					battleOptions.isoMap = ((Jalvelio)Game).db.MapData(Game, mapSelectWindow.SelectedMap.id);
 				mapWindow.Map = ((Jalvelio)Game).db.MapPreview(mapSelectWindow.SelectedMap.id);
 				StartPhaseCommand();

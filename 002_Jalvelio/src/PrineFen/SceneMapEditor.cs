@@ -411,7 +411,7 @@ namespace PrineFen
         private void CreateMap()
         {
             int tilesetIndex = mapOptions[0].value;
-            currentMapId = 500;
+            currentMapId = Database.CustomMapFirstId;
             foreach (Map map in ((Jalvelio)Game).db.customMaps)
             {
                 currentMapId = Math.Max(currentMapId, map.id + 1);
@@ -470,7 +470,7 @@ namespace PrineFen
         private void CopyMap()
         {
             Map mapData = ((Jalvelio)Game).db.project.maps[mapSelectWindow.Index];
-            currentMapId = 500;
+            currentMapId = Database.CustomMapFirstId;
             foreach (Map map in ((Jalvelio)Game).db.customMaps)
             {
                 currentMapId = Math.Max(currentMapId, map.id + 1);

@@ -140,7 +140,7 @@ namespace PrineFen
         refreshHeaderFlag = true;
       }
     }
-    // Interface IInitializable
+    // Interface IGameComponent
     public override void Initialize()
     {
       base.Initialize();
@@ -234,7 +234,7 @@ namespace PrineFen
     {
       return !disabledItems[i];
     }
-    // Interface IUpdatable
+    // Interface IUpdateable
     public override void Update(GameTime gameTime)
     {
       base.Update(gameTime);
